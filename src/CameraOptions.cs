@@ -1,0 +1,13 @@
+namespace Zalraria {
+
+    /// <summary>
+    /// Which camera to open.
+    /// </summary>
+    public enum CameraOptions {
+
+        Rear,
+        Front
+
+    }
+
+}

@@ -1,0 +1,35 @@
+using System;
+using System.Globalization;
+using Zalraria.Extensions;
+using Zalraria.Models;
+using Xamarin.Forms;
+
+namespace Zalraria.Converters
+{
+
+    /// <summary>
+    /// Picks the telematics icon name for a vehicle pin, or a default icon when nothing is bound.
+    /// </summary>
+    public class MapFeatureToDisplayIconScooterConverter : IValueConverter
+    {
+
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // A direct cast, so a non-MapFeature value throws rather than giving the default.
+            var mapFeature = (MapFeature)value;
+            if (mapFeature != null)
+            {
+                return mapFeature.GetDisplayIconTelematics();
+            }
+
+            return "ic_default";
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+
+
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using System.Globalization;
+using Zalraria.Extensions;
+using Zalraria.Models;
+using Xamarin.Forms;
+
+namespace Zalraria.Converters
+{
+
+    /// <summary>
+    /// Picks the capacity image for a feature, or a default image when nothing is bound.
+    /// </summary>
+    public class MapFeatureToDisplayImagePerson : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // A direct cast, so a non-MapFeature value throws rather than giving the default.
+            var mapFeature = (MapFeature)value;
+            if (mapFeature != null)
+            {
+                return mapFeature.GetDisplayCapacityImage();
+            }
+
+            return "ic_default";
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Zalraria.Droid 
+{
+	public class PreserveAttribute : Attribute
+	{
+		public PreserveAttribute ()
+		{
+		}
+	}
+}

@@ -1,0 +1,17 @@
+namespace Zalraria.Models {
+
+    /// <summary>
+    /// Side menu entries.
+    /// </summary>
+    public enum MenuItemType {
+
+        Home,
+        Profile,
+        Payment,
+        Ecocash,
+        Trips,
+        Logout
+
+    }
+
+}

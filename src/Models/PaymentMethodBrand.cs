@@ -1,0 +1,12 @@
+namespace Zalraria.Models {
+
+    /// <summary>
+    /// Card brands accepted.
+    /// </summary>
+    public enum PaymentMethodBrand {
+        Visa,
+        MasterCard,
+        AmEx
+    }
+
+}

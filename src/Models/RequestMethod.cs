@@ -1,0 +1,12 @@
+namespace Zalraria.Models {
+
+    /// <summary>
+    /// HTTP verbs used by the request layer.
+    /// </summary>
+    public enum RequestMethod {
+        GET,
+        POST,
+        PUT
+    }
+
+}

@@ -1,0 +1,7 @@
+namespace Zalraria.Services
+{
+	public class PromocodeResponse
+	{
+		private string msg;
+	}
+}

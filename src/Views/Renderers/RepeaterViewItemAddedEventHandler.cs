@@ -1,0 +1,9 @@
+using Xamarin.Forms;
+
+namespace Zalraria.Views.Renderers
+{
+    /// <summary>
+    /// Raised for each item the repeater view adds.
+    /// </summary>
+    public delegate void RepeaterViewItemAddedEventHandler(object sender, RepeaterViewItemAddedEventArgs args);
+}
