@@ -11,9 +11,7 @@ using System.Threading.Tasks;
 using Zalraria.Helpers;
 using Zalraria.Services.Logger;
 using System.Reactive.Linq;
-using Zalraria.Constants;
 using Syncfusion.Licensing;
-using Zalraria.Services.AppConfig;
 
 namespace Zalraria
 {

@@ -294,7 +294,8 @@ namespace Zalraria.Helpers
 
         public static string GetTitleForStep(string tag)
         {
-            return OnboardingStepTitleForApp.Titles.GetValueOrDefault(tag);
+            OnboardingStepTitleForApp.Titles.TryGetValue(tag, out var title);
+            return title;
         }
 
         public static OnboardingList GetStepsListOriginal()

@@ -6,7 +6,6 @@ using Plugin.Permissions.Abstractions;
 using Zalraria.ViewModels.Base;
 using Zalraria.Services.Dialog;
 using System.Collections.Generic;
-using Zalraria.Themes;
 
 namespace Zalraria.Helpers
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Reflection;
-using Zalraria.Localization;
 using Zalraria.Models;
 using Zalraria.ViewModels;
 using Zalraria.ViewModels.Base;

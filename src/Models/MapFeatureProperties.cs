@@ -35,7 +35,7 @@ namespace Zalraria.Models
                 // Null and empty values are stored as given.
                 if (!string.IsNullOrEmpty(_Description))
                 {
-                    var formattedDescription = value.Replace("<br>", Environment.NewLine);
+                    var formattedDescription = value.Replace("<br>", System.Environment.NewLine);
 
                     _Description = formattedDescription;
                 }

@@ -26,7 +26,9 @@ namespace Zalraria.Models {
         Parked,
 
         [EnumMember(Value = "parking_dock")]
-        ParkingDock
+        ParkingDock,
+
+        Undefined
 
     }
 

@@ -297,4 +297,45 @@ namespace Zalraria.Models
 
         public string RidesToString => this.Rides.ToString("###,###,##0");
     }
+
+    public class PaymentMethodProperties
+    {
+        public string Id { get; set; }
+        public PaymentMethodBrand Brand { get; set; }
+        public string DeviceFingerprint { get; set; }
+        public string ExpirationMonth { get; set; }
+        public string ExpirationYear { get; set; }
+        public string LastFourDigits { get; set; }
+        public string Token { get; set; }
+    }
+
+    public class UserAddress
+    {
+        public string Name { get; set; }
+        public string RFC { get; set; }
+        public string Address { get; set; }
+        public string Int { get; set; }
+        public string Address2 { get; set; }
+        public string ZipCode { get; set; }
+        public string City { get; set; }
+        public string State { get; set; }
+    }
+
+    public class TrainingVenue
+    {
+        public string Address { get; set; }
+    }
+
+    public class Reward
+    {
+        public int Id { get; set; }
+        public string Category { get; set; }
+        public string Name { get; set; }
+        public string Icon { get; set; }
+        public string IconOriginal { get; set; }
+        public string TextLocked { get; set; }
+        public string TextUnlocked { get; set; }
+        public bool IsUnlocked { get; set; }
+        public bool IsDeleted { get; set; }
+    }
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization.Json;
+using Zalraria.Services.Models;
 
 namespace Zalraria.Services
 {

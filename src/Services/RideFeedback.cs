@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Zalraria.Models;
 
-namespace Zalraria.Services
+namespace Zalraria.Services.Models
 {
     public class RideFeedback
     {

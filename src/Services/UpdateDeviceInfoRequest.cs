@@ -1,5 +1,6 @@
 using Zalraria.Models;
 using Newtonsoft.Json;
+using Zalraria.Services.Models;
 
 namespace Zalraria.Services
 {

@@ -10,7 +10,7 @@ namespace Zalraria.Utils
     {
         public static readonly BindableProperty TextColorProperty = BindableProperty.CreateAttached("TextColor", typeof(Color), typeof(NavigationBarAttachedProperty), Color.Default, BindingMode.TwoWay, null, null, null, null, null);
 
-        public static Color GetTextColor(BindableObject view)
+        public static Color GetTextColor(this BindableObject view)
         {
             return (Color)view.GetValue(TextColorProperty);
         }
@@ -38,7 +38,7 @@ namespace Zalraria.Utils
 
         public static readonly BindableProperty BackgroundColorProperty = BindableProperty.CreateAttached("BackgroundColor", typeof(Color), typeof(NavigationBarAttachedProperty), Color.Default, BindingMode.TwoWay, null, null, null, null, null);
 
-        public static Color GetBackgroundColor(BindableObject view)
+        public static Color GetBackgroundColor(this BindableObject view)
         {
             return (Color)view.GetValue(BackgroundColorProperty);
         }

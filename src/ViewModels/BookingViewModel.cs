@@ -319,7 +319,7 @@ namespace Zalraria.ViewModels
         /// fromExternalVM removes the scooter pin here because that path does not pass through the
         /// cancellation that removes it otherwise.
         /// </summary>
-        public void ResetBookingResources(bool fromExternalVM = false)
+        public void ResetBookingResources(bool fromExternalVM = false, bool restarting = false)
         {
             ReleaseBookingTimer();
             if (fromExternalVM)

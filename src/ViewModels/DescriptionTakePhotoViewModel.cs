@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Zalraria.Contracts.Services;
 using Zalraria.Helpers;
 using Zalraria.ViewModels.Base;
 using Plugin.Permissions.Abstractions;

@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Zalraria.Models;
 using Xamarin.Forms;
+using MenuItem = Zalraria.Models.MenuItem;
 
 namespace Zalraria.ViewModels
 {
@@ -23,7 +24,7 @@ namespace Zalraria.ViewModels
 		{
 
 			if (navigationData is MenuItem)
-				_params = ((MenuItem)navigationData).Params;
+				_params = ((MenuItem)navigationData).Params as WebViewParams;
 
 			else if (navigationData is WebViewParams)
 				_params = (WebViewParams)navigationData;

@@ -11,8 +11,6 @@ using Zalraria.ViewModels.Base;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using Zalraria.Controls;
-using Zalraria.Monitor.Config;
-using Zalraria.Monitor.Models.Ride;
 using Zalraria.Views;
 
 namespace Zalraria.ViewModels

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Zalraria.Services.Profile;
 using Xamarin.Forms;
-using Zalraria.Services.Exception;
 using Zalraria.Services.Request.Exceptions;
 
 namespace Zalraria.ViewModels

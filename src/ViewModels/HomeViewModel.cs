@@ -1,4 +1,3 @@
-using Zalraria.Contracts.Services;
 using Zalraria.Services.Location;
 using Zalraria.ViewModels.Base;
 using Zalraria.ViewModels.Signup;

@@ -557,7 +557,7 @@ namespace Zalraria.ViewModels
             }
         }
 
-        public void AssignGlobalStatus(AvailableStatus status, string message, object data)
+        public void AssignGlobalStatus(AvailableStatus status, string message = null, object data = null)
         {
             // The profile is carried over from the current status, so _globalStatus must already
             // be set. data is stored only as a Booking or a Ride; other types are ignored.

@@ -201,7 +201,7 @@ namespace Zalraria.ViewModels
         public System.Windows.Input.ICommand LogoutCommand =>
             _LogoutCommand ?? (_LogoutCommand = new Command(async () => await ExecuteLogoutAsync()));
 
-        async Task ExecuteLogoutAsync()
+        internal async Task ExecuteLogoutAsync()
         {
             var mainMapViewModel = Locator.Instance.Resolve<MainMapViewModel>();
             // The selected map feature is disposed before settings are cleared.

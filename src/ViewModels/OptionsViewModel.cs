@@ -5,6 +5,7 @@ using System.Windows.Input;
 using Zalraria.Models;
 using Zalraria.ViewModels.Onboarding;
 using Xamarin.Forms;
+using MenuItem = Zalraria.Models.MenuItem;
 
 namespace Zalraria.ViewModels
 {

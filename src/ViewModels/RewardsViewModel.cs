@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Zalraria.Monitor.Config;
 using Zalraria.Services;
 using Zalraria.Services.Popup;
 using Zalraria.ViewModels.Base;

@@ -1,6 +1,7 @@
 using Zalraria.Helpers;
 using Zalraria.Models;
 using Zalraria.Models.Signup;
+using Zalraria.Services;
 using Zalraria.Services.Logger;
 using Zalraria.Services.Models;
 using Zalraria.ViewModels.Base;

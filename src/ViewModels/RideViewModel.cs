@@ -12,7 +12,6 @@ using Zalraria.Extensions;
 using Zalraria.Helpers;
 using Zalraria.Models;
 using Zalraria.Models.Signup;
-using Zalraria.Services.Configuration;
 using Zalraria.Services.Ecometrics;
 using Zalraria.Services.Location;
 using Zalraria.Services.Logger;
@@ -1608,7 +1607,7 @@ namespace Zalraria.ViewModels
             _scooterController.IgnitionStateChanged += HandleIgnitionStateChanged;
             // The handler is attached only while the command runs, so state changes raised during
             // the call update the view. Later changes are not handled here.
-            var response = await _scooterController.UpdateIgnitionState(newState);
+            var response = await _scooterController.ExecuteChangeIgnitionAsync(newState);
             _scooterController.IgnitionStateChanged -= HandleIgnitionStateChanged;
             // Any real command result clears the pending manual confirmation before the response
             // is handled. A BleException sets up a new popup below.
@@ -1652,6 +1651,9 @@ namespace Zalraria.ViewModels
                     break;
             }
         }
+
+        // Same logout as the side menu's.
+        Task LogOut() => Locator.Instance.Resolve<MenuViewModel>().ExecuteLogoutAsync();
 
         async Task SendToEcometrics(EcometricsEventName eventName, int rideId, int scooterId, bool success, int attempts = 1)
         {

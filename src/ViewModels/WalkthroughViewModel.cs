@@ -1,9 +1,7 @@
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Zalraria.Contracts.Services;
 using Zalraria.Services.GoogleMaps;
 using Zalraria.Services.Location;
-using Zalraria.Services.LocalSettings;
 using Zalraria.ViewModels.Base;
 using Zalraria.Views;
 using Xamarin.Essentials;

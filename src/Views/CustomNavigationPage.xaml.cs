@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Zalraria.Utils;
 using Xamarin.Forms.Xaml;
-using FFImageLoading;
 
 namespace Zalraria.Views
 {

@@ -6,7 +6,6 @@ using Zalraria.Services.Logger;
 using Zalraria.ViewModels;
 using Zalraria.ViewModels.Base;
 using Xamarin.Forms;
-using Xamarin.Forms.GoogleMaps;
 using Xamarin.Forms.Xaml;
 
 namespace Zalraria.Views

@@ -1,11 +1,8 @@
-using CarouselView.FormsPlugin.Abstractions;
 using Zalraria.ViewModels;
 using Xamarin.Forms;
-using Zalraria.Common;
 
 namespace Zalraria.Views
 {
-	[global::Xamarin.Forms.Xaml.XamlFilePath("Views/PhoneVerificationView.xaml")]
 	public partial class PhoneVerificationView : global::Xamarin.Forms.ContentPage
 	{	
 		public PhoneVerificationView ()

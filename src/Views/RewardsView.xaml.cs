@@ -1,8 +1,5 @@
-using Zalraria.Animations;
 using Zalraria.TriggerActions;
-using Zalraria.Viewmodels.Rewards;
 using Zalraria.Views.Renderers;
-using PropertyChanged;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,7 +1,5 @@
 using System;
 using Zalraria.Controls;
-using Zalraria.Enums;
-using Zalraria.Statics;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;

@@ -5,10 +5,8 @@
 using System;
 using System.Runtime.CompilerServices;
 using Xamarin.Forms;
-using Xamarin.Forms.Platform.Android.AppCompat;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.Internals;
-using Xamarin.Forms.Platform.Android;
 namespace Zalraria.Views {
     public partial class ExternalWebView : global::Xamarin.Forms.ContentPage {
         

@@ -4,10 +4,8 @@
 
 using System.Runtime.CompilerServices;
 using Xamarin.Forms;
-using Xamarin.Forms.Platform.Android.AppCompat;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.Internals;
-using Xamarin.Forms.Platform.Android;
 namespace Zalraria.Views {
     public partial class NotImplementedView : global::Xamarin.Forms.ContentPage {
         

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Zalraria.Localization;
 using Zalraria.Models;
 using Zalraria.Models.Signup;
 using Zalraria.Services.Navigation;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using MvvmHelpers;
 
 namespace Zalraria.Models.External
 {

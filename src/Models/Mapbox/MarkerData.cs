@@ -44,4 +44,14 @@ namespace Zalraria.Models.Mapbox
     {
         public IList<Feature> features {get;set;}
     }
+
+    public class Feature
+    {
+        public Properties properties {get;set;}
+
+        public Geometry geometry {get;set;}
+
+        [JsonIgnore]
+        public Xamarin.Forms.GoogleMaps.Pin Pin {get;set;}
+    }
 }

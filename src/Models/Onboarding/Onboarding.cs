@@ -73,4 +73,12 @@ namespace Zalraria.Models.Onboarding
         public string CallingCode { get; set; }
         public string CountryCode3 { get; set; }
     }
+
+    public class OnboardingStep
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public string Tag { get; set; }
+        public int Required { get; set; }
+    }
 }

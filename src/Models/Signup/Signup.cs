@@ -182,4 +182,42 @@ namespace Zalraria.Models.Signup
 
         public UserSettings UserSettings { get; set; }
     }
+
+    public class SignupStep
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public bool Required { get; set; }
+        public string Tag { get; set; }
+        public bool Completed { get; set; }
+    }
+
+    public class PersonalInfo
+    {
+        public string FirstName { get; set; }
+        public string LastName { get; set; }
+        public string Email { get; set; }
+        public string InviteCode { get; set; }
+        public string Sex { get; set; }
+        public string MobileNumber { get; set; }
+        public string CountryCode { get; set; }
+        public string Birthdate { get; set; }
+    }
+
+    public class BillingInformation
+    {
+    }
+
+    /// <summary>
+    /// The signed-in user's session data, kept in memory while the app runs.
+    /// </summary>
+    public static class UserEssentialInfo
+    {
+        public static string AccessToken { get; set; }
+        public static string ClientId { get; set; }
+        public static PersonalInfo PersonalData { get; set; }
+        public static Membership Membership { get; set; }
+        public static UserSettings UserSettings { get; set; }
+        public static RewardsCategoryValue RewardsCategoryValue { get; set; }
+    }
 }

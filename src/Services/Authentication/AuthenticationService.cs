@@ -3,7 +3,6 @@ using PCLStorage;
 using Plugin.Settings;
 using Zalraria.Services.Request;
 using Zalraria.Services.DeviceInfo;
-using Zalraria.Services.Settings;
 using Zalraria.Services.Models;
 using System.Threading.Tasks;
 using Zalraria.Helpers.Signup;

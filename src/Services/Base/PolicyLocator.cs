@@ -33,7 +33,7 @@ namespace Zalraria.Services.Base
             _registry = new PolicyRegistry();
 
             // Policy for handle the timeout policies
-            TimeoutPolicy timeoutPolicy = Policy.TimeoutAsync(30, TimeoutStrategy.Optimistic, (context, timespan, task) =>
+            AsyncTimeoutPolicy timeoutPolicy = Policy.TimeoutAsync(30, TimeoutStrategy.Optimistic, (context, timespan, task) =>
             {
                 return Task.CompletedTask;
             });
@@ -41,7 +41,7 @@ namespace Zalraria.Services.Base
 
             // Shared by the API wrap, start ride and finish ride, so all three time out each
             // attempt after 15 seconds and log it.
-            TimeoutPolicy fifteenSecondstimeoutPolicy = Policy.TimeoutAsync(15, TimeoutStrategy.Optimistic, async (context, timespan, task) =>
+            AsyncTimeoutPolicy fifteenSecondstimeoutPolicy = Policy.TimeoutAsync(15, TimeoutStrategy.Optimistic, async (context, timespan, task) =>
             {
                 ILoggerService loggerService = Locator.Instance.Resolve<ILoggerService>();
                 loggerService.Trace("Timeout", new LoggerData
@@ -59,7 +59,7 @@ namespace Zalraria.Services.Base
             _registry.Add("FifteenSecondstimeoutPolicy", fifteenSecondstimeoutPolicy);
 
             //Handle the errors - Send requests again if there are json exceptions
-            RetryPolicy jsonReaderExceptionPolicy = Policy.Handle<JsonReaderException>()
+            AsyncRetryPolicy jsonReaderExceptionPolicy = Policy.Handle<JsonReaderException>()
                                                           .WaitAndRetryAsync(3, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)), (exception, timeSpan, retryCount, context) => { });
 
             _registry.Add("HtmlErrorPolicy", jsonReaderExceptionPolicy);
@@ -70,14 +70,14 @@ namespace Zalraria.Services.Base
 
             // The message check means only HttpRequestExceptions whose text contains this phrase
             // count toward breaking; other HTTP errors pass through without opening the circuit.
-            CircuitBreakerPolicy circuitBreakerPolicy = Policy.Handle<JsonReaderException>().Or<HttpRequestException>(ex => ex.Message.Contains("An error occurred while sending the request"))
+            AsyncCircuitBreakerPolicy circuitBreakerPolicy = Policy.Handle<JsonReaderException>().Or<HttpRequestException>(ex => ex.Message.Contains("An error occurred while sending the request"))
                                                               .CircuitBreakerAsync(exceptionsAllowedBeforeBreaking, durationOfBreak, (ex, delay) => { }, () => { }, () => { });
 
             _registry.Add("CircuitBreakerPolicy", circuitBreakerPolicy);
 
             // Retries any JsonReaderException or HttpRequestException twice, 2 seconds apart, so 3
             // attempts and 4 seconds of waiting at most.
-            RetryPolicy unavailableErrorPolicy = Policy.Handle<JsonReaderException>().Or<HttpRequestException>()
+            AsyncRetryPolicy unavailableErrorPolicy = Policy.Handle<JsonReaderException>().Or<HttpRequestException>()
                                                        .WaitAndRetryAsync(new[]
                                                                               {
                                                                                   TimeSpan.FromSeconds(2),
@@ -101,7 +101,7 @@ namespace Zalraria.Services.Base
             // A null response is never treated as BadGateway, so the result retry does not fire on
             // it.
             PolicyBuilder<HttpResponseMessage> responsePolicy = Policy.HandleResult<HttpResponseMessage>(response => response != null && response.StatusCode == System.Net.HttpStatusCode.BadGateway);
-            RetryPolicy<HttpResponseMessage> unavailableResponseErrorPolicy = responsePolicy.WaitAndRetryAsync(new[]
+            AsyncRetryPolicy<HttpResponseMessage> unavailableResponseErrorPolicy = responsePolicy.WaitAndRetryAsync(new[]
                                                                         {
                                                                             TimeSpan.FromSeconds(2),
                                                                             TimeSpan.FromSeconds(2),
@@ -128,7 +128,7 @@ namespace Zalraria.Services.Base
             _registry.Add("UnaviailableErrorPolicy", unavailableErrorPolicy);
 
             // http request exception policy            
-            RetryPolicy httpRequestExceptionPolicy = Policy.Handle<HttpRequestException>(ex => ex.Message.Contains("An error occurred while sending the request"))
+            AsyncRetryPolicy httpRequestExceptionPolicy = Policy.Handle<HttpRequestException>(ex => ex.Message.Contains("An error occurred while sending the request"))
                                                            .WaitAndRetryAsync(new[]
                                                                               {
                                                                                   TimeSpan.FromSeconds(1),
@@ -152,7 +152,7 @@ namespace Zalraria.Services.Base
             _registry.Add("HttpRequestExceptionPolicy", httpRequestExceptionPolicy);
 
             // io exception policy            
-            RetryPolicy ioExceptionPolicy = Policy.Handle<IOException>()
+            AsyncRetryPolicy ioExceptionPolicy = Policy.Handle<IOException>()
                                                   .Or<Exception>(ex => ex.Message.Contains("Unable to resolve host"))
                                                   .WaitAndRetryAsync(new[]
                                                                      {
@@ -177,7 +177,7 @@ namespace Zalraria.Services.Base
 
             _registry.Add("IOExceptionPolicy", ioExceptionPolicy);
 
-            PolicyWrap zalrariaApiWrapPolicy = null;
+            AsyncPolicyWrap zalrariaApiWrapPolicy = null;
 
             // Only iOS and Android get a wrap; on any other platform this stays null and null is
             // what gets registered under the key.
@@ -217,9 +217,9 @@ namespace Zalraria.Services.Base
         /// The first parameter receives unavailableErrorPolicy from the constructor despite its
         /// name.
         /// </summary>
-        private void StartRidePolicy(RetryPolicy jsonReaderExceptionPolicy, TimeoutPolicy fifteenSecondstimeoutPolicy, CircuitBreakerPolicy circuitBreakerPolicy, RetryPolicy iOExceptionPolicy, RetryPolicy httpRequestExceptionPolicy)
+        private void StartRidePolicy(AsyncRetryPolicy jsonReaderExceptionPolicy, AsyncTimeoutPolicy fifteenSecondstimeoutPolicy, AsyncCircuitBreakerPolicy circuitBreakerPolicy, AsyncRetryPolicy iOExceptionPolicy, AsyncRetryPolicy httpRequestExceptionPolicy)
         {
-            PolicyWrap startRidePolicy = null;
+            AsyncPolicyWrap startRidePolicy = null;
 
             if (Device.RuntimePlatform == Device.iOS)
             {
@@ -240,12 +240,12 @@ namespace Zalraria.Services.Base
             _registry.Add("StartRidePolicy", startRidePolicy);
         }
 
-        private void ExecuteCommandsPolicy(RetryPolicy jsonReaderExceptionPolicy, RetryPolicy iOExceptionPolicy, RetryPolicy httpRequestExceptionPolicy)
+        private void ExecuteCommandsPolicy(AsyncRetryPolicy jsonReaderExceptionPolicy, AsyncRetryPolicy iOExceptionPolicy, AsyncRetryPolicy httpRequestExceptionPolicy)
         {
-            PolicyWrap executeCommandsPolicy = null;
+            AsyncPolicyWrap executeCommandsPolicy = null;
 
             //Handle the timeout policies
-            TimeoutPolicy timeoutPolicy = Policy.TimeoutAsync(25, TimeoutStrategy.Optimistic, async (context, timespan, task) =>
+            AsyncTimeoutPolicy timeoutPolicy = Policy.TimeoutAsync(25, TimeoutStrategy.Optimistic, async (context, timespan, task) =>
             {
                 ILoggerService loggerService = Locator.Instance.Resolve<ILoggerService>();
                 loggerService.Trace("ExecuteCommands timeout", new LoggerData
@@ -269,7 +269,7 @@ namespace Zalraria.Services.Base
 
             // Unlike the shared breaker, this one matches messages with Equals, so the exception
             // text has to be exactly this phrase to count.
-            CircuitBreakerPolicy circuitBreakerPolicy = Policy.Handle<JsonReaderException>().Or<HttpRequestException>(ex => ex.Message.Equals("An error occurred while sending the request"))
+            AsyncCircuitBreakerPolicy circuitBreakerPolicy = Policy.Handle<JsonReaderException>().Or<HttpRequestException>(ex => ex.Message.Equals("An error occurred while sending the request"))
                                                               .Or<IOException>(ex => ex.Message.Equals("unexpected end of stream"))
                 .CircuitBreakerAsync(exceptionsAllowedBeforeBreaking, durationOfBreak, (ex, delay) => { }, () => { }, () => { });
 
@@ -298,17 +298,17 @@ namespace Zalraria.Services.Base
             ExecuteCommandsDuploPolicy(jsonReaderExceptionPolicy, iOExceptionPolicy, httpRequestExceptionPolicy, circuitBreakerPolicy);
         }
 
-        private void ExecuteCommandsDuploPolicy(RetryPolicy jsonReaderExceptionPolicy, RetryPolicy iOExceptionPolicy, RetryPolicy httpRequestExceptionPolicy, CircuitBreakerPolicy circuitBreakerPolicy)
+        private void ExecuteCommandsDuploPolicy(AsyncRetryPolicy jsonReaderExceptionPolicy, AsyncRetryPolicy iOExceptionPolicy, AsyncRetryPolicy httpRequestExceptionPolicy, AsyncCircuitBreakerPolicy circuitBreakerPolicy)
         {
-            PolicyWrap executeCommandsDuploPolicy = null;
+            AsyncPolicyWrap executeCommandsDuploPolicy = null;
 
             // Pessimistic timeout abandons the call after 10 seconds even if it ignores
             // cancellation, raising TimeoutRejectedException.
-            TimeoutPolicy timeoutPolicy = Policy.TimeoutAsync(10, TimeoutStrategy.Pessimistic);
+            AsyncTimeoutPolicy timeoutPolicy = Policy.TimeoutAsync(10, TimeoutStrategy.Pessimistic);
 
             // Placed innermost, inside the 10-second timeout, so these 1-second retries run within
             // the time budget of a single outer attempt.
-            RetryPolicy retryPolicyTimeoutDuplo = Policy.Handle<Polly.Timeout.TimeoutRejectedException>()
+            AsyncRetryPolicy retryPolicyTimeoutDuplo = Policy.Handle<Polly.Timeout.TimeoutRejectedException>()
                                                         .Or<System.TimeoutException>()
                                                         .WaitAndRetryAsync(new[]
                                                                            {
@@ -341,9 +341,9 @@ namespace Zalraria.Services.Base
         }
 
         // Reenviar RequestExceptions, TimeOut
-        public void FinishRidePolicy(RetryPolicy jsonReaderExceptionPolicy, TimeoutPolicy timeoutPolicy, CircuitBreakerPolicy circuitBreakerPolicy, RetryPolicy iOExceptionPolicy, RetryPolicy httpRequestExceptionPolicy)
+        public void FinishRidePolicy(AsyncRetryPolicy jsonReaderExceptionPolicy, AsyncTimeoutPolicy timeoutPolicy, AsyncCircuitBreakerPolicy circuitBreakerPolicy, AsyncRetryPolicy iOExceptionPolicy, AsyncRetryPolicy httpRequestExceptionPolicy)
         {
-            PolicyWrap finishRidePolicy = null;
+            AsyncPolicyWrap finishRidePolicy = null;
             if (Device.RuntimePlatform == Device.iOS)
             {
                 finishRidePolicy = Policy.WrapAsync(httpRequestExceptionPolicy,
@@ -367,9 +367,9 @@ namespace Zalraria.Services.Base
         {
             // Pessimistic so an address lookup that ignores cancellation is still cut off after 3
             // seconds.
-            TimeoutPolicy timeoutPolicy = Policy.TimeoutAsync(TimeSpan.FromSeconds(3), TimeoutStrategy.Pessimistic);
+            AsyncTimeoutPolicy timeoutPolicy = Policy.TimeoutAsync(TimeSpan.FromSeconds(3), TimeoutStrategy.Pessimistic);
 
-            RetryPolicy retryPolicyException = Policy.Handle<Exception>()
+            AsyncRetryPolicy retryPolicyException = Policy.Handle<Exception>()
                                                      .WaitAndRetryAsync(new[]{
                                                                         TimeSpan.FromSeconds(1)
                                                                         }, (exception, delay, retryCount, context) =>
@@ -378,7 +378,7 @@ namespace Zalraria.Services.Base
             // The same single-retry instance sits on both sides of the timeout: the inner one
             // retries the call itself, the outer one retries once more if the 3-second timeout
             // fires.
-            PolicyWrap locationErrorPolicy = Policy.WrapAsync(retryPolicyException,
+            AsyncPolicyWrap locationErrorPolicy = Policy.WrapAsync(retryPolicyException,
                                                               timeoutPolicy,
                                                               retryPolicyException);
 
@@ -393,6 +393,16 @@ namespace Zalraria.Services.Base
         public bool TryGet<TPolicy>(string key, out TPolicy policy) where TPolicy : IsPolicy
         {
             return _registry.TryGet(key, out policy);
+        }
+
+        public System.Collections.Generic.IEnumerator<System.Collections.Generic.KeyValuePair<string, IsPolicy>> GetEnumerator()
+        {
+            return _registry.GetEnumerator();
+        }
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
         }
 
         public bool ContainsKey(string key)

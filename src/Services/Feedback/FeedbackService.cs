@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Zalraria.Services.DeviceInfo;
 using Zalraria.Services.Models;
 using Zalraria.Services.Request;
-using Zalraria.Services.User;
 
 namespace Zalraria.Services.Feedback
 {

@@ -314,7 +314,7 @@ namespace Zalraria.Services.Location
         /// </summary>
         private async Task<string> GetAddressAsync(ILocation location)
         {
-            var policy = _policyLocator.Get<Polly.Policy>("LocationErrorPolicy");
+            var policy = _policyLocator.Get<Polly.AsyncPolicy>("LocationErrorPolicy");
             var pml = await policy.ExecuteAsync(() => Xamarin.Essentials.Geocoding.GetPlacemarksAsync(location.Latitude, location.Longitude));
 
             Xamarin.Essentials.Placemark placemark = pml?.FirstOrDefault() ?? pml as Xamarin.Essentials.Placemark;

@@ -40,7 +40,7 @@ namespace Zalraria.Services.Logger
         /// <summary>
         /// The delays only make these calls take a little time; nothing is sent.
         /// </summary>
-        public async Task SendReport(Exception ex, string[] tags = null)
+        public async Task SendReport(Exception ex, params string[] tags)
         {            
             await Task.Delay(500);
         }

@@ -10,7 +10,7 @@ namespace Zalraria.Services.Logger
         /// Pass cleanPrevious = true to drop earlier traces before adding this one.
         /// </summary>
         void Trace(string message, LoggerData loggerData = null, bool cleanPrevious = false);
-        Task SendReport(Exception ex, string[] tags = null);
+        Task SendReport(Exception ex, params string[] tags);
         string Serialize(object obj);
         /// <summary>
         /// Records how long a call took, in milliseconds, per HTTP method and endpoint.

@@ -18,7 +18,6 @@ using Zalraria.Services.Models;
 using Zalraria.Services.Request;
 using Zalraria.ViewModels;
 using Zalraria.ViewModels.Base;
-using Zalraria.ViewModels.Flows;
 using Mindscape.Raygun4Net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
@@ -162,7 +161,7 @@ namespace Zalraria.Services.Logger
         /// breadcrumbs, posts it, then clears the trail. Any failure is swallowed, and the console
         /// line at the end is written either way.
         /// </summary>
-        public async Task SendReport(Exception ex, string[] tags = null)
+        public async Task SendReport(Exception ex, params string[] tags)
         {            
             try
             {
@@ -561,7 +560,7 @@ namespace Zalraria.Services.Logger
             // The post uses the registry policy "ZalrariaAPIWrapPolicy", so that policy decides
             // retries and timeouts. No cancellation token is passed, so only the policy can
             // cancel.
-            var executionPolicy = _policyLocator.Get<Polly.Policy>("ZalrariaAPIWrapPolicy");                            
+            var executionPolicy = _policyLocator.Get<Polly.AsyncPolicy>("ZalrariaAPIWrapPolicy");                            
             
             var result = await executionPolicy
                 .ExecuteAsync(ct => action(ct), CancellationToken.None);

@@ -15,7 +15,7 @@ namespace Zalraria.Services.Mapbox
 
 
         public MapboxService() {
-            Client = new HttpClient();
+            Client = new HttpClient(Request.RequestHelper.CreateHandler());
             // One HttpClient is reused for every request, and any request taking longer than 60
             // seconds is cancelled.
             Client.Timeout = TimeSpan.FromSeconds(60);

@@ -113,4 +113,19 @@ namespace Zalraria.Services.Models
         [JsonProperty("clientUrl")]
         public string ClientUrl { get; set; }
     }
+
+    public class Environment
+    {
+        [JsonProperty("osVersion")]
+        public string OsVersion { get; set; }
+
+        [JsonProperty("deviceManufacturer")]
+        public string DeviceManufacturer { get; set; }
+
+        [JsonProperty("model")]
+        public string Model { get; set; }
+
+        [JsonProperty("platform")]
+        public string Platform { get; set; }
+    }
 }

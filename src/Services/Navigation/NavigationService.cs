@@ -14,7 +14,6 @@ using Zalraria.Views.Onboarding;
 using Zalraria.Views.Onboarding.Popup;
 using Zalraria.ViewModels.Onboarding.Popup;
 using Zalraria.Services.Popup;
-using Zalraria.Services.Settings;
 using Zalraria.Helpers;
 using Zalraria.ViewModels.Base;
 using Mindscape.Raygun4Net;
@@ -483,6 +482,9 @@ namespace Zalraria.Services.Navigation
             _mappings.Add(typeof(Zalraria.ViewModels.Promotions.PromocodeViewModel), typeof(Zalraria.Views.Promotions.PromocodeView));
             _mappings.Add(typeof(Zalraria.ViewModels.Promotions.WinEcocashViewModel), typeof(Zalraria.Views.Promotions.WinEcocashView));
             _mappings.Add(typeof(Zalraria.ViewModels.RewardsViewModel), typeof(Zalraria.Views.RewardsView));
+            _mappings.Add(typeof(CreateAccountViewModel), typeof(CreateAccountView));
+            _mappings.Add(typeof(AddCardViewModel), typeof(AddCardView));
+            _mappings.Add(typeof(AddIdsViewModel), typeof(AddIdsView));
         }
     }
 }

@@ -23,6 +23,8 @@ namespace Zalraria.Services.Popup
         Task DisplayMessagePopup(string title, string image, string content, string subtitle = null,
             string textAction = null, ICommand action = null, ICommand actionOnClose = null, bool isReward = false, bool hasButtonClose = true);
 
+        Task DisplayMessagePopup(string title, string image = null, string message = null, string buttonText = null);
+
         Task DisplayImagePopup(string image, string textAction = null, ICommand action = null, ICommand actionOnClose = null, bool hasButtonClose = true);
         Task DisplayImageListPopup(List<string> images, ICommand action = null, ICommand actionOnClose = null, bool hasButtonClose = true);
         Task DisplayViewPopup(PopupView view);

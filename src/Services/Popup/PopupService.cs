@@ -1,8 +1,6 @@
-using Zalraria.Services.ApiAdar;
 using Zalraria.Services.Models;
 using Zalraria.Services.Navigation;
 using Zalraria.ViewModels;
-using Zalraria.ViewModels.Adar;
 using Zalraria.ViewModels.Base;
 using Zalraria.ViewModels.Onboarding.Popup;
 using Newtonsoft.Json;
@@ -15,13 +13,11 @@ using Akavache;
 using System.Collections.ObjectModel;
 using Xamarin.Essentials;
 using Zalraria.Services.Request;
-using Zalraria.ViewModels.Rewards;
 using Zalraria.Services.Popup;
 using Zalraria.Services.Logger;
 using Zalraria.Models;
 using Zalraria.Helpers;
 using Zalraria.Services.Notification;
-using Zalraria.ViewModels.VoucherFinance;
 
 namespace Zalraria.Services.Popup
 {
@@ -183,7 +179,7 @@ namespace Zalraria.Services.Popup
                             }
                             else
                             {
-                                await PopupHelper.OpenViewModelFromNotificationAsync(definition.ActionData, actionTitle: definition.ActionText);
+                                await PopupHelper.OpenViewModelFromNotificationAsync(definition.ActionData, ActionText: definition.ActionText);
                             }
                         });
                     }
@@ -243,6 +239,11 @@ namespace Zalraria.Services.Popup
             };
 
             await DisplayMessagePopup(popupMessage);
+        }
+
+        public Task DisplayMessagePopup(string title, string image = null, string message = null, string buttonText = null)
+        {
+            return DisplayMessagePopup(title, image, message, textAction: buttonText);
         }
 
         public async Task DisplayMessagePopup(PopupMessage popupMessage)

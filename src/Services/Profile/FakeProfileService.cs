@@ -431,9 +431,9 @@ namespace Zalraria.Services.Profile
         public async Task<AppVersionResponse> GetAppVersionByChannel(ChannelAppUser channelUser)
         {
             await Task.Delay(TimeSpan.FromMilliseconds(100));
-            // Every channel gets 0.70.45 except beta_ios, which gets 0.92.20.
+            // Every channel gets 0.70.45 except Beta, which gets 0.92.20.
             var version = "0.70.45";
-            if(channelUser == ChannelAppUser.beta_ios) {
+            if(channelUser == ChannelAppUser.Beta) {
                 version = "0.92.20";
             }
             return new AppVersionResponse() {

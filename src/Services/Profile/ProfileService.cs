@@ -116,12 +116,12 @@ namespace Zalraria.Services.Profile
             return user;
         }
 
-        public async Task<Ride> GetRideDetails(int rideId)
+        public async Task<Zalraria.Models.Ride> GetRideDetails(int rideId)
         {
             var url = "clientes/get_ride_details.json";
             var parameters = $"rideId={rideId}&clientId={AppSettings.ClientId}";
 
-            var ride = await _requestService.GetAsync<Ride>(url, parameters);
+            var ride = await _requestService.GetAsync<Zalraria.Models.Ride>(url, parameters);
 
             return ride;
         }

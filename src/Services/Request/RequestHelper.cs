@@ -4,6 +4,8 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Zalraria.Services.Logger;
 using Zalraria.ViewModels.Base;
 
@@ -58,10 +60,36 @@ namespace Zalraria.Services.Request
 
         public static HttpClient GetHttpClient(int timeout = 60)
         {
-            var httpClient = new HttpClient();
+            var httpClient = new HttpClient(CreateHandler());
             ResetHttpClient(ref httpClient, timeout);
 
             return httpClient;
+        }
+
+        /// <summary>
+        /// With the setting ZALRARIA_SERVER (a base such as http://127.0.0.1:5080) every request is
+        /// sent to that server, keeping its path and query; unset, requests go where they were built.
+        /// </summary>
+        public static HttpMessageHandler CreateHandler()
+        {
+            var server = System.Environment.GetEnvironmentVariable("ZALRARIA_SERVER");
+            return string.IsNullOrEmpty(server) ? new HttpClientHandler() : (HttpMessageHandler)new ServerRedirectHandler(new Uri(server));
+        }
+
+        class ServerRedirectHandler : DelegatingHandler
+        {
+            readonly Uri _server;
+
+            public ServerRedirectHandler(Uri server) : base(new HttpClientHandler())
+            {
+                _server = server;
+            }
+
+            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                request.RequestUri = new Uri(_server, request.RequestUri.PathAndQuery);
+                return base.SendAsync(request, cancellationToken);
+            }
         }
 
         /// <summary>
@@ -76,8 +104,8 @@ namespace Zalraria.Services.Request
         }
 
         /// <summary>
-        /// Exactly one auth header is added per request; None means token auth, not
-        /// unauthenticated, and any other enum value adds nothing.
+        /// At most one auth header is added per request; Token sends the user's token and None
+        /// sends no credentials.
         /// </summary>
         static void SetRequestHeaders(ref HttpRequestMessage httpRequest, AuthMethodType authMethod)
         {
@@ -90,7 +118,7 @@ namespace Zalraria.Services.Request
             {
                 httpRequest.Headers.Add("X-ApiKey", "RAYGUN_API_KEY_PLACEHOLDER");
             }
-            else if (authMethod == AuthMethodType.None)
+            else if (authMethod == AuthMethodType.Token)
             {
                 // In fake mode a fixed token is sent so requests do not depend on a stored login.
                 if (AppSettings.UseFakeServices)
@@ -108,7 +136,7 @@ namespace Zalraria.Services.Request
         /// Content is attached only for non-GET methods and only when non-empty, so a GET never
         /// carries a body and an empty string sends no Content-Type.
         /// </summary>
-        public static HttpRequestMessage BuildRequest(HttpMethod method, Uri uri, AuthMethodType authMethod = AuthMethodType.None, string content = null, bool trackHeaders = false)
+        public static HttpRequestMessage BuildRequest(HttpMethod method, Uri uri, AuthMethodType authMethod = AuthMethodType.None, string content = null, bool trackHeaders = false, bool usesZalrariaBaseUrl = true)
         {
             var r = new HttpRequestMessage {
                 RequestUri = uri,

@@ -85,9 +85,9 @@ namespace Zalraria.Services.Request
             return result;
         }
 
-        private Policy GetPolicyWrap(string absolutePath, object data = null)
+        private AsyncPolicy GetPolicyWrap(string absolutePath, object data = null)
         {
-            Policy policyHttpMessage;
+            AsyncPolicy policyHttpMessage;
             switch (absolutePath)
             {
                 // Paths must match exactly, including the ".json" suffix; any other path, or a
@@ -98,23 +98,23 @@ namespace Zalraria.Services.Request
                     // null data or any other type uses the regular execute-commands policy.
                     if (model != null && model.IsDuplo)
                     {
-                        policyHttpMessage = _policyLocator.Get<Policy>("ExecuteCommandsDuploPolicy");                        
+                        policyHttpMessage = _policyLocator.Get<AsyncPolicy>("ExecuteCommandsDuploPolicy");                        
                     }
                     else
                     {
                         
-                        policyHttpMessage = _policyLocator.Get<Policy>("ExecuteCommandsPolicy");                        
+                        policyHttpMessage = _policyLocator.Get<AsyncPolicy>("ExecuteCommandsPolicy");                        
                     }
 
                     break;
                 case "/api/viajes/finish.json":
-                    policyHttpMessage = _policyLocator.Get<Policy>("FinishRidePolicy");
+                    policyHttpMessage = _policyLocator.Get<AsyncPolicy>("FinishRidePolicy");
                     break;
                 case "/api/viajes/start.json":
-                    policyHttpMessage = _policyLocator.Get<Policy>("StartRidePolicy");
+                    policyHttpMessage = _policyLocator.Get<AsyncPolicy>("StartRidePolicy");
                     break;
                 default:
-                    policyHttpMessage = _policyLocator.Get<Policy>("ZalrariaAPIWrapPolicy");
+                    policyHttpMessage = _policyLocator.Get<AsyncPolicy>("ZalrariaAPIWrapPolicy");
                     break;
             }
 

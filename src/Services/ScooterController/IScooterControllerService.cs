@@ -17,7 +17,8 @@ namespace Zalraria.Services.ScooterController
     {
         [EnumMember(Value = "unknown")] Unknown,
         [EnumMember(Value = "poweredOn")] PoweredOn,
-        [EnumMember(Value = "poweredOff")] PoweredOff
+        [EnumMember(Value = "poweredOff")] PoweredOff,
+        [EnumMember(Value = "discoveringTelematics")] DiscoveringTelematics
     }
 
     /// <summary>
@@ -38,7 +39,8 @@ namespace Zalraria.Services.ScooterController
     /// </summary>
     public enum ResponseExecutionIgnition
     {
-        Success, Fail, Inconsistency
+        Success, Fail, Inconsistency,
+        Ok, OperationInProcess, Unavailable, InvalidToken, PassiveAuth, ActiveAuthNoConfirmation, RetryOperation, BleException
     }
 
     public enum ScooterType

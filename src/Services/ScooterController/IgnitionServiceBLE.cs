@@ -45,7 +45,7 @@ namespace Zalraria.Services.ScooterController
         }
 
         public void CheckConnectionAvailability() {
-            if (DeviceInfo.DeviceType == DeviceType.Virtual) return;
+            if (Xamarin.Essentials.DeviceInfo.DeviceType == DeviceType.Virtual) return;
             // Checked before the powered-on test so a phone without BLE gets its own message
             // instead of the "turn it on" one.
             if (_bluetoothService.State == AdapterState.Unavailable)
@@ -60,7 +60,7 @@ namespace Zalraria.Services.ScooterController
             // anything, so the caller records success.
             if (_bluetoothService.Adapter.IsBusy) return true;
             //Skip the process when is a virtual device emulator
-            if (DeviceInfo.DeviceType == DeviceType.Virtual) return true;
+            if (Xamarin.Essentials.DeviceInfo.DeviceType == DeviceType.Virtual) return true;
 
             byte command = ignitionState == IgnitionState.PoweredOn ? (byte)11 : (byte)27;
             _loggerService.Trace($"Bluetooth: ejecutando comando {ignitionState}", new LoggerData { Level = "debug", Type = "navigation" });

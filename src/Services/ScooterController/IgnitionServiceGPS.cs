@@ -134,11 +134,11 @@ namespace Zalraria.Services.ScooterController
         private async Task<bool> ExecuteIgnitionAsync(IgnitionState ignitionState)
         {
             //Skip the process when is a virtual device emulator
-            if (DeviceInfo.DeviceType == DeviceType.Virtual) return true;
+            if (Xamarin.Essentials.DeviceInfo.DeviceType == DeviceType.Virtual) return true;
 
             var commands = new List<ScooterCommand>{
                 new ScooterCommand{
-                    CommandName =  ignitionState == IgnitionState.PoweredOn ? ScooterCommandName.PowerOn : ScooterCommandName.PowerOff,
+                    CommandName =  ignitionState == IgnitionState.PoweredOn ? ScooterCommandName.TurnOn : ScooterCommandName.TurnOff,
                     Data = null
                 }
             };

@@ -185,7 +185,7 @@ namespace Zalraria.Services.Signup
                     ErrorMessage = string.Empty,
                     SignupData = new SignupData()
                     {
-                        PaymentMethod = new PaymentMethod()
+                        PaymentMethod = new Zalraria.Models.Signup.PaymentMethod()
                         {
                             OxxoPay = new OxxoPayData()
                             {

@@ -21,11 +21,8 @@ using Zalraria.Services.ScooterController;
 using Zalraria.Services.Spreedly;
 using Zalraria.Services.Popup;
 using Zalraria.Services;
-using Zalraria.ViewModels.Authentication;
 using Zalraria.ViewModels.Promotions;
 using Zalraria.ViewModels.Onboarding.Popup;
-using VMEcometrics = Zalraria.ViewModels.Ecometrics;
-using VMSyraRio = Zalraria.ViewModels.SyraRio;
 using VMOnboarding = Zalraria.ViewModels.Onboarding;
 using VMSignup = Zalraria.ViewModels.Signup;
 using VMMenu = Zalraria.ViewModels.Menu;
@@ -43,7 +40,7 @@ namespace Zalraria.ViewModels.Base
         public BookingViewModel BookingViewModel => Locator.Instance.Resolve<BookingViewModel>();
         public RideViewModel RideViewModel => Locator.Instance.Resolve<RideViewModel>();
         public VMOnboarding.SignupProgressBarViewModel SignupProgressBarViewModel => Locator.Instance.Resolve<VMOnboarding.SignupProgressBarViewModel>();
-        public VMSyraRio.SyraRioChatViewModel SyraRioChatViewModel => Locator.Instance.Resolve<VMSyraRio.SyraRioChatViewModel>();
+        public SyraRioChatViewModel SyraRioChatViewModel => Locator.Instance.Resolve<SyraRioChatViewModel>();
     }
 
     /// <summary>
@@ -236,12 +233,12 @@ namespace Zalraria.ViewModels.Base
             // resolved.
             _containerBuilder.RegisterType<VMMenu.ProfileViewModel>();
             _containerBuilder.RegisterType<SplashScreenViewModel>();
-            _containerBuilder.RegisterType<VMSyraRio.SyraRioViewModel>();
-            _containerBuilder.RegisterType<VMOnboarding.DescriptionTakePhotoViewModel>();
-            _containerBuilder.RegisterType<VMOnboarding.FinishRideTakePhotoViewModel>();
-            _containerBuilder.RegisterType<VMOnboarding.RideFeedbackExtendedViewModel>();
-            _containerBuilder.RegisterType<VMSyraRio.SyraRioChatViewModel>();
-            _containerBuilder.RegisterType<VMOnboarding.WalkthroughViewModel>();
+            _containerBuilder.RegisterType<SyraRioViewModel>();
+            _containerBuilder.RegisterType<DescriptionTakePhotoViewModel>();
+            _containerBuilder.RegisterType<FinishRideTakePhotoViewModel>();
+            _containerBuilder.RegisterType<RideFeedbackExtendedViewModel>();
+            _containerBuilder.RegisterType<SyraRioChatViewModel>();
+            _containerBuilder.RegisterType<WalkthroughViewModel>();
             _containerBuilder.RegisterType<VMMenu.AddPaymentViewModel>();
             _containerBuilder.RegisterType<VMMenu.EcocashViewModel>();
             _containerBuilder.RegisterType<VMMenu.PaymentsViewModel>();
@@ -253,7 +250,11 @@ namespace Zalraria.ViewModels.Base
             _containerBuilder.RegisterType<VMOnboarding.TrainingEventsViewModel>();
             _containerBuilder.RegisterType<VMOnboarding.TrainingVideoHubViewModel>();
             _containerBuilder.RegisterType<VMOnboarding.TrainingVideoPlayerViewModel>();
-            _containerBuilder.RegisterType<VMEcometrics.HomeViewModel>();
+            _containerBuilder.RegisterType<VMOnboarding.CreateAccountViewModel>();
+            _containerBuilder.RegisterType<VMOnboarding.AddCardViewModel>();
+            _containerBuilder.RegisterType<VMOnboarding.AddIdsViewModel>();
+            _containerBuilder.RegisterType<VMOnboarding.SignupProgressBarViewModel>();
+            _containerBuilder.RegisterType<HomeViewModel>();
             
             // Signup View Models
             _containerBuilder.RegisterType<VMSignup.CountriesListViewModel>().SingleInstance();

@@ -5,6 +5,7 @@ using System.Windows.Input;
 using Zalraria.Helpers;
 using Zalraria.Models;
 using Zalraria.Models.Onboarding;
+using Zalraria.Services;
 using Zalraria.Services.Models;
 using Zalraria.Services.Request.Exceptions;
 using Zalraria.Services.Spreedly;
@@ -227,7 +228,7 @@ namespace Zalraria.ViewModels.Onboarding
             }
             catch(HttpRequestException httpEx)
             {
-                await DialogService.ShowAlertAsync($"{Environment.NewLine}{httpEx.Message}", "Error al validar tarjeta", "OK");
+                await DialogService.ShowAlertAsync($"{System.Environment.NewLine}{httpEx.Message}", "Error al validar tarjeta", "OK");
                 await LoggerService.SendReport(httpEx);
             }
             catch(ServiceAuthenticationException)

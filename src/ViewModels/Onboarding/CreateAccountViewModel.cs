@@ -1,19 +1,14 @@
-using Zalraria.Extensions.Support;
 using Zalraria.Helpers;
 using Zalraria.Models.Onboarding;
 using Zalraria.Services.Models;
 using Zalraria.ViewModels.Base;
-using Zalraria.Views.Delivery.Countries;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Zalraria.Helpers.Constants;
-using Zalraria.ViewModels.Wallet;
 using Zalraria.Models;
-using Zalraria.Services.Models.Riding;
 using Zalraria.Services.Facebook;
 using Xamarin.Forms;
 
@@ -296,7 +291,7 @@ namespace Zalraria.ViewModels.Onboarding
 
         private async Task ExecuteShowCountriesListAsync()
         {
-            await NavigationService.NavigateToModalAsync<CountriesListViewModel>(this);
+            await NavigationService.NavigateToModalAsync<Signup.CountriesListViewModel>(this);
         }
         #endregion
 

@@ -1,10 +1,7 @@
-using Zalraria.Extensions.Support;
 using Zalraria.Helpers;
-using Zalraria.Helpers.Constants;
 using Zalraria.Models;
 using Zalraria.Models.Onboarding;
 using Zalraria.Services.Facebook;
-using Zalraria.Services.Models.Riding;
 using Zalraria.ViewModels.Base;
 using System;
 using System.Threading.Tasks;

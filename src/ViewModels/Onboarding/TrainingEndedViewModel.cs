@@ -1,6 +1,4 @@
-using Zalraria.Extensions.Support;
 using Zalraria.Helpers;
-using Zalraria.Helpers.Constants;
 using Zalraria.Models.Onboarding;
 using Zalraria.ViewModels.Base;
 using Newtonsoft.Json;

@@ -1,10 +1,10 @@
 using Zalraria.Extensions.Onboarding;
 using Zalraria.Helpers;
 using Zalraria.Models;
+using Zalraria.Services;
 using Zalraria.Services.Facebook;
 using Zalraria.Services.Models;
 using Zalraria.ViewModels.Base;
-using Zalraria.Views.Delivery.TrainingVideoHub;
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;

@@ -6,6 +6,7 @@ using Zalraria.Extensions.Onboarding;
 using Zalraria.Helpers;
 using Zalraria.Models;
 using Zalraria.Models.External;
+using MvvmHelpers;
 using Zalraria.Services.Models;
 using Zalraria.ViewModels.Base;
 using Xamarin.Forms;

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Zalraria.Helpers;
 using Zalraria.Models.Onboarding;
+using Zalraria.Services;
 using Zalraria.Services.Models;
 using Zalraria.ViewModels.Base;
 using Xamarin.Forms;

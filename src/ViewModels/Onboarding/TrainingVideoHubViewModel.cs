@@ -1,5 +1,4 @@
 using Zalraria.Helpers;
-using Zalraria.Helpers.Constants;
 using Zalraria.Models;
 using Zalraria.Models.Onboarding;
 using Zalraria.Services.Facebook;

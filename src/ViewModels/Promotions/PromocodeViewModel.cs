@@ -1,8 +1,5 @@
-using Zalraria.Services.CreditCard;
 using Zalraria.Services.Profile;
-using Zalraria.Services.RecentLocations;
 using Zalraria.Services.Request.Exceptions;
-using Zalraria.Services.Settings;
 using Zalraria.ViewModels.Base;
 using System;
 using System.Net.Http;

@@ -1,14 +1,11 @@
-using Zalraria.Services.RecentLocations;
 using Zalraria.Services.Request;
 using Zalraria.Services.Request.Exceptions;
-using Zalraria.Services.Settings;
 using Zalraria.ViewModels.Base;
 using System;
 using System.Net.Http;
 using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Zalraria.Models.Request;
 
 namespace Zalraria.ViewModels.Promotions
 {

@@ -1,5 +1,4 @@
 using Zalraria.Models.Onboarding;
-using Zalraria.Services.LocalSettings;
 using Zalraria.ViewModels.Base;
 using Newtonsoft.Json;
 using System;

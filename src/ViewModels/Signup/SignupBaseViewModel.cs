@@ -1,6 +1,4 @@
-using Zalraria.Helpers.Deeplink;
 using Zalraria.Helpers.Signup;
-using Zalraria.Services.Analytics;
 using Zalraria.Services.Facebook;
 using Zalraria.Services.Profile;
 using Zalraria.ViewModels.Base;

@@ -1,5 +1,4 @@
 using Zalraria.Models.Signup;
-using Zalraria.Services.DialogService;
 using Zalraria.Services.Profile;
 using Zalraria.Services.Request.Exceptions;
 using Zalraria.Services.Signup;

@@ -1,5 +1,4 @@
 using Zalraria.Helpers;
-using Zalraria.Helpers.Extensions;
 using Zalraria.Helpers.Signup;
 using Zalraria.Models.Signup;
 using Zalraria.Services.ImageCompressor;

@@ -1,8 +1,5 @@
 using Zalraria.Helpers;
-using Zalraria.Helpers.Deeplink;
 using Zalraria.Helpers.Signup;
-using Zalraria.Services.Analytics;
-using Zalraria.Services.Settings;
 using Zalraria.ViewModels.Base;
 using Zalraria.ViewModels.Signup;
 using System;

@@ -1,5 +1,3 @@
-using Rg.Plugins.Popup.Animations;
-using Rg.Plugins.Popup.Enums;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,4 +1,3 @@
-using Zalraria.ViewModel.Onboarding;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

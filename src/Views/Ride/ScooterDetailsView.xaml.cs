@@ -1,6 +1,5 @@
 using Zalraria.Services;
 using Zalraria.ViewModels;
-using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

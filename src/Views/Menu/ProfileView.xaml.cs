@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Zalraria.Views.Menu
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ProfileView : ContentPage
+    {
+        public ProfileView()
+        {
+            InitializeComponent();
+        }
+    }
+}
