@@ -1,8 +1,6 @@
 // Stand-in for the Xamarin.Forms.GoogleMaps.Bindings package (not served here): the behaviours
 // that bind a Map's pins and taps to a view model. Each follows the map's BindingContext.
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
 using System.Windows.Input;
 
 namespace Xamarin.Forms.GoogleMaps.Bindings
@@ -64,12 +62,12 @@ namespace Xamarin.Forms.GoogleMaps.Bindings
         void OnMapClicked(object sender, MapClickedEventArgs e) => Run(e);
     }
 
-    /// <summary>Keeps the map's Pins equal to Value, following the collection's changes.</summary>
+    /// <summary>Hands the map's own Pins collection to Value (bound one way to source), so the view
+    /// model adds and removes the map's pins directly.</summary>
     public class BindingPinsBehavior : BehaviorBase<Map>
     {
         public static readonly BindableProperty ValueProperty =
-            BindableProperty.Create(nameof(Value), typeof(ObservableCollection<Pin>), typeof(BindingPinsBehavior),
-                propertyChanged: (b, o, n) => ((BindingPinsBehavior)b).OnValueChanged((ObservableCollection<Pin>)o, (ObservableCollection<Pin>)n));
+            BindableProperty.Create(nameof(Value), typeof(ObservableCollection<Pin>), typeof(BindingPinsBehavior), defaultBindingMode: BindingMode.OneWayToSource);
 
         public ObservableCollection<Pin> Value
         {
@@ -80,35 +78,7 @@ namespace Xamarin.Forms.GoogleMaps.Bindings
         protected override void OnAttachedTo(Map bindable)
         {
             base.OnAttachedTo(bindable);
-            Resync();
-        }
-
-        void OnValueChanged(ObservableCollection<Pin> oldValue, ObservableCollection<Pin> newValue)
-        {
-            if (oldValue != null) oldValue.CollectionChanged -= OnCollectionChanged;
-            if (newValue != null) newValue.CollectionChanged += OnCollectionChanged;
-            Resync();
-        }
-
-        void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
-        {
-            var pins = AssociatedObject?.Pins;
-            if (pins == null) return;
-            if (e.Action == NotifyCollectionChangedAction.Add && e.NewStartingIndex == pins.Count)
-                foreach (Pin pin in e.NewItems) pins.Add(pin);
-            else if (e.Action == NotifyCollectionChangedAction.Remove)
-                foreach (Pin pin in e.OldItems) pins.Remove(pin);
-            else
-                Resync();
-        }
-
-        void Resync()
-        {
-            var pins = AssociatedObject?.Pins;
-            if (pins == null) return;
-            pins.Clear();
-            foreach (var pin in Value ?? (IEnumerable<Pin>)new Pin[0])
-                pins.Add(pin);
+            Value = (ObservableCollection<Pin>)bindable.Pins;
         }
     }
 }

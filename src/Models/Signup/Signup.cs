@@ -215,8 +215,8 @@ namespace Zalraria.Models.Signup
     {
         public static string AccessToken { get; set; }
         public static string ClientId { get; set; }
-        public static PersonalInfo PersonalData { get; set; }
-        public static Membership Membership { get; set; }
+        public static PersonalInfo PersonalData { get; set; } = new PersonalInfo();
+        public static Membership Membership { get; set; } = new Membership();
         public static UserSettings UserSettings { get; set; }
         public static RewardsCategoryValue RewardsCategoryValue { get; set; }
     }
