@@ -1,0 +1,76 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Microsoft.AspNetCore.Builder;
+using Zalraria.Server;
+
+namespace Zalraria.Tests
+{
+    /// <summary>
+    /// One app from its start: the server stand-in in this process (port 0, fresh seed) and the host
+    /// in a process of its own with an empty data folder, driven by the commands a person types.
+    /// </summary>
+    public sealed class AppSession : IDisposable
+    {
+        public WebApplication Server { get; }
+        public ServerState State { get; }
+        public string Screen { get; private set; }
+        readonly Process _host;
+        readonly string _data = Directory.CreateTempSubdirectory("zalraria-test").FullName;
+
+        public AppSession()
+        {
+            Server = ServerHost.Build(0);
+            Server.StartAsync().GetAwaiter().GetResult();
+            State = Server.State();
+            var root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Zalraria.sln"))) root = Path.GetDirectoryName(root);
+            var dll = Directory.GetFiles(Path.Combine(root, "host", "bin"), "Zalraria.Host.dll", SearchOption.AllDirectories).OrderByDescending(File.GetLastWriteTimeUtc).First();
+            var start = new ProcessStartInfo("dotnet", $"\"{dll}\" --server {Server.Urls.First()}")
+            {
+                RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false,
+                StandardOutputEncoding = Encoding.UTF8,
+            };
+            start.Environment["ZALRARIA_DATA"] = _data;
+            _host = Process.Start(start);
+            _host.StandardInput.WriteLine("wait 0");
+            Screen = ReadUntil("> wait 0");
+        }
+
+        /// <summary>Runs one typed command and returns the screen it leaves.</summary>
+        public string Run(string command)
+        {
+            // "wait 0" after each command marks where that command's screen ends.
+            _host.StandardInput.WriteLine(command);
+            _host.StandardInput.WriteLine("wait 0");
+            ReadUntil("> " + command);
+            Screen = ReadUntil("> wait 0");
+            return Screen;
+        }
+
+        public string SmsCode(string phone)
+        {
+            lock (State) return State.LastSmsCode(phone);
+        }
+
+        string ReadUntil(string prefix)
+        {
+            var text = new StringBuilder();
+            string line;
+            while ((line = _host.StandardOutput.ReadLine()) != null && !line.StartsWith(prefix))
+                text.AppendLine(line);
+            if (line == null) throw new InvalidOperationException("El host terminó:\n" + text);
+            return text.ToString();
+        }
+
+        public void Dispose()
+        {
+            try { _host.StandardInput.WriteLine("quit"); _host.WaitForExit(20000); } catch (IOException) { }
+            if (!_host.HasExited) _host.Kill(true);
+            Server.StopAsync().GetAwaiter().GetResult();
+            Directory.Delete(_data, true);
+        }
+    }
+}
