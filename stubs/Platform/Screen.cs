@@ -198,10 +198,18 @@ namespace Zalraria.Platform
             return ((IElementController)element).LogicalChildren.Where(c => !visibleOnly || !(c is VisualElement v) || v.IsVisible).ToList();
         }
 
+        // A recycling ListView makes new cells at each look; a renderer keeps the ones it shows, so
+        // they are kept here until the items change.
+        static readonly ConditionalWeakTable<ListView, Tuple<object, int, List<Cell>>> Shown = new ConditionalWeakTable<ListView, Tuple<object, int, List<Cell>>>();
+
         internal static IEnumerable<Cell> Cells(ListView list)
         {
             var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
-            return list.IsGroupingEnabled ? Enumerable.Range(0, items.Count).SelectMany(g => items.GetGroup(g)) : items.ToList();
+            if (Shown.TryGetValue(list, out var kept) && kept.Item1 == list.ItemsSource && kept.Item2 == items.Count) return kept.Item3;
+            var cells = list.IsGroupingEnabled ? Enumerable.Range(0, items.Count).SelectMany(g => items.GetGroup(g)).ToList() : items.ToList();
+            Shown.Remove(list);
+            Shown.Add(list, Tuple.Create((object)list.ItemsSource, items.Count, cells));
+            return cells;
         }
 
         internal static IEnumerable<Element> Visible(Element root) =>
