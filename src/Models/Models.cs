@@ -323,6 +323,7 @@ namespace Zalraria.Models
 
     public class TrainingVenue
     {
+        public string Name { get; set; }
         public string Address { get; set; }
     }
 

@@ -121,15 +121,15 @@ namespace Zalraria.ViewModels
                         LoggerService.TraceAndDebug($">>>>>>>> End GetAppSettings MainViewModel {DateTime.Now.ToString("HH:mm:ss.fff")}", new LoggerData() { Level = "info", Type = "manual" });
 
 
-                        // An inactive server session ends start-up through the auth-failure path,
-                        // clearing local settings.
-                        if (!appSettings.ActiveSession)
+                        // An inactive server session ends a signed-in start-up through the
+                        // auth-failure path, clearing local settings; a guest has no session.
+                        if (!appSettings.ActiveSession && !string.IsNullOrEmpty(AppSettings.AccessToken))
                         {
                             LoggerService.TraceAndDebug($">>>>>>>> Token Invalido MainViewModel {DateTime.Now.ToString("HH:mm:ss.fff")}");
                             throw new ServiceAuthenticationException();
                         }
 
-                        if (!AppSettings.UserSettingsConfigured)
+                        if (!AppSettings.UserSettingsConfigured && !string.IsNullOrEmpty(AppSettings.AccessToken))
                         {
                             LoggerService.TraceAndDebug($"++++++++ Start GetUserSettings MainViewModel {DateTime.Now.ToString("HH:mm:ss.fff")}");
                             await _profileService.GetUserSettings();

@@ -116,6 +116,8 @@ namespace Zalraria.ViewModels
         public Task OnViewAppearingAsync(VisualElement view)
         {
             //Should refresh Menu on return from external browser...
+            OnPropertyChanged(nameof(Name));
+            OnPropertyChanged(nameof(AvatarImage));
             ShowRewardsInMenu = AppSettings.ActivateRewardsFeature;
             RewardsCategoryValue = Zalraria.Models.Signup.UserEssentialInfo.RewardsCategoryValue;
             // An incomplete-signup menu is cleared so InitMenuItems can rebuild it with the

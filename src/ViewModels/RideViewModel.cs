@@ -18,6 +18,7 @@ using Zalraria.Services.Logger;
 using Zalraria.Services.Mapbox;
 using Zalraria.Services.Popup;
 using Zalraria.Services.Profile;
+using Zalraria.Services.Bluetooth.Exceptions;
 using Zalraria.Services.Request.Exceptions;
 using Zalraria.Services.Ride;
 using Zalraria.Services.ScooterController;
@@ -1607,7 +1608,17 @@ namespace Zalraria.ViewModels
             _scooterController.IgnitionStateChanged += HandleIgnitionStateChanged;
             // The handler is attached only while the command runs, so state changes raised during
             // the call update the view. Later changes are not handled here.
-            var response = await _scooterController.ExecuteChangeIgnitionAsync(newState);
+            ResponseExecutionIgnition response;
+            try
+            {
+                response = await _scooterController.ExecuteChangeIgnitionAsync(newState);
+            }
+            catch (BluetoothCommunicationException bleEx)
+            {
+                // No Bluetooth LE (or it is off): the phone's own message, then the manual confirmation.
+                DialogService.ShowToast(bleEx.Message);
+                response = ResponseExecutionIgnition.BleException;
+            }
             _scooterController.IgnitionStateChanged -= HandleIgnitionStateChanged;
             // Any real command result clears the pending manual confirmation before the response
             // is handled. A BleException sets up a new popup below.
@@ -1615,13 +1626,13 @@ namespace Zalraria.ViewModels
             //Save local
             switch (response)
             {
+                case ResponseExecutionIgnition.Success:
                 case ResponseExecutionIgnition.Ok:
                 case ResponseExecutionIgnition.OperationInProcess:
                 case ResponseExecutionIgnition.Unavailable:
-                    // This reports the TurnOnScooter event for every newState, including
-                    // PoweredOff. A turn-off with the BLE connector on may then report again under
-                    // its own event name.
-                    await SendToEcometrics(EcometricsEventName.TurnOnScooter, _ride.Id, _ride.Scooter.Properties.Id, _scooterController.IgnitionState == newState);
+                    // A turn-off with the BLE connector on may then report again under its own
+                    // event name.
+                    await SendToEcometrics(newState == IgnitionState.PoweredOn ? EcometricsEventName.TurnOnScooter : EcometricsEventName.TurnOffScooterAndMakeStop, _ride.Id, _ride.Scooter.Properties.Id, _scooterController.IgnitionState == newState);
                     break;
 
                 case ResponseExecutionIgnition.InvalidToken:
@@ -1644,9 +1655,11 @@ namespace Zalraria.ViewModels
                     LoggerService.Trace($"Intento de conectar fallido", new LoggerData { Type = "on ride", Level = "warning", CustomData = new List<string> { $"Respuesta {response}" } });
                     break;
 
+                case ResponseExecutionIgnition.Inconsistency:
                 case ResponseExecutionIgnition.BleException:
-                    // Only a BLE error asks the user to confirm the scooter state by hand. The
-                    // other failures are only logged.
+                    // A BLE error or an unconfirmed change asks the user to confirm the scooter
+                    // state by hand. The other failures are only logged.
+                    HelpForNoIgnitionStateConfirmed = true;
                     await DisplayIgnitionInconsistencyAlertAsync();
                     break;
             }

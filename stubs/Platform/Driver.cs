@@ -16,7 +16,7 @@ namespace Zalraria.Platform
 {
     public class Driver
     {
-        public const string Commands = "tap TEXTO | type CAMPO TEXTO | pick CAMPO VALOR | answer BOTÓN | back | menu | gps LAT LNG | wait SEGUNDOS | quit";
+        public const string Commands = "tap TEXTO | type CAMPO TEXTO | pick CAMPO VALOR | answer BOTÓN | back | menu | gps LAT LNG [PRECISIÓN] | gps off | drag LAT LNG | push TIPO VISTA JSON | open zalraria://HOST/VISTA | wait SEGUNDOS | quit";
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
         public Driver(UiLoop loop, Screen screen) { Loop = loop; Screen = screen; }
@@ -64,11 +64,24 @@ namespace Zalraria.Platform
                     flyout.IsPresented = true;
                     return null;
                 case "gps":
+                    if (args == "off") { DevicePosition.Current = null; return null; } // location turned off
                     var n = args.Replace(",", " ").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                    if (n.Length != 2 || !double.TryParse(n[0], NumberStyles.Float, Inv, out var lat) || !double.TryParse(n[1], NumberStyles.Float, Inv, out var lng))
-                        return "gps LAT LNG";
-                    DevicePosition.Current = new Location(lat, lng) { Accuracy = 5 }; // the phone's GPS receiver
+                    double acc = 5;
+                    if (n.Length < 2 || n.Length > 3 || !double.TryParse(n[0], NumberStyles.Float, Inv, out var lat) || !double.TryParse(n[1], NumberStyles.Float, Inv, out var lng)
+                        || n.Length == 3 && !double.TryParse(n[2], NumberStyles.Float, Inv, out acc))
+                        return "gps LAT LNG [PRECISIÓN] | gps off";
+                    DevicePosition.Current = new Location(lat, lng) { Accuracy = acc }; // the phone's GPS receiver
                     return null;
+                case "drag": // a finger drags the map until its centre is at LAT LNG
+                    var d = args.Replace(",", " ").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    var map = Screen.Visible(Screen.TouchPage).OfType<GMap>().FirstOrDefault();
+                    if (map == null) return "no veo un mapa";
+                    if (d.Length != 2 || !double.TryParse(d[0], NumberStyles.Float, Inv, out var dlat) || !double.TryParse(d[1], NumberStyles.Float, Inv, out var dlng))
+                        return "drag LAT LNG";
+                    map.SendCameraMovedByGesture(new Xamarin.Forms.GoogleMaps.Position(dlat, dlng));
+                    return null;
+                case "push": return Push(args);
+                case "open": return Open(args);
                 case "quit": Quit = true; return null;
                 default: return $"no conozco '{verb}': {Commands}";
             }
@@ -189,6 +202,43 @@ namespace Zalraria.Platform
             if (date < d.MinimumDate || date > d.MaximumDate) return $"la fecha va de {d.MinimumDate:yyyy-MM-dd} a {d.MaximumDate:yyyy-MM-dd}";
             ((IElementController)d).SetValueFromRenderer(DatePicker.DateProperty, date);
             return null;
+        }
+
+        // A push message "TIPO VISTA JSON" (JSON = its properties; its webViewTitle, webViewUrl and customerJourneyMapId keys are the
+        // message's own). A popup comes in with the app in front: ZalrariaFirebaseMessagingService hands it to LinkedNotification.
+        // Any other type is the notification tapped: SplashActivity keeps its extras in AppSettings for the map at the next start.
+        string Push(string args)
+        {
+            var p = args.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+            if (p.Length < 2) return "push TIPO VISTA JSON";
+            var json = p.Length > 2 ? p[2] : "";
+            Newtonsoft.Json.Linq.JObject keys = null;
+            try { keys = Newtonsoft.Json.Linq.JObject.Parse(json); } catch (Newtonsoft.Json.JsonException) { }
+            string Key(string k) => (string)keys?[k] ?? "";
+            var data = new Zalraria.Services.NotificationData
+            {
+                Type = Zalraria.Services.NotificationData.ParseEnum<Zalraria.Services.NotificationData.NotificationType>(p[0]),
+                Properties = json, ViewModel = p[1], WebViewTitle = Key("webViewTitle"), WebViewUrl = Key("webViewUrl"), CustomerJourneyMapId = Key("customerJourneyMapId"),
+            };
+            if (data.Type == Zalraria.Services.NotificationData.NotificationType.Popup || data.Type == Zalraria.Services.NotificationData.NotificationType.NotificationPopup)
+            {
+                new Zalraria.Services.Notification.LinkedNotification().CallActionType(data);
+                return null;
+            }
+            new Zalraria.Platform.Services.NotificationService().SaveNotificationData(data);
+            AppSettings.NotificationReceivedType = p[0];
+            return "notificación guardada: se abre al iniciar la app";
+        }
+
+        // A zalraria:// link, as MainActivity.CheckUrlInformation: the first path segment, kept only for a signed-in user.
+        string Open(string args)
+        {
+            if (!Uri.TryCreate(Unquote(args), UriKind.Absolute, out var uri) || uri.Scheme != "zalraria") return "open zalraria://HOST/VISTA";
+            var segments = uri.AbsolutePath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+            if (segments.Length == 0 || string.IsNullOrEmpty(AppSettings.AccessToken)) return null;
+            AppSettings.NotificationReceivedType = "NotificationLinkedView";
+            AppSettings.NotificationReceivedViewModel = Uri.UnescapeDataString(segments[0]);
+            return "enlace guardado: se abre al iniciar la app";
         }
 
         // Android's back button: the dialog, the popup, the open menu, then the pages' own handling.

@@ -175,6 +175,9 @@ namespace Zalraria.Platform
                     _hooked.Add(v, null);
                     v.FocusChangeRequested += (s, e) => { e.Result = true; if (e.Focus) Focus(v); else if (FocusedElement == v) Focus(null); };
                 }
+                // No video decoder here: a shown video that plays reaches its end at once.
+                if (v is Zalraria.Controls.MediaElement media && media.Source != null && media.CurrentState == Zalraria.Controls.MediaElementState.Playing)
+                    Device.BeginInvokeOnMainThread(() => { if (media.CurrentState == Zalraria.Controls.MediaElementState.Playing) media.OnMediaEnded(); });
             }
             if (!(element is Page) || element is ContentPage)
                 foreach (var child in Children(element, false)) Enable(child);
@@ -193,20 +196,25 @@ namespace Zalraria.Platform
         /// <summary>Children as the renderers see them: logical children, a ListView's cells, a cell's view.</summary>
         internal static IEnumerable<Element> Children(Element element, bool visibleOnly)
         {
-            if (element is ListView list) return Cells(list);
+            if (element is ListView list)
+            {
+                var lv = (IListViewController)list;
+                return new[] { lv.HeaderElement }.Concat(Cells(list)).Concat(new[] { lv.FooterElement }).Where(c => c != null && (!visibleOnly || !(c is VisualElement v) || v.IsVisible));
+            }
             if (element is ViewCell cell) return cell.View == null ? new Element[0] : new Element[] { cell.View };
             return ((IElementController)element).LogicalChildren.Where(c => !visibleOnly || !(c is VisualElement v) || v.IsVisible).ToList();
         }
 
         // A recycling ListView makes new cells at each look; a renderer keeps the ones it shows, so
-        // they are kept here until the items change.
+        // they are kept here until the items change (a replaced item's cell is unhooked).
         static readonly ConditionalWeakTable<ListView, Tuple<object, int, List<Cell>>> Shown = new ConditionalWeakTable<ListView, Tuple<object, int, List<Cell>>>();
 
         internal static IEnumerable<Cell> Cells(ListView list)
         {
             var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
-            if (Shown.TryGetValue(list, out var kept) && kept.Item1 == list.ItemsSource && kept.Item2 == items.Count) return kept.Item3;
-            var cells = list.IsGroupingEnabled ? Enumerable.Range(0, items.Count).SelectMany(g => items.GetGroup(g)).ToList() : items.ToList();
+            if (Shown.TryGetValue(list, out var kept) && kept.Item1 == list.ItemsSource && kept.Item2 == items.Count && kept.Item3.All(c => c.Parent != null)) return kept.Item3;
+            // A grouped list shows each group's header cell above the group's cells.
+            var cells = list.IsGroupingEnabled ? Enumerable.Range(0, items.Count).SelectMany(g => new[] { items.GetGroup(g).HeaderContent }.Where(h => h != null).Concat(items.GetGroup(g))).ToList() : items.ToList();
             Shown.Remove(list);
             Shown.Add(list, Tuple.Create((object)list.ItemsSource, items.Count, cells));
             return cells;
@@ -253,6 +261,11 @@ namespace Zalraria.Platform
 
         static string Id(Element e) => e.AutomationId ?? e.StyleId;
 
+        // The headers the app's web view renderers load their URL with.
+        static string WebHeaders(WebView w) =>
+            ((w as Zalraria.Controls.SyraRioChatWebView)?.CustomHeaderValue ?? (w as Zalraria.Controls.SyraRioWebView)?.CustomHeaderValue) is Dictionary<string, string> h && h.Count > 0
+                ? " (" + string.Join(", ", h.Select(p => $"{p.Key}: {p.Value}")) + ")" : "";
+
         static string Describe(Element e)
         {
             switch (e)
@@ -265,10 +278,12 @@ namespace Zalraria.Platform
                 case Picker p: return $"picker {p.Title ?? Id(p)} = {(p.SelectedIndex >= 0 ? p.Items[p.SelectedIndex] : "")}";
                 case DatePicker d: return $"date {Id(d)} = {d.Date:yyyy-MM-dd}";
                 case Image i: return i.Source == null ? null : $"image {Name(i.Source)}";
-                case WebView w: return $"web {(w.Source as UrlWebViewSource)?.Url ?? (w.Source != null ? "(html)" : "")}";
+                case WebView w: return $"web {(w.Source as UrlWebViewSource)?.Url ?? (w.Source != null ? "(html)" : "")}" + WebHeaders(w);
                 case ActivityIndicator a: return a.IsRunning ? "(cargando…)" : null;
+                case Zalraria.Controls.MediaElement me: return me.Source == null ? null : $"video {me.Source}";
                 case ViewCell c: return "* " + string.Join(" | ", Visible(c.View).Select(Describe).Where(x => x != null));
-                case GMap m: return string.Join("\n  ", new[] { $"map {m.CameraPosition?.Target}".TrimEnd() }.Concat(m.Pins.Select(p => $"pin {p.Label ?? p.Icon?.BundleName} @ {p.Position}")));
+                case GMap m: return string.Join("\n  ", new[] { $"map {m.CameraPosition?.Target}".TrimEnd() }.Concat(m.Pins.Select(p => $"pin {(string.IsNullOrEmpty(p.Label) ? p.Icon?.BundleName : p.Label)} @ {p.Position}"))
+                    .Concat(m.Polygons.Select(p => $"polygon {string.Join(" ", p.Positions)}")).Concat(m.Polylines.Select(p => $"route {string.Join(" ", p.Positions)}")));
                 default: return null;
             }
         }

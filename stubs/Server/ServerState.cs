@@ -334,6 +334,7 @@ public class ServerState
             toDestination = to == null ? null : F(to, null, to.IsZone ? r.EndAddress : null),
             startDate = D(r.Start), finishDate = D(r.Finish), rating = r.Rating, totalFare = r.Fare,
             brokenDownFare = r.Parts.Select(p => new { conceptName = p.Item1, conceptAmount = p.Item2 }), paymentMethodName = r.PaymentName,
+            mapUri = FormattableString.Invariant($"https://api.mapbox.com/styles/v1/mapbox/streets-v11/static/pin-s-a({r.StartLng},{r.StartLat}),pin-s-b({r.EndLng},{r.EndLat})/auto/600x300"),
         };
     }
 

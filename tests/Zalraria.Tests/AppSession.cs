@@ -17,10 +17,11 @@ namespace Zalraria.Tests
         public WebApplication Server { get; }
         public ServerState State { get; }
         public string Screen { get; private set; }
-        readonly Process _host;
+        Process _host;
         readonly string _data = Directory.CreateTempSubdirectory("zalraria-test").FullName;
 
-        public AppSession()
+        /// <param name="appVersion">The installed app's version (ZALRARIA_APP_VERSION), if not the default.</param>
+        public AppSession(string appVersion = null)
         {
             Server = ServerHost.Build(0);
             Server.StartAsync().GetAwaiter().GetResult();
@@ -34,9 +35,20 @@ namespace Zalraria.Tests
                 StandardOutputEncoding = Encoding.UTF8,
             };
             start.Environment["ZALRARIA_DATA"] = _data;
+            if (appVersion != null) start.Environment["ZALRARIA_APP_VERSION"] = appVersion;
             _host = Process.Start(start);
             _host.StandardInput.WriteLine("wait 0");
             Screen = ReadUntil("> wait 0");
+        }
+
+        /// <summary>A cold start: the host quits and a new one starts on the same data folder.</summary>
+        public string Restart()
+        {
+            _host.StandardInput.WriteLine("quit");
+            _host.WaitForExit(20000);
+            _host = Process.Start(_host.StartInfo);
+            _host.StandardInput.WriteLine("wait 0");
+            return Screen = ReadUntil("> wait 0");
         }
 
         /// <summary>Runs one typed command and returns the screen it leaves.</summary>

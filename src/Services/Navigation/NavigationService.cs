@@ -485,6 +485,7 @@ namespace Zalraria.Services.Navigation
             _mappings.Add(typeof(CreateAccountViewModel), typeof(CreateAccountView));
             _mappings.Add(typeof(AddCardViewModel), typeof(AddCardView));
             _mappings.Add(typeof(AddIdsViewModel), typeof(AddIdsView));
+            _mappings.Add(typeof(TrainingInfoViewModel), typeof(TrainingInfoView));
         }
     }
 }

@@ -253,6 +253,7 @@ namespace Zalraria.ViewModels.Base
             _containerBuilder.RegisterType<VMOnboarding.CreateAccountViewModel>();
             _containerBuilder.RegisterType<VMOnboarding.AddCardViewModel>();
             _containerBuilder.RegisterType<VMOnboarding.AddIdsViewModel>();
+            _containerBuilder.RegisterType<VMOnboarding.TrainingInfoViewModel>();
             _containerBuilder.RegisterType<VMOnboarding.SignupProgressBarViewModel>();
             _containerBuilder.RegisterType<HomeViewModel>();
             
