@@ -281,6 +281,7 @@ namespace Zalraria.Platform
                 case WebView w: return $"web {(w.Source as UrlWebViewSource)?.Url ?? (w.Source != null ? "(html)" : "")}" + WebHeaders(w);
                 case ActivityIndicator a: return a.IsRunning ? "(cargando…)" : null;
                 case Zalraria.Controls.MediaElement me: return me.Source == null ? null : $"video {me.Source}";
+                case Zalraria.Controls.AnimationView an: return an.Animation == null ? null : $"animación {an.Animation}" + (an.IsPlaying ? " (en curso)" : "");
                 case ViewCell c: return "* " + string.Join(" | ", Visible(c.View).Select(Describe).Where(x => x != null));
                 case GMap m: return string.Join("\n  ", new[] { $"map {m.CameraPosition?.Target}".TrimEnd() }.Concat(m.Pins.Select(p => $"pin {(string.IsNullOrEmpty(p.Label) ? p.Icon?.BundleName : p.Label)} @ {p.Position}"))
                     .Concat(m.Polygons.Select(p => $"polygon {string.Join(" ", p.Positions)}")).Concat(m.Polylines.Select(p => $"route {string.Join(" ", p.Positions)}")));

@@ -43,9 +43,11 @@ namespace Zalraria.Tests
         [Fact] // 23
         public void RefreshReloadsThePinsFromTheServer()
         {
-            using var app = Signed.In();
+            using var app = Signed.In(gps: "off"); // the default map centre
             Assert.Contains("pin Clásico 1205", app.Screen);
+            Assert.Contains("toast: Revisa que tengas activados los Servicios de Ubicación.", app.Run("tap Actualizar estado"));
             lock (app.State) app.State.Get(205).Holder = "otro";
+            app.Run("gps 19.4326 -99.1332");
             var s = app.Run("tap Actualizar estado");
             Assert.Contains("\"Elige tu scooter\"", s);
             Assert.DoesNotContain("pin Clásico 1205", s);
@@ -119,9 +121,11 @@ namespace Zalraria.Tests
         public void HowToUsePlaysTheNineScenes()
         {
             using var app = Signed.In();
-            Assert.Contains("== WalkthroughView", app.Run("tap Cómo usar"));
-            for (int i = 0; i < 7; i++) Assert.Contains("[Siguiente]", app.Run("tap Siguiente"));
-            Assert.Contains("[Reiniciar]", app.Run("tap Siguiente"));
+            Assert.Contains("animación escena1.json (en curso)", app.Run("tap Cómo usar"));
+            for (int i = 2; i < 9; i++) Assert.Contains($"animación escena{i}.json", app.Run("tap Siguiente"));
+            var s = app.Run("tap Siguiente");
+            Assert.Contains("animación escena9.json", s);
+            Assert.Contains("[Reiniciar]", s);
             Assert.Contains("== MainMapView", app.Run("tap Cerrar"));
         }
 

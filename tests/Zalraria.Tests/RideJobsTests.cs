@@ -54,6 +54,10 @@ namespace Zalraria.Tests
         public void Job37_MakeAStopTurnsItOffAndOffersToFinish()
         {
             using var app = Ride("1202", "19.4341 -99.13");
+            app.Run("gps 19.4341 -99.13 300");
+            Assert.Contains("Tu ubicación — Tuvimos problemas para obtener tu ubicación.", app.Run("tap Apagar"));
+            app.Run("answer OK");
+            app.Run("gps 19.4341 -99.13");
             var screen = app.Run("tap Apagar");
             Assert.Contains("[Encender]", screen);
             Assert.Contains("[Ir a terminar]", screen);
