@@ -1,30 +1,14 @@
-using System;
-using System.Globalization;
 using Zalraria.Extensions;
-using Zalraria.Models;
-using Xamarin.Forms;
 
 namespace Zalraria.Converters
 {
     /// <summary>
-    /// Shows "Sin cable de carga" when the feature reports no charging cable; empty text when nothing is bound.
+    /// Shows "Sin cable de carga" when the feature reports no charging cable.
     /// </summary>
-    public class MapFeatureToDisplayChargingSystemConverter : IValueConverter
+    public class MapFeatureToDisplayChargingSystemConverter : MapFeatureTextConverter
     {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        public MapFeatureToDisplayChargingSystemConverter() : base(MapFeatureExtensions.GetDisplayChargingSystem)
         {
-            var mapFeature = value as MapFeature;
-            if (mapFeature?.Properties != null)
-            {
-                return mapFeature.GetDisplayChargingSystem();
-            }
-
-            return string.Empty;
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            throw new NotImplementedException();
         }
     }
 }

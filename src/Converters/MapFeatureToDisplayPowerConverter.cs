@@ -1,30 +1,14 @@
-using System;
-using System.Globalization;
 using Zalraria.Extensions;
-using Zalraria.Models;
-using Xamarin.Forms;
 
 namespace Zalraria.Converters
 {
     /// <summary>
-    /// Shows the feature's battery level, e.g. "80%"; empty text when nothing is bound.
+    /// Shows the feature's battery level, e.g. "80%".
     /// </summary>
-    public class MapFeatureToDisplayPowerConverter : IValueConverter
+    public class MapFeatureToDisplayPowerConverter : MapFeatureTextConverter
     {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        public MapFeatureToDisplayPowerConverter() : base(MapFeatureExtensions.GetDisplayPower)
         {
-            var mapFeature = value as MapFeature;
-            if (mapFeature?.Properties != null)
-            {
-                return mapFeature.GetDisplayPower();
-            }
-
-            return string.Empty;
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            throw new NotImplementedException();
         }
     }
 }

@@ -1,30 +1,14 @@
-using System;
-using System.Globalization;
 using Zalraria.Extensions;
-using Zalraria.Models;
-using Xamarin.Forms;
 
 namespace Zalraria.Converters
 {
     /// <summary>
-    /// Shows how many people the scooter carries ("Individual" or "2 Personas"); empty text when nothing is bound.
+    /// Shows how many people the scooter carries ("Individual" or "2 Personas").
     /// </summary>
-    public class MapFeatureToDisplayScooterCapacity : IValueConverter
+    public class MapFeatureToDisplayScooterCapacity : MapFeatureTextConverter
     {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        public MapFeatureToDisplayScooterCapacity() : base(MapFeatureExtensions.GetDisplayCapacity)
         {
-            var mapFeature = value as MapFeature;
-            if (mapFeature?.Properties != null)
-            {
-                return mapFeature.GetDisplayCapacity();
-            }
-
-            return string.Empty;
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            throw new NotImplementedException();
         }
     }
 }

@@ -21,17 +21,7 @@ namespace Zalraria.Services.Bluetooth
         public void Initialize()
         {
             Adapter = new FakeAdapter();
-            SetState(AdapterState.Unavailable);
-        }
-
-        void SetState(AdapterState state)
-        {
-            var oldState = State;
-            State = state;
-            if (oldState != state)
-            {
-                StateChanged?.Invoke(this, new AdapterStateChangedArgs(oldState, state));
-            }
+            State = AdapterState.Unavailable;
         }
     }
 }

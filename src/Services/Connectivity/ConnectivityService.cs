@@ -13,7 +13,7 @@ namespace Zalraria.Services.Connectivity
     /// </summary>
     public class ConnectivityService : IConnectivityService
     {
-        private HttpClient _httpClient = RequestHelper.GetHttpClient(10);
+        private static readonly HttpClient _httpClient = RequestHelper.GetHttpClient(10);
         private NetworkAvailabilityChangedEventHandler _handler;
 
         public bool IsConnected => NetworkInterface.GetIsNetworkAvailable();

@@ -10,7 +10,7 @@ namespace Zalraria.Services.Spreedly
     /// </summary>
     public class SpreedlyService : ISpreedlyService
     {
-        private HttpClient _httpClient = RequestHelper.GetHttpClient();
+        private static readonly HttpClient _httpClient = RequestHelper.GetHttpClient();
 
         public async Task<SpreedlyTransactionResponse> AddPaymentMethodAsync(SpreedlyPaymentMethodRequest request)
         {
