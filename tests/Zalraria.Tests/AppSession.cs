@@ -62,6 +62,16 @@ namespace Zalraria.Tests
             return Screen;
         }
 
+        /// <summary>Signs the seeded user in by SMS code; returns the screen "Iniciar sesión" leaves (the update prompt).</summary>
+        public string SignIn()
+        {
+            Run("tap Ingresa tu celular");
+            Run("type Número 5512345678");
+            Run("tap Siguiente");
+            Run("type \"4 dígitos\" " + SmsCode("5512345678"));
+            return Run("tap Iniciar sesión");
+        }
+
         public string SmsCode(string phone)
         {
             lock (State) return State.LastSmsCode(phone);

@@ -6,19 +6,6 @@ namespace Zalraria.Tests
     /// <summary>Jobs 61–66: support chat, legal documents, FAQ, driving classes and tutorial videos.</summary>
     public class HelpJobsTests
     {
-        // The seeded user signs in by SMS and lands on the map.
-        static AppSession SignedIn()
-        {
-            var app = new AppSession();
-            app.Run("tap Ingresa tu celular");
-            app.Run("type Número 5512345678");
-            app.Run("tap Siguiente");
-            app.Run("type \"4 dígitos\" " + app.SmsCode("5512345678"));
-            app.Run("tap Iniciar sesión");
-            Assert.Contains("== MainMapView \"Elige tu scooter\"", app.Run("answer Cancelar"));
-            return app;
-        }
-
         static string OpenClasses(AppSession app)
         {
             app.Run("menu");
@@ -29,7 +16,7 @@ namespace Zalraria.Tests
         [Fact]
         public void SupportChatOverlaysTheMapWithTheUsersHeadersAndClosesWhenTheMapAppearsAgain()
         {
-            using var app = SignedIn();
+            using var app = PaymentJobsTests.SignIn();
             app.Run("menu");
             var screen = app.Run("tap Ayuda");
             string token;
@@ -47,7 +34,7 @@ namespace Zalraria.Tests
         [Fact]
         public void LegalListOpensEachDocumentWithoutArrows()
         {
-            using var app = SignedIn();
+            using var app = PaymentJobsTests.SignIn();
             app.Run("menu");
             Assert.Contains("== OptionsView \"Legal\"", app.Run("tap Legal"));
             foreach (var (item, title, url) in new[] {
@@ -65,7 +52,7 @@ namespace Zalraria.Tests
         [Fact]
         public void FaqShowsTheHelpSiteWithBackAndForwardArrows()
         {
-            using var app = SignedIn();
+            using var app = PaymentJobsTests.SignIn();
             app.Run("menu");
             app.Run("tap Cómo usar");
             var screen = app.Run("tap FAQ");
@@ -78,7 +65,7 @@ namespace Zalraria.Tests
         [Fact]
         public void DrivingClassesAreGroupedByDateAndAFullClassSaysSo()
         {
-            using var app = SignedIn();
+            using var app = PaymentJobsTests.SignIn();
             var screen = OpenClasses(app);
             Assert.Contains("== TrainingEventsView \"Próximas inducciones\"", screen);
             Assert.Matches(@"\* Mañana, \d+ de \w+\n  \* Zalraria Centro \| 10:00-10:45 \| 5/8 disponibles\n", screen);
@@ -96,7 +83,7 @@ namespace Zalraria.Tests
         [Fact]
         public void BookingAClassReservesASpotAndShowsTheConfirmation()
         {
-            using var app = SignedIn();
+            using var app = PaymentJobsTests.SignIn();
             OpenClasses(app);
             app.Run("tap 10:00-10:45");
             var screen = app.Run("tap Confirmar");
@@ -114,7 +101,7 @@ namespace Zalraria.Tests
         [Fact]
         public void WatchedLessonsAreTickedAndTheLastOneCompletesTheTutorial()
         {
-            using var app = SignedIn();
+            using var app = PaymentJobsTests.SignIn();
             OpenClasses(app);
             app.Run("tap 10:00-10:45");
             app.Run("tap Confirmar");

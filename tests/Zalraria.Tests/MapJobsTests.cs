@@ -12,11 +12,7 @@ namespace Zalraria.Tests
             var app = new AppSession();
             lock (app.State) setup?.Invoke(app.State);
             app.Run("gps " + gps);
-            app.Run("tap Ingresa tu celular");
-            app.Run("type Número 5512345678");
-            app.Run("tap Siguiente");
-            app.Run("type \"4 dígitos\" " + app.SmsCode("5512345678"));
-            app.Run("tap Iniciar sesión");
+            app.SignIn();
             app.Run("answer Cancelar");
             app.Run("wait 1");
             return app;

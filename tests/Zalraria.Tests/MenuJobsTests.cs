@@ -6,30 +6,12 @@ namespace Zalraria.Tests
     /// <summary>Jobs 20–21 and 46–51: the update prompt, logging out, the side menu and the account screens.</summary>
     public class MenuJobsTests
     {
-        // Signs the seeded user in by SMS code; returns the screen with the update prompt.
-        static string SignIn(AppSession app)
-        {
-            app.Run("tap Ingresa tu celular");
-            app.Run("type Número 5512345678");
-            app.Run("tap Siguiente");
-            app.Run("type \"4 dígitos\" " + app.SmsCode("5512345678"));
-            return app.Run("tap Iniciar sesión");
-        }
-
-        static AppSession SignedIn()
-        {
-            var app = new AppSession();
-            SignIn(app);
-            app.Run("answer Cancelar");
-            return app;
-        }
-
         [Fact]
         public void Job20_AnOlderAppOffersTheStoreAndTheCurrentOneGoesStraightToTheMap()
         {
             using (var app = new AppSession())
             {
-                Assert.Contains("Tienes una versión pasada de tu app.", SignIn(app));
+                Assert.Contains("Tienes una versión pasada de tu app.", app.SignIn());
                 var screen = app.Run("answer OK");
                 Assert.Contains("Navegador: https://play.google.com/store/apps/details?id=com.example.scooters", screen);
                 Assert.Contains("-- toast: Redireccionando a Play Store...", screen);
@@ -37,7 +19,7 @@ namespace Zalraria.Tests
             }
             using (var current = new AppSession(appVersion: "3.4.0"))
             {
-                var screen = SignIn(current);
+                var screen = current.SignIn();
                 Assert.DoesNotContain("-- dialog", screen);
                 Assert.Contains("== MainMapView", screen);
             }
@@ -46,10 +28,10 @@ namespace Zalraria.Tests
         [Fact]
         public void Job21_LogoutFromTheMenuAndAnExpiredSessionBothEndOnHome()
         {
-            using var app = SignedIn();
+            using var app = PaymentJobsTests.SignIn();
             app.Run("menu");
             Assert.Contains("== HomeView", app.Run("tap Cerrar sesión"));
-            SignIn(app);
+            app.SignIn();
             app.Run("answer Cancelar");
             lock (app.State) app.State.Tokens.Clear();
             app.Run("menu");
@@ -59,7 +41,7 @@ namespace Zalraria.Tests
         [Fact]
         public void Job46_TheMenuShowsTheItemsOfACompleteUserAndOpensAGroup()
         {
-            using var app = SignedIn();
+            using var app = PaymentJobsTests.SignIn();
             var menu = app.Run("menu");
             foreach (var item in new[] { "Mis viajes", "Pago", "Cómo usar", "Viajes Gratis", "Ayuda", "Llamar al seguro", "Cerrar sesión", "V1.0.0" })
                 Assert.Contains(item, menu);
@@ -75,7 +57,7 @@ namespace Zalraria.Tests
         {
             using var app = new AppSession();
             lock (app.State) app.State.ByPhone("52", "5512345678").License = false;
-            SignIn(app);
+            app.SignIn();
             app.Run("answer Cancelar");
             var menu = app.Run("menu");
             Assert.Contains("Completar registro", menu);
@@ -104,7 +86,7 @@ namespace Zalraria.Tests
         [Fact]
         public void Job47And48_RideHistoryGroupedByDateOpensARideWithItsFareBreakdown()
         {
-            using var app = SignedIn();
+            using var app = PaymentJobsTests.SignIn();
             app.Run("menu");
             var list = app.Run("tap Mis viajes");
             Assert.Contains("== RideListView \"Mis viajes\"", list);
@@ -121,7 +103,7 @@ namespace Zalraria.Tests
         [Fact]
         public void Job49And50_ProfileEditAndPasswordChange()
         {
-            using var app = SignedIn();
+            using var app = PaymentJobsTests.SignIn();
             app.Run("menu");
             Assert.Contains("entry Apellidos = López Ríos", app.Run("tap Mis Datos"));
             app.Run("tap IcEdit");
@@ -146,7 +128,7 @@ namespace Zalraria.Tests
         [Fact]
         public void Job51_CallInsuranceDialsTheInsuranceLine()
         {
-            using var app = SignedIn();
+            using var app = PaymentJobsTests.SignIn();
             app.Run("menu");
             Assert.Contains("llamando a 5500000000", app.Run("tap Llamar al seguro"));
         }

@@ -11,11 +11,7 @@ namespace Zalraria.Tests
         internal static AppSession SignIn()
         {
             var app = new AppSession();
-            app.Run("tap Ingresa tu celular");
-            app.Run("type Número 5512345678");
-            app.Run("tap Siguiente");
-            app.Run("type \"4 dígitos\" " + app.SmsCode("5512345678"));
-            app.Run("tap Iniciar sesión");
+            app.SignIn();
             Assert.Contains("== MainMapView", app.Run("answer Cancelar"));
             return app;
         }

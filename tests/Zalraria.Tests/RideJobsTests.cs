@@ -10,11 +10,7 @@ namespace Zalraria.Tests
         static AppSession Ride(string scooter, string gps)
         {
             var app = new AppSession();
-            app.Run("tap Ingresa tu celular");
-            app.Run("type Número 5512345678");
-            app.Run("tap Siguiente");
-            app.Run("type \"4 dígitos\" " + app.SmsCode("5512345678"));
-            app.Run("tap Iniciar sesión");
+            app.SignIn();
             app.Run("answer Cancelar");
             app.Run("gps " + gps);
             app.Run("tap Clásico " + scooter);
