@@ -170,6 +170,15 @@ namespace Zalraria.Tests
         }
 
         [Fact]
+        public void Job44_TheRideFeedbackNotificationOpensTheRatingAtTheNextStart()
+        {
+            using var app = PaymentJobsTests.SignIn();
+            app.Run("push NotificationLinkedView RideFeedback {}");
+            app.Restart();
+            Assert.Contains("== RideFeedbackExtendedView \"¿Qué tal tu viaje?\"", app.Run("answer Cancelar"));
+        }
+
+        [Fact]
         public void Job45_FiveStarsAskForTheStoreReview()
         {
             using var app = ToPhoto();
