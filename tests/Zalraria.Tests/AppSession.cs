@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Microsoft.AspNetCore.Builder;
+using Xunit;
 using Zalraria.Server;
 
 namespace Zalraria.Tests
@@ -94,5 +95,22 @@ namespace Zalraria.Tests
             Server.StopAsync().GetAwaiter().GetResult();
             Directory.Delete(_data, true);
         }
+    }
+
+    /// <summary>The seeded user signed in from the app's start (the update prompt declined, the map shown), with the server state set first and the device where asked.</summary>
+    static class Signed
+    {
+        public static AppSession In(Action<ServerState> setup = null, string gps = "19.4326 -99.1332")
+        {
+            var app = new AppSession();
+            lock (app.State) setup?.Invoke(app.State);
+            app.Run("gps " + gps);
+            app.SignIn();
+            Assert.Contains("== MainMapView", app.Run("answer Cancelar"));
+            app.Run("wait 1");
+            return app;
+        }
+
+        public static User Ana(this AppSession app) { lock (app.State) return app.State.ById("1001"); }
     }
 }

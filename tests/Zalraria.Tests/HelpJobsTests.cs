@@ -16,11 +16,11 @@ namespace Zalraria.Tests
         [Fact]
         public void SupportChatOverlaysTheMapWithTheUsersHeadersAndClosesWhenTheMapAppearsAgain()
         {
-            using var app = PaymentJobsTests.SignIn();
+            using var app = Signed.In();
             app.Run("menu");
             var screen = app.Run("tap Ayuda");
             string token;
-            lock (app.State) token = app.State.Tokens.First(t => t.Value == app.State.Users.First(u => u.Phone == "5512345678").ClientId).Key;
+            lock (app.State) token = app.State.Tokens.First(t => t.Value == app.Ana().ClientId).Key;
             Assert.Contains("== MainMapView \"Centro de soporte\"", screen);
             Assert.Contains($"web https://portal.example/chat-de-soporte-desde-app (X-zalraria-token: {token}, help-scout-name: Ana, help-scout-email: ana.lopez@example.com)", screen);
 
@@ -34,7 +34,7 @@ namespace Zalraria.Tests
         [Fact]
         public void LegalListOpensEachDocumentWithoutArrows()
         {
-            using var app = PaymentJobsTests.SignIn();
+            using var app = Signed.In();
             app.Run("menu");
             Assert.Contains("== OptionsView \"Legal\"", app.Run("tap Legal"));
             foreach (var (item, title, url) in new[] {
@@ -52,7 +52,7 @@ namespace Zalraria.Tests
         [Fact]
         public void FaqShowsTheHelpSiteWithBackAndForwardArrows()
         {
-            using var app = PaymentJobsTests.SignIn();
+            using var app = Signed.In();
             app.Run("menu");
             app.Run("tap Cómo usar");
             var screen = app.Run("tap FAQ");
@@ -65,7 +65,7 @@ namespace Zalraria.Tests
         [Fact]
         public void DrivingClassesAreGroupedByDateAndAFullClassSaysSo()
         {
-            using var app = PaymentJobsTests.SignIn();
+            using var app = Signed.In();
             var screen = OpenClasses(app);
             Assert.Contains("== TrainingEventsView \"Próximas inducciones\"", screen);
             Assert.Matches(@"\* Mañana, \d+ de \w+\n  \* Zalraria Centro \| 10:00-10:45 \| 5/8 disponibles\n", screen);
@@ -83,7 +83,7 @@ namespace Zalraria.Tests
         [Fact]
         public void BookingAClassReservesASpotAndShowsTheConfirmation()
         {
-            using var app = PaymentJobsTests.SignIn();
+            using var app = Signed.In();
             OpenClasses(app);
             app.Run("tap 10:00-10:45");
             var screen = app.Run("tap Confirmar");
@@ -93,7 +93,7 @@ namespace Zalraria.Tests
             Assert.Contains("[Explorar mapa]", screen);
             lock (app.State)
             {
-                Assert.Equal(1, app.State.Users.First(u => u.Phone == "5512345678").TrainingEventId);
+                Assert.Equal(1, app.Ana().TrainingEventId);
                 Assert.Equal(4, app.State.Seed.Events.First(e => e.Id == 1).ReservedSpots);
             }
         }
@@ -101,7 +101,7 @@ namespace Zalraria.Tests
         [Fact]
         public void WatchedLessonsAreTickedAndTheLastOneCompletesTheTutorial()
         {
-            using var app = PaymentJobsTests.SignIn();
+            using var app = Signed.In();
             OpenClasses(app);
             app.Run("tap 10:00-10:45");
             app.Run("tap Confirmar");

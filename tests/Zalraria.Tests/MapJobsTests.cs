@@ -4,23 +4,6 @@ using Zalraria.Server;
 
 namespace Zalraria.Tests
 {
-    /// <summary>The seeded user signed in from the app's start, with the server state set first and the device where asked.</summary>
-    static class Signed
-    {
-        public static AppSession In(Action<ServerState> setup = null, string gps = "19.4326 -99.1332")
-        {
-            var app = new AppSession();
-            lock (app.State) setup?.Invoke(app.State);
-            app.Run("gps " + gps);
-            app.SignIn();
-            app.Run("answer Cancelar");
-            app.Run("wait 1");
-            return app;
-        }
-
-        public static User Ana(this AppSession app) { lock (app.State) return app.State.ById("1001"); }
-    }
-
     public class MapJobsTests
     {
         [Fact] // 22

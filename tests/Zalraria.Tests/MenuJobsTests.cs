@@ -28,7 +28,7 @@ namespace Zalraria.Tests
         [Fact]
         public void Job21_LogoutFromTheMenuAndAnExpiredSessionBothEndOnHome()
         {
-            using var app = PaymentJobsTests.SignIn();
+            using var app = Signed.In();
             app.Run("menu");
             Assert.Contains("== HomeView", app.Run("tap Cerrar sesión"));
             app.SignIn();
@@ -41,7 +41,7 @@ namespace Zalraria.Tests
         [Fact]
         public void Job46_TheMenuShowsTheItemsOfACompleteUserAndOpensAGroup()
         {
-            using var app = PaymentJobsTests.SignIn();
+            using var app = Signed.In();
             var menu = app.Run("menu");
             foreach (var item in new[] { "Mis viajes", "Pago", "Cómo usar", "Viajes Gratis", "Ayuda", "Llamar al seguro", "Cerrar sesión", "V1.0.0" })
                 Assert.Contains(item, menu);
@@ -55,10 +55,7 @@ namespace Zalraria.Tests
         [Fact]
         public void Job46_AnIncompleteUserOnlyGetsCompletarRegistro()
         {
-            using var app = new AppSession();
-            lock (app.State) app.State.ByPhone("52", "5512345678").License = false;
-            app.SignIn();
-            app.Run("answer Cancelar");
+            using var app = Signed.In(st => st.ById("1001").License = false);
             var menu = app.Run("menu");
             Assert.Contains("Completar registro", menu);
             Assert.DoesNotContain("Mis viajes", menu);
@@ -86,7 +83,7 @@ namespace Zalraria.Tests
         [Fact]
         public void Job47And48_RideHistoryGroupedByDateOpensARideWithItsFareBreakdown()
         {
-            using var app = PaymentJobsTests.SignIn();
+            using var app = Signed.In();
             app.Run("menu");
             var list = app.Run("tap Mis viajes");
             Assert.Contains("== RideListView \"Mis viajes\"", list);
@@ -103,13 +100,13 @@ namespace Zalraria.Tests
         [Fact]
         public void Job49And50_ProfileEditAndPasswordChange()
         {
-            using var app = PaymentJobsTests.SignIn();
+            using var app = Signed.In();
             app.Run("menu");
             Assert.Contains("entry Apellidos = López Ríos", app.Run("tap Mis Datos"));
             app.Run("tap IcEdit");
             app.Run("type Apellidos López García");
             Assert.Contains("-- toast: Datos actualizados correctamente", app.Run("tap IcSave"));
-            lock (app.State) Assert.Equal("López García", app.State.ByPhone("52", "5512345678").LastName);
+            lock (app.State) Assert.Equal("López García", app.Ana().LastName);
 
             app.Run("tap IcEdit");
             app.Run("type \"Nueva contraseña\" abc");
@@ -122,13 +119,13 @@ namespace Zalraria.Tests
             app.Run("type \"Nueva contraseña\" Scooter2025");
             app.Run("type \"Confirma tu contraseña\" Scooter2025");
             Assert.Contains("-- toast: Contraseña actualizada correctamente.", app.Run("tap Guardar"));
-            lock (app.State) Assert.Equal("Scooter2025", app.State.ByPhone("52", "5512345678").Password);
+            lock (app.State) Assert.Equal("Scooter2025", app.Ana().Password);
         }
 
         [Fact]
         public void Job51_CallInsuranceDialsTheInsuranceLine()
         {
-            using var app = PaymentJobsTests.SignIn();
+            using var app = Signed.In();
             app.Run("menu");
             Assert.Contains("llamando a 5500000000", app.Run("tap Llamar al seguro"));
         }

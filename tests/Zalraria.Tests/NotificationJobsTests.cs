@@ -16,7 +16,7 @@ namespace Zalraria.Tests
         [Fact]
         public void Job67_APushOrALinkOpensItsScreenAtTheNextStart()
         {
-            using var app = PaymentJobsTests.SignIn();
+            using var app = Signed.In();
             Assert.Contains("notificación guardada", app.Run("push NotificationLinkedView PromoCode {\"webViewTitle\":\"VERANO10\",\"customerJourneyMapId\":\"cj-67\"}"));
             app.Restart();
             Assert.Contains("entry Código = VERANO10", app.Run("answer Cancelar"));
@@ -36,7 +36,7 @@ namespace Zalraria.Tests
         [Fact]
         public void Job68_APopupPushShowsItsButtonAndTracksTheClickAndTheClose()
         {
-            using var app = PaymentJobsTests.SignIn();
+            using var app = Signed.In();
             var screen = app.Run("push Popup - {\"popupType\":2,\"customerJourneyMapId\":\"cj-68\",\"propertiesElements\":[{\"title\":\"Viajes gratis\",\"content\":\"Invita a un amigo y gana.\",\"actionDefinition\":{\"actionType\":\"Url\",\"actionText\":\"Ver más\",\"actionData\":\"https://app.example/promo\"}}]}");
             Assert.Contains("-- popup PopupPageView", screen);
             Assert.Contains("Invita a un amigo y gana.", screen);

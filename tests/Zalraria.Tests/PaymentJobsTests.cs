@@ -7,23 +7,12 @@ namespace Zalraria.Tests
     /// <summary>Jobs 52–56: payment methods, from the app's start signed in as the seeded user.</summary>
     public class PaymentJobsTests
     {
-        /// <summary>Signs the seeded user in (declining the update prompt) and leaves the map shown.</summary>
-        internal static AppSession SignIn()
-        {
-            var app = new AppSession();
-            app.SignIn();
-            Assert.Contains("== MainMapView", app.Run("answer Cancelar"));
-            return app;
-        }
-
-        internal static User Ana(AppSession app) => app.State.Users.First(u => u.Phone == "5512345678");
-
         static AppSession OpenPayments(string secondCard = null)
         {
-            var app = SignIn();
+            var app = Signed.In();
             // A second card the user saved before (job 55 adds one through the app), listed first.
             if (secondCard != null)
-                lock (app.State) Ana(app).Cards.Insert(0, app.State.Tokenize(secondCard, 12, 2029));
+                lock (app.State) app.Ana().Cards.Insert(0, app.State.Tokenize(secondCard, 12, 2029));
             app.Run("menu");
             Assert.Contains("== PaymentsView", app.Run("tap Pago"));
             return app;
@@ -34,7 +23,7 @@ namespace Zalraria.Tests
         {
             using var app = OpenPayments();
             string plan;
-            lock (app.State) plan = app.State.Plan(Ana(app)).Name;
+            lock (app.State) plan = app.State.Plan(app.Ana()).Name;
             Assert.Matches($"Mi plan\\s+{plan}\\s+Ver detalles\\s+Próxima fecha de corte\\s+\\d\\d \\w+ \\d{{4}}", app.Screen);
             Assert.Contains("* image ic_visa | XXXX-1111 | Crédito | image CheckboxChecked | image IcDelete", app.Screen);
             Assert.Contains("[Pagar con Oxxo]", app.Screen);
@@ -51,7 +40,7 @@ namespace Zalraria.Tests
             Assert.Contains("-- toast: La tarjeta 4444 ahora es tu método de pago predeterminado.", screen);
             Assert.Contains("* image ic_mastercard | XXXX-4444 | Crédito | image CheckboxChecked", screen);
             Assert.Contains("* image ic_visa | XXXX-1111 | Crédito | image IcDelete", screen);
-            lock (app.State) Assert.Equal("4444", Ana(app).Cards.Single(c => c.Default).Last4);
+            lock (app.State) Assert.Equal("4444", app.Ana().Cards.Single(c => c.Default).Last4);
         }
 
         [Fact]
@@ -69,7 +58,7 @@ namespace Zalraria.Tests
             var screen = app.Run("answer Sí");
             Assert.Contains("-- toast: Método de pago actualizado.", screen);
             Assert.DoesNotContain("XXXX-4444", screen);
-            lock (app.State) Assert.Equal("1111", Ana(app).Cards.Single().Last4);
+            lock (app.State) Assert.Equal("1111", app.Ana().Cards.Single().Last4);
 
             Assert.Contains("Es necesario que tengas al menos un método de pago registrado.", app.Run("tap IcDelete"));
         }
@@ -96,7 +85,7 @@ namespace Zalraria.Tests
             Assert.Contains("== PaymentsView", screen);
             Assert.Contains("-- toast: Tarjeta guardada :)", screen);
             Assert.Contains("* image ic_mastercard | XXXX-4444 | Crédito | image IcDelete", screen);
-            lock (app.State) Assert.Contains(Ana(app).Cards, c => c.Last4 == "4444" && c.Brand == "MASTER" && !c.Default);
+            lock (app.State) Assert.Contains(app.Ana().Cards, c => c.Last4 == "4444" && c.Brand == "MASTER" && !c.Default);
         }
 
         [Fact]
@@ -104,7 +93,7 @@ namespace Zalraria.Tests
         {
             using var app = OpenPayments();
             string token;
-            lock (app.State) token = app.State.Tokens.Last(t => t.Value == Ana(app).ClientId).Key;
+            lock (app.State) token = app.State.Tokens.Last(t => t.Value == app.Ana().ClientId).Key;
             foreach (var (tap, url) in new[] { ("Ver detalles", "https://account.rideshare.example/mi-membresia/"),
                 ("btn_10", "https://portal.example/paypal_registrar_cuenta"), ("Pagar con Oxxo", "https://portal.example/mi-saldo/") })
             {

@@ -8,7 +8,7 @@ namespace Zalraria.Tests
     {
         static AppSession OpenFreeRides()
         {
-            var app = PaymentJobsTests.SignIn();
+            var app = Signed.In();
             app.Run("menu");
             Assert.Contains("== OptionsView \"Viajes Gratis\"", app.Run("tap Viajes Gratis"));
             return app;
@@ -20,7 +20,7 @@ namespace Zalraria.Tests
             using var app = OpenFreeRides();
             var screen = app.Run("tap Mi Ecocash");
             int balance;
-            lock (app.State) balance = PaymentJobsTests.Ana(app).Ecocash;
+            lock (app.State) balance = app.Ana().Ecocash;
             Assert.Matches($"== EcocashView \"Mi Ecocash\"\\s+Saldo\\s+\\${balance}\\s+\\* \\d\\d/\\d\\d/\\d{{4}}\\s+\\* Saldo de bienvenida \\| \\${balance}", screen);
         }
 
@@ -30,7 +30,7 @@ namespace Zalraria.Tests
             using var app = OpenFreeRides();
             Assert.Contains("[Enviar invitaciones]", app.Run("tap Gana Ecocash"));
             string code;
-            lock (app.State) code = PaymentJobsTests.Ana(app).InviteCode;
+            lock (app.State) code = app.Ana().InviteCode;
             var output = app.Run("tap Enviar invitaciones");
             Assert.Contains("Compartir: Ana te regala $200 para que seas feliz en tus trayectos. Regístrate en Zalraria y haz tus primeros viajes gratis:\n" + code + "\n", output.Replace("\r", ""));
         }
@@ -50,19 +50,19 @@ namespace Zalraria.Tests
             app.Run("type Código zocalo100");
             Assert.Contains("¡Éxito! — ¡Listo! Ya tienes tu ecocash disponible.", app.Run("tap Aplicar promoción"));
             Assert.Contains("== OptionsView", app.Run("answer OK"));
-            lock (app.State) Assert.Equal(150, PaymentJobsTests.Ana(app).Ecocash);
+            lock (app.State) Assert.Equal(150, app.Ana().Ecocash);
             Assert.Contains("* Código ZOCALO100 | $100", app.Run("tap Mi Ecocash"));
         }
 
         [Fact]
         public void Job60_RewardsShowTheCategoriesMedalsAndAMedalsPopup()
         {
-            using var app = PaymentJobsTests.SignIn();
+            using var app = Signed.In();
             // The map's refresh loads the rider's totals (a fresh sign-in leaves them unset).
             app.Run("tap Actualizar estado");
             app.Run("menu");
             int rides;
-            lock (app.State) rides = app.State.Rides.Count(r => r.ClientId == PaymentJobsTests.Ana(app).ClientId && r.Finish != null);
+            lock (app.State) rides = app.State.Rides.Count(r => r.ClientId == app.Ana().ClientId && r.Finish != null);
             var screen = app.Run("tap Viajes");
             Assert.Matches($"== RewardsView \"Recompensas\"\\s+Viajes\\s+Ahorro CO2\\s+Ahorro \\$ vs taxi\\s+image rewards_viajes\\s+En viajes has recorrido\\s+{rides}\\s+Viajes", screen);
             // The first medal is unlocked (get_unlocked_rewards.json), the others show the lock.

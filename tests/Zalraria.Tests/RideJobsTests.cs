@@ -9,10 +9,7 @@ namespace Zalraria.Tests
         /// <summary>Signs in as the seeded user, walks to the scooter and starts a ride on it.</summary>
         static AppSession Ride(string scooter, string gps)
         {
-            var app = new AppSession();
-            app.SignIn();
-            app.Run("answer Cancelar");
-            app.Run("gps " + gps);
+            var app = Signed.In(gps: gps);
             app.Run("tap Clásico " + scooter);
             app.Run("tap Iniciar viaje");
             app.Run("wait 2");
@@ -172,7 +169,7 @@ namespace Zalraria.Tests
         [Fact]
         public void Job44_TheRideFeedbackNotificationOpensTheRatingAtTheNextStart()
         {
-            using var app = PaymentJobsTests.SignIn();
+            using var app = Signed.In();
             app.Run("push NotificationLinkedView RideFeedback {}");
             app.Restart();
             Assert.Contains("== RideFeedbackExtendedView \"¿Qué tal tu viaje?\"", app.Run("answer Cancelar"));
@@ -189,7 +186,7 @@ namespace Zalraria.Tests
             var screen = app.Run("tap Calificar en Play Store");
             Assert.Contains("-- toast: Redireccionando a Play Store...", screen);
             Assert.Contains("== MainMapView \"Elige tu scooter\"", screen);
-            lock (app.State) Assert.True(app.State.Users.Single(u => u.Phone == "5512345678").AskedReview);
+            lock (app.State) Assert.True(app.Ana().AskedReview);
         }
     }
 }
