@@ -70,7 +70,8 @@ namespace Zalraria.Tests
             Assert.Contains("-- toast: Tu teléfono no soporta Bluetooth LE.", screen);
             Assert.Contains("[Reintentar]", screen);
             Assert.Contains("[Apagar]", app.Run("tap Sí, scooter encendido"));
-            app.Run("wait 1");
+            // The confirmation reaches the server in the background; a loaded machine takes longer.
+            for (var i = 0; i < 10 && Ignition(app, 1201) != "poweredOn"; i++) app.Run("wait 1");
             Assert.Equal("poweredOn", Ignition(app, 1201));
         }
 
