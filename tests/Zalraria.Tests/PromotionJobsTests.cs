@@ -58,8 +58,6 @@ namespace Zalraria.Tests
         public void Job60_RewardsShowTheCategoriesMedalsAndAMedalsPopup()
         {
             using var app = Signed.In();
-            // The map's refresh loads the rider's totals (a fresh sign-in leaves them unset).
-            app.Run("tap Actualizar estado");
             app.Run("menu");
             int rides;
             lock (app.State) rides = app.State.Rides.Count(r => r.ClientId == app.Ana().ClientId && r.Finish != null);

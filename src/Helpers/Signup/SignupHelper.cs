@@ -214,10 +214,7 @@ namespace Zalraria.Helpers.Signup
 
             AppSettings.UserSettingsConfigured = true;
 
-            // ActivateRewardsFeature comes from SetAppGlobalSettings, so global settings must be
-            // applied first for this to take effect.
-            if (AppSettings.ActivateRewardsFeature)
-                UserEssentialInfo.RewardsCategoryValue = userSettings.RewardsCategoryValue ?? new RewardsCategoryValue();
+            UserEssentialInfo.RewardsCategoryValue = userSettings.RewardsCategoryValue ?? new RewardsCategoryValue();
 
             // Convert.ToInt32 of a null ride count gives 0.
             Locator.Instance.Resolve<Services.IRewardsService>().VerifyRewards(userSettings.UpdateRewards, Convert.ToInt32(userSettings.RewardsCategoryValue?.Rides));
