@@ -559,9 +559,9 @@ namespace Zalraria.ViewModels
 
         public void AssignGlobalStatus(AvailableStatus status, string message = null, object data = null)
         {
-            // The profile is carried over from the current status, so _globalStatus must already
-            // be set. data is stored only as a Booking or a Ride; other types are ignored.
-            var userStatus = new UserStatus { status = status, Message = message, UserProfile = _globalStatus.UserProfile };
+            // The profile and ride count are carried over from the current status, so _globalStatus
+            // must already be set. data is stored only as a Booking or a Ride; other types are ignored.
+            var userStatus = new UserStatus { status = status, Message = message, UserProfile = _globalStatus.UserProfile, RideCount = _globalStatus.RideCount };
 
             if (data != null)
             {
@@ -2868,7 +2868,7 @@ namespace Zalraria.ViewModels
                 return null;
             }
 
-            if (feature == null)
+            if (feature == null || feature.Type == MapFeatureType.FreeFloatPolygon)
             {
                 return null;
             }
@@ -3196,7 +3196,7 @@ namespace Zalraria.ViewModels
             // The save to the server is not awaited. The local flag is set at once, whatever the
             // result.
             var doneAsync = _profileService.SaveTourCompleted().ConfigureAwait(false);
-            UserEssentialInfo.UserSettings.TourCompleted = true;
+            AppSettings.FirstTourCompleted = true;
             System.Console.WriteLine(doneAsync);
         }
         #endregion

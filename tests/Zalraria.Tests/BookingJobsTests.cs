@@ -45,17 +45,18 @@ namespace Zalraria.Tests
             Assert.Null(app.Ana().Booking);
         }
 
-        [Fact] // 34, from a selected scooter with the distance and accuracy confirms
+        [Fact] // 34, from a selected scooter with the distance and accuracy confirms, by a rider with no rides
         public void ARideStartsFromASelectedScooter()
         {
-            using var app = Signed.In();
+            using var app = Signed.In(st => st.Rides.Clear());
             app.Run("tap Clásico 1201");
             Assert.Contains("Tu scooter está a 214 metros de ti.", app.Run("tap Iniciar viaje"));
             app.Run("answer Cancelar inicio");
             Assert.Null(app.Ana().Ride);
             app.Run("gps 19.4312 -99.1318 250");
             Assert.Contains("El gps de tu movil no obtiene una posición precisa.", app.Run("tap Iniciar viaje"));
-            var s = app.Run("answer Iniciar sin encender");
+            Assert.Contains("Validamos tu método de pago con una preautorización de hasta $200 pesos", app.Run("answer Iniciar sin encender"));
+            var s = app.Run("answer OK");
             Assert.Contains("\"Viajando\"", s);
             Assert.Contains("[Encender]", s);
             Assert.Contains("Estás viajando en el Clásico 1201", s);

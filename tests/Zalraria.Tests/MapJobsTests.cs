@@ -30,6 +30,7 @@ namespace Zalraria.Tests
             var s = app.Run("tap Actualizar estado");
             Assert.Contains("\"Elige tu scooter\"", s);
             Assert.DoesNotContain("pin Clásico 1205", s);
+            Assert.DoesNotContain("pin Pins/ic_charging_station", s); // a zone is no pin
         }
 
         [Fact] // 24
@@ -116,6 +117,12 @@ namespace Zalraria.Tests
             app.Run("tap icClosePopup");
             app.Run("wait 1");
             Assert.True(app.Ana().TourCompleted);
+            // Not again in the same session: a booking cancelled brings the map back without it.
+            app.Run("tap Estación Catedral");
+            app.Run("tap Clásico 1212");
+            app.Run("tap Reservar");
+            app.Run("tap Reservación vence");
+            Assert.DoesNotContain("tour_01.png", app.Run("tap ¿Cancelar reservación?") + app.Run("wait 1"));
         }
     }
 }
