@@ -48,7 +48,8 @@ namespace Zalraria.Models
 						Int = this.Profile.InvoiceData.Int,
 						Name = this.Profile.InvoiceData.Name,
 						RFC = this.Profile.InvoiceData.RFC,
-						State = this.Profile.InvoiceData.State
+						State = this.Profile.InvoiceData.State,
+						ZipCode = this.Profile.InvoiceData.ZipCode
 					},
 					JoinedDate = this.Profile.JoinedDate,
 					Membership = this.Profile.Membership,
@@ -103,7 +104,8 @@ namespace Zalraria.Models
 				this.Profile?.InvoiceData?.Int == other.Profile?.InvoiceData?.Int &&
 				this.Profile?.InvoiceData?.Name == other.Profile?.InvoiceData?.Name &&
 				this.Profile?.InvoiceData?.RFC == other.Profile?.InvoiceData?.RFC &&
-				this.Profile?.InvoiceData?.State == other.Profile?.InvoiceData?.State;
+				this.Profile?.InvoiceData?.State == other.Profile?.InvoiceData?.State &&
+				this.Profile?.InvoiceData?.ZipCode == other.Profile?.InvoiceData?.ZipCode;
 		}
 	}
 }

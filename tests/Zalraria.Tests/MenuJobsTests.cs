@@ -103,6 +103,11 @@ namespace Zalraria.Tests
             using var app = Signed.In();
             app.Run("menu");
             Assert.Contains("entry Apellidos = López Ríos", app.Run("tap Mis Datos"));
+            // A change to the postal code alone is sent too.
+            app.Run("tap IcEdit");
+            app.Run("type \"Código postal\" 06010");
+            Assert.Contains("-- toast: Datos actualizados correctamente", app.Run("tap IcSave"));
+            lock (app.State) Assert.Equal("06010", app.Ana().Invoice["zipCode"]);
             app.Run("tap IcEdit");
             app.Run("type Apellidos López García");
             Assert.Contains("-- toast: Datos actualizados correctamente", app.Run("tap IcSave"));
