@@ -72,13 +72,15 @@ namespace Zalraria.Tests
         {
             using var app = Splash();
             SignUp(app, "abc");
+            app.Run("tap +52");
+            Assert.Contains("+57", app.Run("tap Colombia"));
             Assert.Contains("La contraseña debe tener al menos 6 caracteres.", app.Run("tap Crear cuenta"));
             app.Run("answer OK");
             app.Run("type Contraseña secreto1");
             var screen = app.Run("tap Crear cuenta");
             Assert.Contains("== AddCardView", screen);
             Assert.Contains("toast: ¡Genial! Tu cuenta fue creada exitosamente.", screen);
-            lock (app.State) Assert.Equal("Luis", app.State.ByEmail("luis@example.com").FirstName);
+            lock (app.State) Assert.Equal(("Luis", "57"), (app.State.ByEmail("luis@example.com").FirstName, app.State.ByEmail("luis@example.com").CountryCode));
         }
 
         [Fact] // 18

@@ -291,7 +291,14 @@ namespace Zalraria.ViewModels.Onboarding
 
         private async Task ExecuteShowCountriesListAsync()
         {
+            Locator.Instance.Resolve<Signup.CountriesListViewModel>().CountrySelected += CountriesListViewModel_CountrySelected;
             await NavigationService.NavigateToModalAsync<Signup.CountriesListViewModel>(this);
+        }
+
+        private void CountriesListViewModel_CountrySelected(object sender, Signup.PickedCountryEventArgs e)
+        {
+            CountryCallingCode = e.PickedCountryCode;
+            Locator.Instance.Resolve<Signup.CountriesListViewModel>().CountrySelected -= CountriesListViewModel_CountrySelected;
         }
         #endregion
 
