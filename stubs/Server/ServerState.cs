@@ -318,7 +318,8 @@ public class ServerState
         return new Dictionary<string, object>
         {
             ["type"] = type,
-            ["geometry"] = new { coordinates = f.Ring != null ? (object)new[] { f.Ring } : new[] { f.Lat, f.Lng } },
+            // A zone goes out as its own point too: the app takes its outline and spots from its Mapbox dataset.
+            ["geometry"] = new { coordinates = new[] { f.Lat, f.Lng } },
             ["properties"] = p,
         };
     }
