@@ -5,6 +5,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
 using System.Threading;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
@@ -71,6 +73,7 @@ namespace Zalraria.Platform
                         || n.Length == 3 && !double.TryParse(n[2], NumberStyles.Float, Inv, out acc))
                         return "gps LAT LNG [PRECISIÓN] | gps off";
                     DevicePosition.Current = new Location(lat, lng) { Accuracy = acc }; // the phone's GPS receiver
+                    ScooterGps(lat, lng);
                     return null;
                 case "drag": // a finger drags the map until its centre is at LAT LNG
                     var d = args.Replace(",", " ").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
@@ -85,6 +88,24 @@ namespace Zalraria.Platform
                 case "quit": Quit = true; return null;
                 default: return $"no conozco '{verb}': {Commands}";
             }
+        }
+
+        static readonly HttpClient Http = new HttpClient();
+
+        /// <summary>
+        /// A scooter carries its own GPS: while ridden it is where its rider is, and it tells the server
+        /// stand-in so (with the rider's token, as the server knows rides by user). Nothing without a server or a session.
+        /// </summary>
+        static void ScooterGps(double lat, double lng)
+        {
+            var server = Environment.GetEnvironmentVariable("ZALRARIA_SERVER");
+            if (string.IsNullOrEmpty(server) || string.IsNullOrEmpty(AppSettings.AccessToken)) return;
+            var request = new HttpRequestMessage(HttpMethod.Post, server.TrimEnd('/') + "/scooter_gps")
+            {
+                Content = new StringContent(FormattableString.Invariant($"{{\"latitude\":{lat},\"longitude\":{lng}}}"), Encoding.UTF8, "application/json"),
+            };
+            request.Headers.Add("X-zalraria-token", AppSettings.AccessToken);
+            try { Http.Send(request).Dispose(); } catch (HttpRequestException) { }
         }
 
         static string Unquote(string s) => s.Length >= 2 && s[0] == '"' && s[s.Length - 1] == '"' ? s.Substring(1, s.Length - 2) : s;

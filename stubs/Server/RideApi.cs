@@ -175,6 +175,9 @@ public static class RideApi
             return new { };
         });
 
+        // Not an app call: the ridden scooter's own GPS, which the host reports when the device moves.
+        r.Raw("POST", "/scooter_gps", q => { Follow(q.S, q.UserOrNull, q.Body); return new { }; });
+
         // ---------- scooter commands ----------
         r.Api("POST", "scooters/execute_commands.json", q =>
         {

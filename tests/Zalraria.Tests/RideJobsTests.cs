@@ -103,10 +103,8 @@ namespace Zalraria.Tests
             }
             using (var app = Ride("1202", "19.4341 -99.13"))
             {
-                // The scooter reports where it is with each command; stop, start and stop far away.
+                // The scooter goes where its rider goes; one stop far away.
                 app.Run("gps 19.45 -99.11");
-                app.Run("tap Apagar");
-                app.Run("tap Encender");
                 app.Run("tap Apagar");
                 Assert.Contains("Fuera de Zona Zalraria — Acércate a una Estación o Zona Zalraria", app.Run("tap Ir a terminar"));
             }
@@ -133,9 +131,8 @@ namespace Zalraria.Tests
             }
             using (var app = Ride("1202", "19.4341 -99.13"))
             {
-                app.Run("gps 19.4333 -99.137");
-                app.Run("tap Apagar");
-                app.Run("tap Encender");
+                // Riding inside the zone shows its parking spots near the scooter (the zone's Mapbox dataset).
+                Assert.Contains("pin Donceles esquina República de Brasil @ 19.4345,-99.1352", app.Run("gps 19.4333 -99.137"));
                 app.Run("tap Apagar");
                 app.Run("tap Ir a terminar");
                 Assert.Contains("Estación Madero • Llena", app.Run("tap Abrir cámara"));
