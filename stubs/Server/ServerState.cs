@@ -50,7 +50,7 @@ public class Ride
     public List<(string, double)> Parts = [];
     public JsonNode Incidents;
 }
-/// <summary>A seeded past ride of a seeded user.</summary>
+/// <summary>A seeded past ride of a seeded user, begun at noon, DaysAgo days back (outside the rush hours).</summary>
 public class PastRide { public int Scooter, From, To, DaysAgo, Minutes, Rating; public double EndLat, EndLng; }
 public class User
 {
@@ -119,7 +119,7 @@ public class ServerState
             foreach (var p in u.PastRides)
             {
                 var r = new Ride { Id = s.NextId(), ClientId = u.ClientId, ScooterId = p.Scooter, FromId = p.From, ToId = p.To, Rating = p.Rating,
-                    Start = DateTime.Now.AddDays(-p.DaysAgo), StartLat = s.Get(p.From).Lat, StartLng = s.Get(p.From).Lng, EndLat = p.EndLat, EndLng = p.EndLng };
+                    Start = DateTime.Today.AddDays(-p.DaysAgo).AddHours(12), StartLat = s.Get(p.From).Lat, StartLng = s.Get(p.From).Lng, EndLat = p.EndLat, EndLng = p.EndLng };
                 r.Finish = r.Start.AddMinutes(p.Minutes);
                 s.Close(u, r, false);
                 s.Rides.Add(r);
@@ -329,9 +329,10 @@ public class ServerState
     public object RideJson(Ride r)
     {
         var to = Get(r.ToId);
+        var from = Get(r.FromId);
         return new
         {
-            id = r.Id, scooter = F(Get(r.ScooterId)), distance = r.Distance, fromStation = F(Get(r.FromId)),
+            id = r.Id, scooter = F(Get(r.ScooterId)), distance = r.Distance, fromStation = F(from, null, from.IsZone ? Address(r.StartLat, r.StartLng) : null),
             toDestination = to == null ? null : F(to, null, to.IsZone ? r.EndAddress : null),
             startDate = D(r.Start), finishDate = D(r.Finish), rating = r.Rating, totalFare = r.Fare,
             brokenDownFare = r.Parts.Select(p => new { conceptName = p.Item1, conceptAmount = p.Item2 }), paymentMethodName = r.PaymentName,

@@ -89,6 +89,7 @@ namespace Zalraria.Tests
             Assert.Contains("== RideListView \"Mis viajes\"", list);
             Assert.Contains(DateTime.Today.AddDays(-2).ToString("dd/MM/yyyy"), list);
             Assert.Contains(DateTime.Today.AddDays(-6).ToString("dd/MM/yyyy"), list);
+            Assert.Contains("* Francisco I. Madero 20 | Francisco I. Madero 40, Centro | $15", list);   // a ride from the zone has its origin
             var screen = app.Run("tap Plaza de la Constitución s/n, Centro");
             Assert.Contains("== RideDetailsView", screen);
             Assert.Contains("Desglose", screen);
