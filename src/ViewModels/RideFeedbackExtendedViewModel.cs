@@ -495,13 +495,14 @@ namespace Zalraria.ViewModels
 
         private async Task NavigateAndReset()
         {
-            // The map is reset with a fresh Ready status that carries the RideCount just increased
-            // in CloseModalAsync. This must run after CloseModalAsync and before _userStatus is
-            // cleared below, or the count is lost and _userStatus is null here.
+            // The map is reset with a fresh Ready status that carries the rider's profile and the
+            // RideCount just increased in CloseModalAsync. This must run after CloseModalAsync and
+            // before _userStatus is cleared below, or the count is lost and _userStatus is null here.
             await _mainMapViewModel.InitializeAsync(new UserStatus()
             {
                 status = AvailableStatus.Ready,
-                RideCount = _userStatus.RideCount
+                RideCount = _userStatus.RideCount,
+                UserProfile = _userStatus.UserProfile
             });
 
             ShowReportExtended = false;

@@ -156,6 +156,7 @@ namespace Zalraria.Tests
             var screen = app.Run("tap Enviar");
             Assert.Contains("-- toast: Seguimos trabajando para ganarnos tus 5 estrellas ;)", screen);
             Assert.Contains("== MainMapView \"Elige tu scooter\"", screen);
+            Assert.Contains("image IcWoman", app.Run("menu"));
             lock (app.State)
             {
                 var ride = app.State.Rides.Last();
