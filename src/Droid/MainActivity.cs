@@ -89,6 +89,12 @@ namespace Zalraria.Droid
 			AppSettings.TriggerOnViewResuming = true;
 		}
 
+		protected override void OnNewIntent(Intent intent)
+		{
+			base.OnNewIntent(intent);
+			Intent = intent;
+		}
+
 		protected override void OnResume()
 		{ 
 			base.OnResume();
@@ -283,6 +289,7 @@ namespace Zalraria.Droid
                 {
 					AppSettings.NotificationReceivedType = "NotificationLinkedView";
 					AppSettings.NotificationReceivedViewModel = collectionUrlData[0];
+					this.Intent.SetData(null);
                 }
 			}
 		}
