@@ -420,6 +420,10 @@ namespace Zalraria.Droid.Renderers.CameraView {
 					}
 				});
 
+				// IsOpeningCamera is only set once the lock is held.
+				if (IsOpeningCamera)
+					CameraOpenCloseLock.Release();
+
 				// Passes whether opening was in progress, so subscribers can tell an open failure
 				// apart from other errors. The flag is cleared afterwards.
 				OnErrorInCamera(IsOpeningCamera);
@@ -461,6 +465,8 @@ namespace Zalraria.Droid.Renderers.CameraView {
 					CameraDevice.Dispose();
 					CameraDevice = null;
 				}
+
+				_captureBuilder = null;
 
 				OpenCamera = false;
 			} catch (Exception ex) {
