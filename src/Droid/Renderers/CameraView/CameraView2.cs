@@ -223,7 +223,8 @@ namespace Zalraria.Droid.Renderers.CameraView
 
         /// <summary>
         /// Each step sets parameters and stops at the first failure, so later settings such as
-        /// rotation or focus are skipped. The picture size reuses the preview size, so the photo
+        /// rotation or focus are skipped, except a failed picture size, which is dropped while the
+        /// remaining steps still run. The picture size reuses the preview size, so the photo
         /// resolution matches the preview.
         /// </summary>
         private void SetCameraParameters(bool SetAutofocus)
@@ -252,7 +253,7 @@ namespace Zalraria.Droid.Renderers.CameraView
             {
                 //Log Error
                 Locator.Instance.Resolve<Zalraria.Services.Logger.ILoggerService>().SendReport(error, "CameraView.SetCameraParameters.SetPictureSize");
-                return;
+                parameters = ActiveCamera.GetParameters();
             }
             #endregion
             #region SetRotation
@@ -430,8 +431,7 @@ namespace Zalraria.Droid.Renderers.CameraView
         private byte[] imageBytes;
 
         /// <summary>
-        /// A successful focus triggers the capture itself. A failed focus does not capture from
-        /// here.
+        /// The capture is triggered here once focusing completes, whether or not it succeeded.
         /// </summary>
         public void OnAutoFocus(bool success, Camera camera)
         {
@@ -443,8 +443,8 @@ namespace Zalraria.Droid.Renderers.CameraView
             if(success)
             {
                 _successAutoFocus = true;
-                CapturePhoto();
             }
+            CapturePhoto();
         }
 
         public void CapturePhoto()
@@ -480,10 +480,9 @@ namespace Zalraria.Droid.Renderers.CameraView
             {
                 _autoFocusRetry = false;
                 SafeAutoFocus();
-                ActiveCamera.CancelAutoFocus();
             }
 
-            if (!_successAutoFocus) { CapturePhoto(); }
+            if (!_supportedAutofocus) { CapturePhoto(); }
         }
 
         /// <summary>
