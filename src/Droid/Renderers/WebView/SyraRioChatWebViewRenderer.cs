@@ -54,7 +54,7 @@ namespace Zalraria.Droid.Renderers.WebView
                     MessagingCenter.Send("quitar keyboard", "hidekeyboard");
                 });
 
-                target.Element.CloseAction();
+                MainThread.BeginInvokeOnMainThread(() => target.Element?.CloseAction());
             }
         }
     }
