@@ -31,7 +31,7 @@ namespace Zalraria.Droid.Services
             var intent = new Intent(AndroidApp.Context, typeof(SplashActivity));
             intent.AddFlags(ActivityFlags.ClearTop); 
             // Tapping reopens SplashActivity. OneShot lets this PendingIntent fire only once.
-            var pendingIntent = PendingIntent.GetActivity(AndroidApp.Context, 0, intent, PendingIntentFlags.OneShot);
+            var pendingIntent = PendingIntent.GetActivity(AndroidApp.Context, keepOnStatusBar ? 1 : 0, intent, PendingIntentFlags.OneShot);
 
             var notificationChannelId = keepOnStatusBar ? "keep_on_status_bar_channel" : "fcm_default_channel";
             // Fixed ids: a new general notification replaces the previous general one, and a new
