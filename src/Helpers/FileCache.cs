@@ -41,7 +41,7 @@ namespace Zalraria.Helpers
 
         public static async Task<Stream> GetFile(string fileName)
         {
-            string path = await GetPath(fileName);
+            string path = await CheckCache(fileName);
 
             if (path != "")
             {
@@ -168,13 +168,21 @@ namespace Zalraria.Helpers
         {
 
             var httpClient = new HttpClient();
-            var data = await httpClient.GetByteArrayAsync(url);
+            try
+            {
+                var data = await httpClient.GetByteArrayAsync(url);
 
-            await save(fileName, data);
-
-            // Removed only after saving, so CheckCache never returns a path to a half-written
-            // file.
-            downloadTasks.Remove(fileName);
+                await save(fileName, data);
+            }
+            finally
+            {
+                // Removed only after saving or on failure, so CheckCache never returns a path to a
+                // half-written file.
+                lock (locker)
+                {
+                    downloadTasks.Remove(fileName);
+                }
+            }
 
             return true;
         }
