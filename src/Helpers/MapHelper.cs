@@ -21,12 +21,12 @@ namespace Zalraria.Helpers
         /// <summary>
         /// Center location is a SouthWest location translated from a zero pixel offset on the Southwest corner of the map
         /// </summary>
-        private static ILocation _defaultSouthWestBound = new LatLongLocation(19.434247, -99.143429); //Ugly Waypoint South West Corner
+        private static ILocation _defaultSouthWestBound = new LatLongLocation(19.419242, -99.22054); //Ugly Waypoint South West Corner
 
         /// <summary>
         /// Center location is a NorthEast location translated from a zero pixel offset on the Northeast corner of the map 
         /// </summary>
-        private static ILocation _defaultNorthEastBound = new LatLongLocation(19.419242, -99.22054); //Ugly Waypoint North East Corner
+        private static ILocation _defaultNorthEastBound = new LatLongLocation(19.434247, -99.143429); //Ugly Waypoint North East Corner
 
         public enum DistanceUnit
         {
