@@ -46,7 +46,7 @@ namespace Zalraria.Services.JsonConverters
 
                     if (jObject[i] is JArray)
                     {
-                        var jArrayPosition = JArray.FromObject(jObject[0]);
+                        var jArrayPosition = JArray.FromObject(jObject[i]);
 
                         for (int j = 0; j < jArrayPosition.Count; j++)
                         {
