@@ -241,19 +241,24 @@ namespace Zalraria.Services.Location
 
             var address = string.Empty;
 
-            // Only the first coordinate of the feature's geometry is geocoded.
-            address = await GetAddressFromLocation(feature.Geometry.Coordinates[0]);
-
-            if (!string.IsNullOrWhiteSpace(address))
+            try
             {
-                feature.Properties.Address = address;
+                // Only the first coordinate of the feature's geometry is geocoded.
+                address = await GetAddressFromLocation(feature.Geometry.Coordinates[0]);
 
-                // Only non-blank addresses are cached, for 5 minutes, so a failed lookup is
-                // retried on the next call.
-                await BlobCache.LocalMachine.InsertObject(feature.UniqueId, feature, DateTimeOffset.Now.AddMinutes(5));
+                if (!string.IsNullOrWhiteSpace(address))
+                {
+                    feature.Properties.Address = address;
+
+                    // Only non-blank addresses are cached, for 5 minutes, so a failed lookup is
+                    // retried on the next call.
+                    await BlobCache.LocalMachine.InsertObject(feature.UniqueId, feature, DateTimeOffset.Now.AddMinutes(5));
+                }
             }
-
-            _isBusy = false;
+            finally
+            {
+                _isBusy = false;
+            }
 
             return address;
         }
@@ -417,9 +422,11 @@ namespace Zalraria.Services.Location
 
             await IsGeolocationAvailableAsync();
 
-            // Handlers are detached only when the geolocator is still listening.
+            // Handlers are detached whether or not the geolocator is still listening.
             if (!GeolocatorInstance.IsListening)
             {
+                GeolocatorInstance.PositionChanged -= Geolocator_PositionChanged;
+                GeolocatorInstance.PositionError -= Geolocator_PositionError;
                 return;
             }
 
