@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
@@ -30,9 +31,9 @@ namespace Zalraria.Services.Mapbox
         public async Task<ReverseGeocodingResponse> GetAddressFromLocation(ILocation location) {
             var url = "https://api.mapbox.com/";
             // The coordinates go in longitude-then-latitude order, for example
-            // "-99.13,19.43.json". Doubles are formatted with the current culture, so a comma
-            // decimal separator would change the path.
-            url += $"geocoding/v5/mapbox.places/{location.Longitude},{location.Latitude}.json?";
+            // "-99.13,19.43.json". Doubles are formatted with the invariant culture, so the
+            // decimal separator is always a period.
+            url += $"geocoding/v5/mapbox.places/{location.Longitude.ToString(CultureInfo.InvariantCulture)},{location.Latitude.ToString(CultureInfo.InvariantCulture)}.json?";
             url += $"types=address";
             url += "&access_token=YOUR_MAPBOX_ACCESS_TOKEN";
             // Unlike GetDatasetFeatures, this call does not use ConfigureAwait(false), so it
