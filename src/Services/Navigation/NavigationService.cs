@@ -59,10 +59,9 @@ namespace Zalraria.Services.Navigation
                     viewModel.HasButtonClose = popupStruct.HasButtonClose;
                     View contentPopup = null;
                     var hasDefaultButton = true;
-                    // For an image list each image keeps its own tap action. The view model's
-                    // Action is set to that image's action and the image's Action is replaced by
-                    // ActionCommand. With several images that have actions, viewModel.Action ends
-                    // up holding only the last one.
+                    // For an image list each image keeps its own tap action. The image's Action is
+                    // replaced by a command that sets the view model's Action to that image's
+                    // action and then runs ActionCommand.
                     if (popupStruct is PopupImageList)
                     {
                         contentPopup = new ImageListPopupView { BindingContext = popupStruct };
@@ -71,8 +70,12 @@ namespace Zalraria.Services.Navigation
                         {
                             if (imagePopup.Action != null)
                             {
-                                viewModel.Action = imagePopup.Action;
-                                imagePopup.Action = viewModel.ActionCommand;
+                                var imageAction = imagePopup.Action;
+                                imagePopup.Action = new Command(arg =>
+                                {
+                                    viewModel.Action = imageAction;
+                                    viewModel.ActionCommand.Execute(arg);
+                                });
                             }
                             return true;
                         });
@@ -165,22 +168,25 @@ namespace Zalraria.Services.Navigation
 
         public async Task PopModalAsync()
         {
-            // The flag is cleared only after the pop completes. If PopModalAsync throws,
-            // _isClosing stays true and later calls do nothing.
+            // The flag is cleared once the pop completes or fails.
             if (!_isClosing) {
                 _isClosing = true;
-                if (CurrentApplication.MainPage is MainView) {
-                    var mainPage = CurrentApplication.MainPage as MainView;
-                    // Popping with an empty modal stack would fail, so the pop happens only when a
-                    // modal is present.
-                    if (mainPage.Detail.Navigation.ModalStack.Count > 0)
-                        await mainPage.Detail.Navigation.PopModalAsync();
-                }
-                else if (CurrentApplication.MainPage != null) {
-                    await CurrentApplication.MainPage.Navigation.PopModalAsync();
+                try {
+                    if (CurrentApplication.MainPage is MainView) {
+                        var mainPage = CurrentApplication.MainPage as MainView;
+                        // Popping with an empty modal stack would fail, so the pop happens only when a
+                        // modal is present.
+                        if (mainPage.Detail.Navigation.ModalStack.Count > 0)
+                            await mainPage.Detail.Navigation.PopModalAsync();
+                    }
+                    else if (CurrentApplication.MainPage != null) {
+                        await CurrentApplication.MainPage.Navigation.PopModalAsync();
 
+                    }
                 }
-                _isClosing = false;
+                finally {
+                    _isClosing = false;
+                }
             }
         }
 
