@@ -33,6 +33,7 @@ namespace Zalraria.Services
         List<Reward> _rewards;
         List<Reward> _iconRewards;
         int _rideCount;
+        readonly object _rewardsLock = new object();
         public RewardsService(IRequestService requestService)
         {
             _requestService = requestService;
@@ -88,41 +89,44 @@ namespace Zalraria.Services
 
             // Every reward is marked deleted, entries found in the remote list are unmarked, and
             // whatever is still marked is removed after the loop.
-            _rewards.ForEach(reward =>
+            lock (_rewardsLock)
             {
-                reward.IsDeleted = true;
-            });
-            foreach (Reward rewardText in rewardTexts)
-            {
-                Reward reward = _rewards.Find(item => item.Id.Equals(rewardText.Id));
-                if (reward != null)
+                _rewards.ForEach(reward =>
                 {
-                    // An existing reward keeps its Category and Name; only its texts and original
-                    // icon are refreshed.
-                    reward.TextLocked = rewardText.TextLocked;
-                    reward.TextUnlocked = rewardText.TextUnlocked;
-                    reward.IconOriginal = rewardText.Icon;
-                    reward.IsDeleted = false;
-                }
-                else
+                    reward.IsDeleted = true;
+                });
+                foreach (Reward rewardText in rewardTexts)
                 {
-                    reward = new Reward
+                    Reward reward = _rewards.Find(item => item.Id.Equals(rewardText.Id));
+                    if (reward != null)
                     {
-                        Id = rewardText.Id,
-                        Category = rewardText.Category,
-                        Name = rewardText.Name,
-                        Icon = rewardText.Icon,
-                        TextLocked = rewardText.TextLocked,
-                        TextUnlocked = rewardText.TextUnlocked,
-                        IconOriginal = rewardText.Icon,
-                        IsDeleted = false
-                    };
-                    _rewards.Add(reward);
+                        // An existing reward keeps its Category and Name; only its texts and original
+                        // icon are refreshed.
+                        reward.TextLocked = rewardText.TextLocked;
+                        reward.TextUnlocked = rewardText.TextUnlocked;
+                        reward.IconOriginal = rewardText.Icon;
+                        reward.IsDeleted = false;
+                    }
+                    else
+                    {
+                        reward = new Reward
+                        {
+                            Id = rewardText.Id,
+                            Category = rewardText.Category,
+                            Name = rewardText.Name,
+                            Icon = rewardText.Icon,
+                            TextLocked = rewardText.TextLocked,
+                            TextUnlocked = rewardText.TextUnlocked,
+                            IconOriginal = rewardText.Icon,
+                            IsDeleted = false
+                        };
+                        _rewards.Add(reward);
+                    }
                 }
-            }
 
-            _rewards.RemoveAll(reward => reward.IsDeleted);
-            SaveRewards();
+                _rewards.RemoveAll(reward => reward.IsDeleted);
+                SaveRewards();
+            }
             return true;
         }
 
@@ -154,12 +158,15 @@ namespace Zalraria.Services
         /// </summary>
         List<Reward> GetRewards()
         {
-            if (!String.IsNullOrWhiteSpace(AppSettings.LocalRewards))
-                if (_rewards == null || _rewards.Count == 0)
-                    _rewards = JsonConvert.DeserializeObject<List<Reward>>(AppSettings.LocalRewards, new JsonSerializerSettings { DefaultValueHandling = DefaultValueHandling.Ignore });
-            if (_rewards == null)
-                _rewards = new List<Reward>();
-            return _rewards;
+            lock (_rewardsLock)
+            {
+                if (!String.IsNullOrWhiteSpace(AppSettings.LocalRewards))
+                    if (_rewards == null || _rewards.Count == 0)
+                        _rewards = JsonConvert.DeserializeObject<List<Reward>>(AppSettings.LocalRewards, new JsonSerializerSettings { DefaultValueHandling = DefaultValueHandling.Ignore });
+                if (_rewards == null)
+                    _rewards = new List<Reward>();
+                return _rewards;
+            }
         }
 
         /// <summary>
@@ -167,9 +174,12 @@ namespace Zalraria.Services
         /// </summary>
         void SaveRewards()
         {
-            if (_rewards != null && _rewards.Count > 0)
+            lock (_rewardsLock)
             {
-                AppSettings.LocalRewards = JsonConvert.SerializeObject(_rewards);
+                if (_rewards != null && _rewards.Count > 0)
+                {
+                    AppSettings.LocalRewards = JsonConvert.SerializeObject(_rewards);
+                }
             }
         }
 
@@ -194,19 +204,22 @@ namespace Zalraria.Services
                 }
 
             }
-            _rewards.ForEach(reward =>
+            lock (_rewardsLock)
             {
-                // Icon is replaced by the bundled icon with the same Id, or null if there is none.
-                // IconOriginal keeps the remote value.
-                reward.Icon = this._iconRewards?.Find(item => item.Id.Equals(reward.Id))?.Icon;
-            });
+                _rewards.ForEach(reward =>
+                {
+                    // Icon is replaced by the bundled icon with the same Id, or null if there is none.
+                    // IconOriginal keeps the remote value.
+                    reward.Icon = this._iconRewards?.Find(item => item.Id.Equals(reward.Id))?.Icon;
+                });
 
-            // Matching is case-sensitive after lowercasing, so a stored Category with capitals
-            // never matches.
-            category = category.ToLower();
-            var rewards = _rewards.FindAll(reward => reward.Category.Equals(category));
-            // This is a new list, but it holds the same Reward objects.
-            return new List<Reward>(rewards);
+                // Matching is case-sensitive after lowercasing, so a stored Category with capitals
+                // never matches.
+                category = category.ToLower();
+                var rewards = _rewards.FindAll(reward => reward.Category.Equals(category));
+                // This is a new list, but it holds the same Reward objects.
+                return new List<Reward>(rewards);
+            }
         }
 
         async Task<List<int>> GetUnlockedRewards()
