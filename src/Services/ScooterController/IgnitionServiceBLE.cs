@@ -56,9 +56,14 @@ namespace Zalraria.Services.ScooterController
 
         public async Task<bool> ChangeIgnitionAsync(IgnitionState ignitionState)
         {
-            // While the adapter is busy with another connection this returns true without sending
-            // anything, so the caller records success.
-            if (_bluetoothService.Adapter.IsBusy) return true;
+            // While the adapter is busy with another connection this returns false without sending
+            // anything, so the caller does not record success. Raising FailFirstIntentBluetooth
+            // lets a Duplo scooter go on by GPS.
+            if (_bluetoothService.Adapter.IsBusy)
+            {
+                FailFirstIntentBluetooth?.Invoke(this, null);
+                return false;
+            }
             //Skip the process when is a virtual device emulator
             if (Xamarin.Essentials.DeviceInfo.DeviceType == DeviceType.Virtual) return true;
 
