@@ -93,10 +93,12 @@ namespace Zalraria.Services.ScooterController
         public async Task<bool> ChangeIgnitionAsync(IgnitionState newState) {
             bool gpsExecutionResult = false;
             bool bluetoothExecutionResult = false;
+            bool gpsExceptionHappened = false;
 
             // Both task bodies write this field and the result flags, and the loop below reads
             // them to decide which branch ran and whether it failed.
             _exceptionHappened = ExceptionHappened.None;
+            HappenedException = null;
 
             CancellationTokenSource cancellationTokenGPS = new CancellationTokenSource();
             CancellationToken cancellationToken = cancellationTokenGPS.Token;
@@ -149,6 +151,7 @@ namespace Zalraria.Services.ScooterController
                 catch (Exception ex)
                 {
                     gpsExecutionResult = false;
+                    gpsExceptionHappened = true;
                     _exceptionHappened = ExceptionHappened.GPS;
 
                     // Wait() wraps a failure in an AggregateException, so the inner exception is
@@ -209,7 +212,7 @@ namespace Zalraria.Services.ScooterController
 
                         return true;
                     }
-                    else
+                    else if (!gpsExecutionResult)
                     {
                         // Bluetooth failed first, so this waits for GPS. That can block forever if
                         // GPS was never started. The loop then goes to the GPS checks below.
@@ -224,7 +227,7 @@ namespace Zalraria.Services.ScooterController
                             // GPS finished cleanly but without confirmation. This returns false
                             // with GPS as the channel so the caller can treat it as a pending
                             // confirmation.
-                            if (_exceptionHappened == ExceptionHappened.None && !gpsExecutionResult)
+                            if (!gpsExceptionHappened && !gpsExecutionResult)
                             {
                                 loggerTraceMessage($"GPS confirmar", false, null);
 
@@ -270,7 +273,7 @@ namespace Zalraria.Services.ScooterController
                     }
 
                     // No exception means GPS ran but the state was not yet confirmed.
-                    if (_exceptionHappened == ExceptionHappened.None)
+                    if (!gpsExceptionHappened)
                     {
                         if (VoyPrimero)
                         {
