@@ -68,6 +68,7 @@ namespace Zalraria.Services.ScooterController
         public async Task<bool> ChangeIgnitionAsync(IgnitionState newState)
         {
             loggerTraceMessage($"Executando gps Ignition {newState}", false, null);
+            HappenedException = null;
 
             bool resultIgnition = false;
             try
@@ -113,8 +114,8 @@ namespace Zalraria.Services.ScooterController
                 throw ex;
             }
 
-            // HappenedException is never cleared, so after one recorded error this branch stays
-            // off for the life of this instance.
+            // HappenedException is cleared at the start of each command, so this branch only
+            // reflects an error recorded for the current command.
             if (!resultIgnition && HappenedException == null)
             {
                 // A false result with no error means the command was sent but the ignition state
