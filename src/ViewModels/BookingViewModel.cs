@@ -90,9 +90,12 @@ namespace Zalraria.ViewModels
                 LoggerService.Trace($"booking UniqueId: {_booking.FromStation.UniqueId}", new LoggerData() { Level = "debug", Type = "manual" });
             }
 
-            // The lookup above only logs when no matching station is found; this line still
-            // dereferences bookingStation, so the station must be present in MapFeatures.
-            _booking.FromStation.Pin = bookingStation.Pin;
+            // The lookup above only logs when no matching station is found; the pin is copied
+            // only when the station is present in MapFeatures.
+            if (bookingStation != null)
+            {
+                _booking.FromStation.Pin = bookingStation.Pin;
+            }
             _mainMapVM.ScooterSelected = _booking.Scooter;
             _mainMapVM.FromStation = _booking.FromStation;
 
