@@ -314,7 +314,7 @@ namespace Zalraria.ViewModels
             _stopWatchToTimeTotal.Start();
 
             LoggerService.TraceAndDebug($"*******(Forms) {nameof(CapturePhoto)} {nameof(FinishRideTakePhotoViewModel)} {DateTime.Now:HH:mm:ss.fff}");
-            _TimeDataAtTakePhoto.Data.Add($"(Forms){nameof(CapturePhoto)} {nameof(FinishRideTakePhotoViewModel)}", $"{DateTime.Now:HH:mm:ss.fff}");
+            _TimeDataAtTakePhoto.Data[$"(Forms){nameof(CapturePhoto)} {nameof(FinishRideTakePhotoViewModel)}"] = $"{DateTime.Now:HH:mm:ss.fff}";
 
             if (ShowSuggestionImage)
                 ShowSuggestionImage = false;
