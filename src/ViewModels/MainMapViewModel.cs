@@ -1845,8 +1845,8 @@ namespace Zalraria.ViewModels
                 var ride = await _rideService.StartRide(ScooterSelected, location);
 
                 // Booked scooters come from a station, so that station's pin is redrawn with its
-                // new dock count. FromStation must still be set.
-                if (ExistBooking)
+                // new dock count when FromStation is still set.
+                if (ExistBooking && FromStation != null)
                 {
                     var bookingStation = MapFeatures?.FirstOrDefault(x => x.UniqueId.Equals(FromStation.UniqueId));
 
