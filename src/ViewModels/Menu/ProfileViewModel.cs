@@ -224,9 +224,10 @@ namespace Zalraria.ViewModels.Menu
                 // password-only change therefore makes no profile request.
                 if (!this.User.Equals(_cachedUser))
                 {
-                    // Replaces User with the server's copy. _cachedUser is not refreshed here, so
-                    // later comparisons still use the values loaded at start-up.
+                    // Replaces User with the server's copy and refreshes _cachedUser from it, so
+                    // later comparisons use the last saved values.
                     User = await ProfileService.UpdateUserProfile(this.User);
+                    _cachedUser = User.Clone();
                     DialogService.ShowToast("Datos actualizados correctamente");
                     /* Useful for keeping all menu bindables in sync (Username, etc.)
                      * (triggers voew model property refresh) */
