@@ -131,9 +131,8 @@ namespace Zalraria.ViewModels.Onboarding
 
         async Task MarkVideoAsWatched()
         {
-            // Find returns 0 when VideoNumber is absent. Remove then drops a 0 entry if one
-            // exists, or does nothing otherwise.
-            TrainingVideosRemaining.Remove(TrainingVideosRemaining.Find(x => x == VideoNumber));
+            // Remove drops the VideoNumber entry if one exists, or does nothing otherwise.
+            TrainingVideosRemaining.Remove(VideoNumber);
             // Persisting right after removal keeps the progress if the app closes before the next
             // video loads.
             AppSettings.TrainingVideosRemaining = JsonConvert.SerializeObject(TrainingVideosRemaining);
