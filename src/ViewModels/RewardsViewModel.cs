@@ -167,7 +167,7 @@ namespace Zalraria.ViewModels
         /// Category tiles pass their name as the command parameter; a non-string parameter falls
         /// back to rides.
         /// </summary>
-        public ICommand ActiveCategoryCommand => new Command(category => ExecuteActiveCategory(category as string));
+        public ICommand ActiveCategoryCommand => new Command(category => ExecuteActiveCategory(category as string ?? string.Empty));
         public ICommand ShowRewardCommand => new Command(async reward => await ExecuteShowRewards(reward as Reward));
         #endregion
 
