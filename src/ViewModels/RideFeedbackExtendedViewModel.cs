@@ -432,6 +432,9 @@ namespace Zalraria.ViewModels
 
         private async Task ExecuteCloseModalCommand()
         {
+            if (_closingPage)
+                return;
+
             await CloseModalAsync();
             await NavigateAndReset();
         }
