@@ -173,8 +173,17 @@ namespace Zalraria.ViewModels.Signup
             }
 
             // The format is checked on the device before any request. The match is limited to 250
-            // ms, and past that limit Regex.IsMatch throws a timeout exception.
-            if (!Regex.IsMatch(Email, @"^(?("")(""[^""]+?""@)|(([0-9a-z]((\.(?!\.))|[-!#\$%&'\*\+/=\?\^`\{\}\|~\w])*)(?<=[0-9a-z]_*)@))(?(\[)(\[(\d{1,3}\.){3}\d{1,3}\])|(([0-9a-z][-\w]*[0-9a-z]*\.)+[a-z0-9]{2,17}))$", RegexOptions.IgnoreCase, TimeSpan.FromMilliseconds(250)))
+            // ms; a match that runs past it lets the email through rather than refusing it.
+            bool validEmail;
+            try
+            {
+                validEmail = Regex.IsMatch(Email, @"^(?("")(""[^""]+?""@)|(([0-9a-z]((\.(?!\.))|[-!#\$%&'\*\+/=\?\^`\{\}\|~\w])*)(?<=[0-9a-z]_*)@))(?(\[)(\[(\d{1,3}\.){3}\d{1,3}\])|(([0-9a-z][-\w]*[0-9a-z]*\.)+[a-z0-9]{2,17}))$", RegexOptions.IgnoreCase, TimeSpan.FromMilliseconds(250));
+            }
+            catch (RegexMatchTimeoutException)
+            {
+                validEmail = true;
+            }
+            if (!validEmail)
             {
                 await DialogService.ShowAlertAsync("El email ingresado tiene un formato inválido.", "Tus datos", "OK");
                 return;
