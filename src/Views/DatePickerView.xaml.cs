@@ -278,9 +278,10 @@ namespace Zalraria.Views
                         if (Entry_Year.Text.Length != 4)
                             break;
 
-                        // Divisible by four only, so 1900 counts as a leap year here. The regex
-                        // applies the same rule.
-                        var isBisiesto = ToInt16(Entry_Year.Text) % 4 == 0;
+                        // Gregorian rule: century years are leap only when divisible by 400, so
+                        // 1900 is not a leap year here even though the regex accepts it.
+                        var year = ToInt16(Entry_Year.Text);
+                        var isBisiesto = year % 4 == 0 && (year % 100 != 0 || year % 400 == 0);
                         if (isBisiesto && day > 29)
                         {
                             msg = string.Format("El mes {0} tiene 29 días", Entry_Month.Text);

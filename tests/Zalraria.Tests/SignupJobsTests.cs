@@ -149,6 +149,9 @@ namespace Zalraria.Tests
             using var app = new AppSession();
             BasicData(app, "5598765432");
             app.Run("tap Fecha de nacimiento");
+            app.Run("type dd 29");
+            app.Run("type mm 02");
+            Assert.Contains("El mes 02 tiene 28 días", app.Run("type yyyy 1900"));
             app.Run("type dd 15");
             app.Run("type mm 06");
             Assert.Contains("Debes ser mayor de edad para usar el servicio.", app.Run("type yyyy 2012"));
