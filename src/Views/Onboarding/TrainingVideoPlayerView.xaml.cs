@@ -36,9 +36,9 @@ namespace Zalraria.Views.Onboarding
         /// Wired to MediaEnded in the XAML. Because IsLooping is false, this fires once at the end
         /// of each video and starts the next one.
         /// </summary>
-        private async void Handle_MediaEnded(object sender, EventArgs e)
+        private void Handle_MediaEnded(object sender, EventArgs e)
         {
-            await Task.Run(()=> (BindingContext as ViewModels.Onboarding.TrainingVideoPlayerViewModel).GoToNextVideoCommand.Execute(null));
+            Device.BeginInvokeOnMainThread(()=> (BindingContext as ViewModels.Onboarding.TrainingVideoPlayerViewModel).GoToNextVideoCommand.Execute(null));
         }
     }
 }
