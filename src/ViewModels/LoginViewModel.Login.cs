@@ -25,7 +25,17 @@ namespace Zalraria.ViewModels
                 return;
             }
 
-            if (!Regex.IsMatch(Email, _mailValidationRegex, RegexOptions.IgnoreCase, TimeSpan.FromMilliseconds(250)))
+            bool validEmail;
+            try
+            {
+                validEmail = Regex.IsMatch(Email, _mailValidationRegex, RegexOptions.IgnoreCase, TimeSpan.FromMilliseconds(250));
+            }
+            catch (RegexMatchTimeoutException)
+            {
+                // A match that runs past 250 ms lets the email through rather than refusing it.
+                validEmail = true;
+            }
+            if (!validEmail)
             {
                 await DialogService.ShowAlertAsync("Por favor introduce un correo válido.", "¡Ups!", "OK");
                 return;

@@ -165,12 +165,21 @@ namespace Zalraria.ViewModels.Onboarding
             }
 
             // A null email is matched as empty text so Regex.IsMatch never receives null.
-            var isValidEmail = Regex.IsMatch(
-                NewUser.Email ?? string.Empty,
-                _mailValidationRegex,
-                RegexOptions.IgnoreCase,
-                TimeSpan.FromMilliseconds(250)
-                );
+            bool isValidEmail;
+            try
+            {
+                isValidEmail = Regex.IsMatch(
+                    NewUser.Email ?? string.Empty,
+                    _mailValidationRegex,
+                    RegexOptions.IgnoreCase,
+                    TimeSpan.FromMilliseconds(250)
+                    );
+            }
+            catch (RegexMatchTimeoutException)
+            {
+                // A match that runs past 250 ms lets the email through rather than refusing it.
+                isValidEmail = true;
+            }
             var errorMesage = string.Empty;
             var errorMesageBody = string.Empty;
             if (string.IsNullOrEmpty(NewUser.Name))
