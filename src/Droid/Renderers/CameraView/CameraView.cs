@@ -618,7 +618,7 @@ namespace Zalraria.Droid.Renderers.CameraView {
 			}
 			var strTimeStop = DateTime.Now.ToString("HH:mm:ss.fff");
 			_loggerService.TraceAndDebug($"<<<<<<<<<(Android) Deteniendo el preview {strTimeStop}");
-			TimeDataTakingPhoto?.Add("(Android) Deteniendo el preview", strTimeStop);
+			if (TimeDataTakingPhoto != null) TimeDataTakingPhoto["(Android) Deteniendo el preview"] = strTimeStop;
 
 			_previewSession.StopRepeating();
 
@@ -685,7 +685,7 @@ namespace Zalraria.Droid.Renderers.CameraView {
 			_loggerService.TraceAndDebug($"<<<<<<<<<(Android) LockFocus {strTime}");
 			// TimeDataTakingPhoto must be set by the caller before a capture. It is accessed
 			// without a null check here, in TakePicture and in OnPictureTaken.
-			TimeDataTakingPhoto.Add("(Android) LockFocus", strTime);
+			TimeDataTakingPhoto["(Android) LockFocus"] = strTime;
 
 			try {
 				// The trigger stays set on the preview builder, so it is included in every request
@@ -720,7 +720,7 @@ namespace Zalraria.Droid.Renderers.CameraView {
 
 			var startTime = DateTime.Now.ToString("HH:mm:ss.fff");
 			_loggerService.TraceAndDebug($"<<<<<<<<<(Android) TakePicture {startTime}");
-			TimeDataTakingPhoto.Add("(Android) TakePicture", startTime);
+			TimeDataTakingPhoto["(Android) TakePicture"] = startTime;
 
 			//Este callback es llamado cuando la imagen se ha tomado y se procesa y se guarda dentro de la carpeta que se se asigna, la photo
 			try {
@@ -751,7 +751,7 @@ namespace Zalraria.Droid.Renderers.CameraView {
 						OnCaptureCompletedAction = (CameraCaptureSession session) => {
 							var dateSuccess = DateTime.Now.ToString("HH:mm:ss.fff");
 							_loggerService.TraceAndDebug($"<<<<<<<<<(Android) Terminando la captura de la photo, OnCaptureCompletedAction {dateSuccess}");
-							TimeDataTakingPhoto.Add("(Android) Terminando la captura de la photo, OnCaptureCompletedAction", dateSuccess);
+							TimeDataTakingPhoto["(Android) Terminando la captura de la photo, OnCaptureCompletedAction"] = dateSuccess;
 
 							UnlockFocus();
 						}
@@ -774,7 +774,7 @@ namespace Zalraria.Droid.Renderers.CameraView {
 		/// </summary>
 		public void OnPictureTaken(object sender, byte[] data) {
 			_loggerService.TraceAndDebug($"<<<<<<<<<(Android) OnPictureTaken, evento que procesa la imagen tomada {DateTime.Now.ToString("HH:mm:ss.fff")}");
-			TimeDataTakingPhoto.Add("(Android) OnPictureTaken, evento que procesa la imagen tomada", DateTime.Now.ToString("HH:mm:ss.fff"));
+			TimeDataTakingPhoto["(Android) OnPictureTaken, evento que procesa la imagen tomada"] = DateTime.Now.ToString("HH:mm:ss.fff");
 
 			GetCorrectCameraOrientation();
 			// Display rotation plus the last orientation remembered by the listener, wrapped to
@@ -784,7 +784,7 @@ namespace Zalraria.Droid.Renderers.CameraView {
 			if (orientation != 0) {
 				try {
 					_loggerService.TraceAndDebug($"<<<<<<<<<(Android) Volteando imagen {DateTime.Now.ToString("HH:mm:ss.fff")}");
-					TimeDataTakingPhoto.Add("(Android) Volteando imagen", DateTime.Now.ToString("HH:mm:ss.fff"));
+					TimeDataTakingPhoto["(Android) Volteando imagen"] = DateTime.Now.ToString("HH:mm:ss.fff");
 
 					var options = new BitmapFactory.Options {
 						InSampleSize = Locator.Instance.Resolve<IImageCompressor>().GetScaleFactor(data)
@@ -804,7 +804,7 @@ namespace Zalraria.Droid.Renderers.CameraView {
 						_imageBytes = stream.ToArray();
 					}
 
-					TimeDataTakingPhoto.Add("(Android) Volteando imagen Terminado", DateTime.Now.ToString("HH:mm:ss.fff"));
+					TimeDataTakingPhoto["(Android) Volteando imagen Terminado"] = DateTime.Now.ToString("HH:mm:ss.fff");
 				} catch (Exception ex) {
 					_loggerService.TraceAndDebug($"<<<<<<<<<(Android) Exception Volteando Imagen {DateTime.Now.ToString("HH:mm:ss.fff")}", new LogOSData() {
 						Level = "error",

@@ -90,7 +90,7 @@ namespace Zalraria.Droid.Renderers.CameraView
         private void TakePicture(object sender, EventArgs e)
         {
             _loggerService.TraceAndDebug($"+++++++(Renderer) TakePhoto Native {DateTime.Now.ToString("HH:mm:ss.fff")}");
-            _cameraViewForms.TimeDataTakingPhoto.Add("(Renderer) TakePhoto Native", DateTime.Now.ToString("HH:mm:ss.fff"));
+            _cameraViewForms.TimeDataTakingPhoto["(Renderer) TakePhoto Native"] = DateTime.Now.ToString("HH:mm:ss.fff");
             // A capture request goes through the focus lock rather than taking the picture
             // directly.
             _cameraViewAndroid.LockFocus();
