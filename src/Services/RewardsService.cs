@@ -224,7 +224,7 @@ namespace Zalraria.Services
 
         async Task<List<int>> GetUnlockedRewards()
         {
-            string function = "clientes/get_unlocked_rewards.json";
+            string endpoint = "clientes/get_unlocked_rewards.json";
             string queryString = null;
 
             // The server is asked for all unlocked rewards when none are unlocked locally and the
@@ -237,7 +237,7 @@ namespace Zalraria.Services
             List<int> response = null;
             try
             {
-                response = await _requestService.GetAsync<List<int>>(function, queryString, AuthMethodType.Token).ConfigureAwait(false);
+                response = await _requestService.GetAsync<List<int>>(endpoint, queryString, AuthMethodType.Token).ConfigureAwait(false);
             }
             catch (Exception exception)
             {

@@ -183,7 +183,7 @@ namespace Zalraria.Services.Base
             // what gets registered under the key.
             if (Device.RuntimePlatform == Device.iOS)
             {
-                // Polly.WrapAsync puts the first policy outermost: the platform retry sees
+                // Policy.WrapAsync puts the first policy outermost: the platform retry sees
                 // failures only after the 2-second retries, the circuit breaker and the 15-second
                 // timeout inside it have given up.
                 zalrariaApiWrapPolicy = Policy.WrapAsync(httpRequestExceptionPolicy,
@@ -214,17 +214,16 @@ namespace Zalraria.Services.Base
         }
 
         /// <summary>
-        /// The first parameter receives unavailableErrorPolicy from the constructor despite its
-        /// name.
+        /// The first parameter receives unavailableErrorPolicy from the constructor.
         /// </summary>
-        private void StartRidePolicy(AsyncRetryPolicy jsonReaderExceptionPolicy, AsyncTimeoutPolicy fifteenSecondstimeoutPolicy, AsyncCircuitBreakerPolicy circuitBreakerPolicy, AsyncRetryPolicy iOExceptionPolicy, AsyncRetryPolicy httpRequestExceptionPolicy)
+        private void StartRidePolicy(AsyncRetryPolicy unavailableErrorPolicy, AsyncTimeoutPolicy fifteenSecondstimeoutPolicy, AsyncCircuitBreakerPolicy circuitBreakerPolicy, AsyncRetryPolicy iOExceptionPolicy, AsyncRetryPolicy httpRequestExceptionPolicy)
         {
             AsyncPolicyWrap startRidePolicy = null;
 
             if (Device.RuntimePlatform == Device.iOS)
             {
                 startRidePolicy = Policy.WrapAsync(httpRequestExceptionPolicy,
-                                                   jsonReaderExceptionPolicy,
+                                                   unavailableErrorPolicy,
                                                    circuitBreakerPolicy,
                                                    fifteenSecondstimeoutPolicy);
             }
@@ -232,7 +231,7 @@ namespace Zalraria.Services.Base
             if (Device.RuntimePlatform == Device.Android)
             {
                 startRidePolicy = Policy.WrapAsync(iOExceptionPolicy,
-                                                   jsonReaderExceptionPolicy,
+                                                   unavailableErrorPolicy,
                                                    circuitBreakerPolicy,
                                                    fifteenSecondstimeoutPolicy);
             }
@@ -240,7 +239,7 @@ namespace Zalraria.Services.Base
             _registry.Add("StartRidePolicy", startRidePolicy);
         }
 
-        private void ExecuteCommandsPolicy(AsyncRetryPolicy jsonReaderExceptionPolicy, AsyncRetryPolicy iOExceptionPolicy, AsyncRetryPolicy httpRequestExceptionPolicy)
+        private void ExecuteCommandsPolicy(AsyncRetryPolicy unavailableErrorPolicy, AsyncRetryPolicy iOExceptionPolicy, AsyncRetryPolicy httpRequestExceptionPolicy)
         {
             AsyncPolicyWrap executeCommandsPolicy = null;
 
@@ -279,7 +278,7 @@ namespace Zalraria.Services.Base
             if (Device.RuntimePlatform == Device.iOS)
             {
                 executeCommandsPolicy = Policy.WrapAsync(httpRequestExceptionPolicy,
-                                                         jsonReaderExceptionPolicy,
+                                                         unavailableErrorPolicy,
                                                          circuitBreakerPolicy,
                                                          timeoutPolicy);
             }
@@ -287,7 +286,7 @@ namespace Zalraria.Services.Base
             if (Device.RuntimePlatform == Device.Android)
             {
                 executeCommandsPolicy = Policy.WrapAsync(iOExceptionPolicy,
-                                                         jsonReaderExceptionPolicy,
+                                                         unavailableErrorPolicy,
                                                          circuitBreakerPolicy,
                                                          timeoutPolicy);
             }
@@ -295,10 +294,10 @@ namespace Zalraria.Services.Base
             _registry.Add("ExecuteCommandsPolicy", executeCommandsPolicy);
             // Passes this method's own command circuit breaker, so the Duplo wrap shares its open
             // and closed state with ExecuteCommandsPolicy.
-            ExecuteCommandsDuploPolicy(jsonReaderExceptionPolicy, iOExceptionPolicy, httpRequestExceptionPolicy, circuitBreakerPolicy);
+            ExecuteCommandsDuploPolicy(unavailableErrorPolicy, iOExceptionPolicy, httpRequestExceptionPolicy, circuitBreakerPolicy);
         }
 
-        private void ExecuteCommandsDuploPolicy(AsyncRetryPolicy jsonReaderExceptionPolicy, AsyncRetryPolicy iOExceptionPolicy, AsyncRetryPolicy httpRequestExceptionPolicy, AsyncCircuitBreakerPolicy circuitBreakerPolicy)
+        private void ExecuteCommandsDuploPolicy(AsyncRetryPolicy unavailableErrorPolicy, AsyncRetryPolicy iOExceptionPolicy, AsyncRetryPolicy httpRequestExceptionPolicy, AsyncCircuitBreakerPolicy circuitBreakerPolicy)
         {
             AsyncPolicyWrap executeCommandsDuploPolicy = null;
 
@@ -322,7 +321,7 @@ namespace Zalraria.Services.Base
             if (Device.RuntimePlatform == Device.iOS)
             {
                 executeCommandsDuploPolicy = Policy.WrapAsync(httpRequestExceptionPolicy,
-                                                              jsonReaderExceptionPolicy,
+                                                              unavailableErrorPolicy,
                                                               circuitBreakerPolicy,
                                                               timeoutPolicy,
                                                               retryPolicyTimeoutDuplo);
@@ -331,7 +330,7 @@ namespace Zalraria.Services.Base
             if (Device.RuntimePlatform == Device.Android)
             {
                 executeCommandsDuploPolicy = Policy.WrapAsync(iOExceptionPolicy,
-                                                              jsonReaderExceptionPolicy,
+                                                              unavailableErrorPolicy,
                                                               circuitBreakerPolicy,
                                                               timeoutPolicy,
                                                               retryPolicyTimeoutDuplo);
@@ -341,13 +340,13 @@ namespace Zalraria.Services.Base
         }
 
         // Reenviar RequestExceptions, TimeOut
-        public void FinishRidePolicy(AsyncRetryPolicy jsonReaderExceptionPolicy, AsyncTimeoutPolicy timeoutPolicy, AsyncCircuitBreakerPolicy circuitBreakerPolicy, AsyncRetryPolicy iOExceptionPolicy, AsyncRetryPolicy httpRequestExceptionPolicy)
+        public void FinishRidePolicy(AsyncRetryPolicy unavailableErrorPolicy, AsyncTimeoutPolicy timeoutPolicy, AsyncCircuitBreakerPolicy circuitBreakerPolicy, AsyncRetryPolicy iOExceptionPolicy, AsyncRetryPolicy httpRequestExceptionPolicy)
         {
             AsyncPolicyWrap finishRidePolicy = null;
             if (Device.RuntimePlatform == Device.iOS)
             {
                 finishRidePolicy = Policy.WrapAsync(httpRequestExceptionPolicy,
-                                                    jsonReaderExceptionPolicy,
+                                                    unavailableErrorPolicy,
                                                     circuitBreakerPolicy,
                                                     timeoutPolicy);
             }
@@ -355,7 +354,7 @@ namespace Zalraria.Services.Base
             if (Device.RuntimePlatform == Device.Android)
             {
                 finishRidePolicy = Policy.WrapAsync(iOExceptionPolicy,
-                                                    jsonReaderExceptionPolicy,
+                                                    unavailableErrorPolicy,
                                                     circuitBreakerPolicy,
                                                     timeoutPolicy);
             }

@@ -64,7 +64,7 @@ namespace Zalraria.Services.Bluetooth
             }
             Locator.Instance.Resolve<ILoggerService>().Trace($"Frame request = {completeFrameDebug}",
                 new LoggerData() {Level = "debug", Type = "manual"});
-            return frame.Select(b => b).ToArray();
+            return frame.ToArray();
         }
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace Zalraria.Services.Bluetooth
                 // through to Dispose below.
                 case 10:
                 case 26:
-                case 60:
+                case BluetoothKeys.CMD_OK_SCOOTER:
                     LastConnectionWasSuccessful = true;
                     LastConnectionErrorMessage = string.Empty;
                     _retryWritesCount = 0;

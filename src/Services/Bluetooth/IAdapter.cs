@@ -11,12 +11,12 @@ namespace Zalraria.Services.Bluetooth
         /// every later number.
         /// </summary>
         Unknown = 0,
-        Unavailable = (int)Unknown + 1,
-        Unauthorized = (int)Unavailable + 1,
-        TurningOn = (int)Unauthorized + 1,
-        PoweredOn = (int)TurningOn + 1,
-        TurningOff = (int)PoweredOn + 1,
-        PoweredOff = (int)TurningOff + 1,
+        Unavailable = Unknown + 1,
+        Unauthorized = Unavailable + 1,
+        TurningOn = Unauthorized + 1,
+        PoweredOn = TurningOn + 1,
+        TurningOff = PoweredOn + 1,
+        PoweredOff = TurningOff + 1,
     }
 
     /// <summary>

@@ -18,35 +18,35 @@ namespace Zalraria.Services.JsonConverters
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            var jObject = JToken.Load(reader);
+            var token = JToken.Load(reader);
 
             var locationList = new List<ILocation>();
 
-            if (jObject.Type == JTokenType.Array)
+            if (token.Type == JTokenType.Array)
             {
-                var jArray = JArray.FromObject(jObject);
+                var jArray = JArray.FromObject(token);
 
                 for (int i = 0; i < jArray.Count; i++)
                 {
                     // A number element means the token is one flat pair. Only its first two
                     // numbers are read, then the loop stops.
-                    if (Equals(JTokenType.Float, jObject[i].Type) || Equals(JTokenType.Integer, jObject[i].Type))
+                    if (Equals(JTokenType.Float, token[i].Type) || Equals(JTokenType.Integer, token[i].Type))
                     {
                         if (typeof(T) == typeof(MapboxService))
                         {
                             // [-3.7, 40.4] becomes latitude 40.4, longitude -3.7 for
                             // MapboxService.
-                            locationList.Add(new LatLongLocation((double)jObject[1], (double)jObject[0]));
+                            locationList.Add(new LatLongLocation((double)token[1], (double)token[0]));
                             break;
                         }
 
-                        locationList.Add(new LatLongLocation((double)jObject[0], (double)jObject[1]));
+                        locationList.Add(new LatLongLocation((double)token[0], (double)token[1]));
                         break;
                     }
 
-                    if (jObject[i] is JArray)
+                    if (token[i] is JArray)
                     {
-                        var jArrayPosition = JArray.FromObject(jObject[i]);
+                        var jArrayPosition = JArray.FromObject(token[i]);
 
                         for (int j = 0; j < jArrayPosition.Count; j++)
                         {
@@ -60,9 +60,9 @@ namespace Zalraria.Services.JsonConverters
                             }
                         }
                     }
-                    else if (jObject[i] is JObject)
+                    else if (token[i] is JObject)
                     {
-                        locationList.Add(new LatLongLocation((double)jObject[i]["Latitude"], (double)jObject[i]["Longitude"]));
+                        locationList.Add(new LatLongLocation((double)token[i]["Latitude"], (double)token[i]["Longitude"]));
                     }
                 }
             }
@@ -77,7 +77,7 @@ namespace Zalraria.Services.JsonConverters
                 // single ILocation.
                 return new List<ILocation>()
                 {
-                    jObject.ToObject<ILocation>()
+                    token.ToObject<ILocation>()
                 };
             }
         }

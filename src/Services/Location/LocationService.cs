@@ -55,7 +55,7 @@ namespace Zalraria.Services.Location
         {
             var locationPermission = await PermissionsHelper.CheckPermissions(Plugin.Permissions.Abstractions.Permission.Location);
 
-            return locationPermission ? true : false;
+            return locationPermission;
         }
 
         /// <summary>
@@ -320,9 +320,9 @@ namespace Zalraria.Services.Location
         private async Task<string> GetAddressAsync(ILocation location)
         {
             var policy = _policyLocator.Get<Polly.AsyncPolicy>("LocationErrorPolicy");
-            var pml = await policy.ExecuteAsync(() => Xamarin.Essentials.Geocoding.GetPlacemarksAsync(location.Latitude, location.Longitude));
+            var placemarks = await policy.ExecuteAsync(() => Xamarin.Essentials.Geocoding.GetPlacemarksAsync(location.Latitude, location.Longitude));
 
-            Xamarin.Essentials.Placemark placemark = pml?.FirstOrDefault() ?? pml as Xamarin.Essentials.Placemark;
+            Xamarin.Essentials.Placemark placemark = placemarks?.FirstOrDefault() ?? placemarks as Xamarin.Essentials.Placemark;
 
             if (placemark == null)
             {

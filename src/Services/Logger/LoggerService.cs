@@ -187,7 +187,7 @@ namespace Zalraria.Services.Logger
                 };
 
 
-                var client = new RaygunRequest
+                var raygunRequest = new RaygunRequest
                 {
                     OccurredOn = DateTime.Now.ToUniversalTime(),
                     Details = new Details
@@ -208,11 +208,11 @@ namespace Zalraria.Services.Logger
                 // The connection type is always added as an extra tag after any tags the caller
                 // passed.
                 if (tags != null)
-                    client.Details.Tags = tags.ToList();
+                    raygunRequest.Details.Tags = tags.ToList();
                 else
-                    client.Details.Tags = new List<string>();
+                    raygunRequest.Details.Tags = new List<string>();
 
-                client.Details.Tags.Add(_connectivityService.GetConnectionType().ToString());
+                raygunRequest.Details.Tags.Add(_connectivityService.GetConnectionType().ToString());
 
                 var storedBreadcrumbs = await BlobCache.LocalMachine.GetObject<IEnumerable<Breadcrumb>>("Bcrumbs")
                                                        .Catch(Observable.Return(new List<Breadcrumb>()));
@@ -221,15 +221,15 @@ namespace Zalraria.Services.Logger
                 // Breadcrumbs are attached only when some exist, so an empty trail leaves the
                 // field null and the JSON settings leave it out.
                 if (bCrumbs?.Count > 0)
-                    client.Details.Breadcrumbs = bCrumbs;
+                    raygunRequest.Details.Breadcrumbs = bCrumbs;
 
-                await PostAsync(RequestHelper.BuildPath("entries", string.Empty, "https://api.raygun.com"), client);
+                await PostAsync(RequestHelper.BuildPath("entries", string.Empty, "https://api.raygun.com"), raygunRequest);
 
                 // The trail is cleared only after the post returns; if the post throws, the
                 // breadcrumbs stay for the next report.
                 await FlushLogs();
 
-                client = null;
+                raygunRequest = null;
             }
             catch (Exception)
             {

@@ -95,9 +95,9 @@ namespace Zalraria.Services.Navigation
                         contentPopup = new ImagePopupView { BindingContext = popupStruct };
                         // When IsVisibleAction is false, no default button is added below. Instead
                         // popupStruct.Action is rerouted through ActionCommand so the image itself
-                        // triggers the action. This also runs when Action is null, so the check at
-                        // line 92 sees a non-null Action but skips the button because
-                        // hasDefaultButton is false.
+                        // triggers the action. This also runs when Action is null, so the
+                        // action-button check below sees a non-null Action but skips the button
+                        // because hasDefaultButton is false.
                         hasDefaultButton = ((PopupImage)popupStruct).IsVisibleAction;
                         if (!hasDefaultButton)
                         {

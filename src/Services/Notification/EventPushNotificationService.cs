@@ -43,10 +43,9 @@ namespace Zalraria.Services.Notification
         /// </summary>
         public async Task TrackEvent(string customerJourneyMapId, string eventName)
         {
-            var eventList = new List<EventPushNotificationModel>();
             // A missing or unreadable cache entry falls back to an empty list, so the first event
             // starts a new list.
-            eventList = await BlobCache.LocalMachine.GetObject<List<EventPushNotificationModel>>("event_list").Catch(Observable.Return(new List<EventPushNotificationModel>()));
+            var eventList = await BlobCache.LocalMachine.GetObject<List<EventPushNotificationModel>>("event_list").Catch(Observable.Return(new List<EventPushNotificationModel>()));
             // Read then write is not atomic: two events tracked at once can both read the same
             // list and one addition is lost.
             if (eventList != null) {

@@ -169,32 +169,32 @@ namespace Zalraria.Services.Request
         /// </summary>
         public static void TrackRequest(ref HttpRequestMessage request, string shortenedUri)
         {
-            var ls = Locator.Instance.Resolve<ILoggerService>();
+            var loggerService = Locator.Instance.Resolve<ILoggerService>();
 
             if (request.Headers?.Count() > 0)
             {
                 var listHeaders = request.Headers.ToArray();
                 var headersCustomData = new List<string>();
 
-                foreach (var headers in listHeaders)
+                foreach (var header in listHeaders)
                 {
-                    if (headers.Value.Count() > 0)
+                    if (header.Value.Count() > 0)
                     {
                         // Masking is by exact, case-sensitive name match against SensitiveHeaders.
-                        var value = SensitiveHeaders.Contains(headers.Key) ? "***" : headers.Value.First();
-                        headersCustomData.Add($"{headers.Key}: {value}");
+                        var value = SensitiveHeaders.Contains(header.Key) ? "***" : header.Value.First();
+                        headersCustomData.Add($"{header.Key}: {value}");
                     }
                     else
                     {
-                        headersCustomData.Add($"{headers.Key}: null");
+                        headersCustomData.Add($"{header.Key}: null");
                     }
                 }
 
-                ls.Trace($"POST header data {shortenedUri}", new LoggerData { Level = "info", Type = "request", CustomData = headersCustomData });
+                loggerService.Trace($"POST header data {shortenedUri}", new LoggerData { Level = "info", Type = "request", CustomData = headersCustomData });
             }
             else
             {
-                ls.Trace($"POST request {shortenedUri} without headers", new LoggerData { Level = "warning", Type = "request" });
+                loggerService.Trace($"POST request {shortenedUri} without headers", new LoggerData { Level = "warning", Type = "request" });
             }
         }
     }

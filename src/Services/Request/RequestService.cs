@@ -72,12 +72,12 @@ namespace Zalraria.Services.Request
 
             // The policy is chosen from the absolute path only, so the query string and host never
             // affect which retry policy applies.
-            var policyHttpMessage = GetPolicyWrap(origin.AbsolutePath, data);
+            var policy = GetPolicyWrap(origin.AbsolutePath, data);
 
             // Each execution starts with a Polly context holding "retry" = 0; policies and the
             // action can read or update it across attempts. The request is never cancelled from
             // outside because CancellationToken.None is passed.
-            var result = await policyHttpMessage.ExecuteAsync((context, ct) => action(context, ct),
+            var result = await policy.ExecuteAsync((context, ct) => action(context, ct),
                 new Dictionary<string, object>
                 {
                     {"retry", 0}
@@ -87,7 +87,7 @@ namespace Zalraria.Services.Request
 
         private AsyncPolicy GetPolicyWrap(string absolutePath, object data = null)
         {
-            AsyncPolicy policyHttpMessage;
+            AsyncPolicy policy;
             switch (absolutePath)
             {
                 // Paths must match exactly, including the ".json" suffix; any other path, or a
@@ -98,27 +98,27 @@ namespace Zalraria.Services.Request
                     // null data or any other type uses the regular execute-commands policy.
                     if (model != null && model.IsDuplo)
                     {
-                        policyHttpMessage = _policyLocator.Get<AsyncPolicy>("ExecuteCommandsDuploPolicy");                        
+                        policy = _policyLocator.Get<AsyncPolicy>("ExecuteCommandsDuploPolicy");                        
                     }
                     else
                     {
                         
-                        policyHttpMessage = _policyLocator.Get<AsyncPolicy>("ExecuteCommandsPolicy");                        
+                        policy = _policyLocator.Get<AsyncPolicy>("ExecuteCommandsPolicy");                        
                     }
 
                     break;
                 case "/api/viajes/finish.json":
-                    policyHttpMessage = _policyLocator.Get<AsyncPolicy>("FinishRidePolicy");
+                    policy = _policyLocator.Get<AsyncPolicy>("FinishRidePolicy");
                     break;
                 case "/api/viajes/start.json":
-                    policyHttpMessage = _policyLocator.Get<AsyncPolicy>("StartRidePolicy");
+                    policy = _policyLocator.Get<AsyncPolicy>("StartRidePolicy");
                     break;
                 default:
-                    policyHttpMessage = _policyLocator.Get<AsyncPolicy>("ZalrariaAPIWrapPolicy");
+                    policy = _policyLocator.Get<AsyncPolicy>("ZalrariaAPIWrapPolicy");
                     break;
             }
 
-            return policyHttpMessage;
+            return policy;
         }
 
         public Task<TResult> GetAsync<TResult>(string endpoint, string query = null, AuthMethodType authMethod = AuthMethodType.Token, string baseUrl = "")

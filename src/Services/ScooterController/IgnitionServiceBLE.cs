@@ -67,7 +67,7 @@ namespace Zalraria.Services.ScooterController
             //Skip the process when is a virtual device emulator
             if (Xamarin.Essentials.DeviceInfo.DeviceType == DeviceType.Virtual) return true;
 
-            byte command = ignitionState == IgnitionState.PoweredOn ? (byte)11 : (byte)27;
+            byte command = ignitionState == IgnitionState.PoweredOn ? BluetoothKeys.CMD_ON_SCOOTER : BluetoothKeys.CMD_OFF_SCOOTER;
             _loggerService.Trace($"Bluetooth: ejecutando comando {ignitionState}", new LoggerData { Level = "debug", Type = "navigation" });
             // Subscribers are attached only for this one connection attempt and removed right
             // after, so a later command never fires handlers left from an earlier one.

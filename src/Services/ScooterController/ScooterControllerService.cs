@@ -179,8 +179,8 @@ namespace Zalraria.Services.ScooterController
 
         void loggerTraceMessage(string message, bool cleanPrevious = false, List<string> data = null) {
 
-            string isDuplo = ScooterType == ScooterType.Classic ? "Clasico" : "Duplo";
-            _loggerService.Trace($"{isDuplo}: {message}", new LoggerData { Level = "info", Type = "Manual", CustomData = data}, cleanPrevious: cleanPrevious);
+            string scooterTypeLabel = ScooterType == ScooterType.Classic ? "Clasico" : "Duplo";
+            _loggerService.Trace($"{scooterTypeLabel}: {message}", new LoggerData { Level = "info", Type = "Manual", CustomData = data}, cleanPrevious: cleanPrevious);
             Console.WriteLine(message);
         }
         public async Task<ResponseExecutionIgnition> ExecuteChangeIgnitionAsync(IgnitionState newState)

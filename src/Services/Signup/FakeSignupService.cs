@@ -14,10 +14,9 @@ namespace Zalraria.Services.Signup
     public class FakeSignupService : ISignupService
     {
         /// <summary>
-        /// Passed to Task.Delay, so the unit is milliseconds: 2000 means a two-second wait,
-        /// whatever the name says.
+        /// Passed to Task.Delay, so the unit is milliseconds: 2000 means a two-second wait.
         /// </summary>
-        private const int SECONDS_DELAY = 2000;
+        private const int DELAY_MILLISECONDS = 2000;
 
         public FakeSignupService()
         {
@@ -43,7 +42,7 @@ namespace Zalraria.Services.Signup
                 };
             }
 
-            await Task.Delay(SECONDS_DELAY);
+            await Task.Delay(DELAY_MILLISECONDS);
             return new ResponseCreateAccount()
             {
                 Success = true,
@@ -63,7 +62,7 @@ namespace Zalraria.Services.Signup
         /// </summary>
         public async Task<ResponseCreateAccount> MobileNumberSignup(MobileValidationInfo mobileValidationData)
         {
-            await Task.Delay(SECONDS_DELAY);
+            await Task.Delay(DELAY_MILLISECONDS);
             return new ResponseCreateAccount()
             {
                 Success = true,
@@ -72,7 +71,7 @@ namespace Zalraria.Services.Signup
 
         public async Task<ResponseCreateAccount> CheckVerificationCode(MobileValidationInfo mobileValidationData)
         {
-            await Task.Delay(SECONDS_DELAY);
+            await Task.Delay(DELAY_MILLISECONDS);
             // Only this number and code pair counts as a finished registration; any other input
             // still succeeds but returns the list of signup steps.
             if (mobileValidationData.MobileNumber == "5509999999" && mobileValidationData.VerificationCode == "1347")
@@ -143,7 +142,7 @@ namespace Zalraria.Services.Signup
         /// </summary>
         public async Task<ResponseCreateAccount> CreateAccount(SignupData personalInfo)
         {
-            await Task.Delay(SECONDS_DELAY);
+            await Task.Delay(DELAY_MILLISECONDS);
             return new ResponseCreateAccount()
             {
                 Success = true,
@@ -165,7 +164,7 @@ namespace Zalraria.Services.Signup
 
         public async Task<ResponseCreateAccount> SaveDocumentsIdentification(SignupData identificacionInfo)
         {
-            await Task.Delay(SECONDS_DELAY);
+            await Task.Delay(DELAY_MILLISECONDS);
             return new ResponseCreateAccount()
             {
                 Success = true
@@ -174,7 +173,7 @@ namespace Zalraria.Services.Signup
 
         public async Task<ResponseCreateAccount> SavePaymentMethod(SignupData paymentMethods)
         {
-            await Task.Delay(SECONDS_DELAY);
+            await Task.Delay(DELAY_MILLISECONDS);
             // PaymentMethod must be non-null here or this throws a NullReferenceException; only
             // the oxxopay type returns reference data.
             if (paymentMethods.PaymentMethod.Type == "oxxopay")
@@ -205,7 +204,7 @@ namespace Zalraria.Services.Signup
 
         public async Task<ResponseCreateAccount> UpdateBirthDate(SignupData personalInfo)
         {
-            await Task.Delay(SECONDS_DELAY);
+            await Task.Delay(DELAY_MILLISECONDS);
             return new ResponseCreateAccount()
             {
                 Success = true
