@@ -76,7 +76,7 @@ namespace Zalraria.Controls
             }
             set
             {
-                this.SetValue(CameraView.CameraProperty, (object)value);
+                this.SetValue(CameraView.CameraProperty, value);
             }
         }
 

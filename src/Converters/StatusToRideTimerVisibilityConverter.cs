@@ -18,8 +18,8 @@ namespace Zalraria.Converters
                 return new GridLength(0);
 
             // A non-null value that is not an AvailableStatus throws on this cast.
-            var valueAsString = (AvailableStatus)value;
-            if (valueAsString == AvailableStatus.Riding)
+            var status = (AvailableStatus)value;
+            if (status == AvailableStatus.Riding)
                 return new GridLength(24, GridUnitType.Absolute);
 
             return new GridLength(0);

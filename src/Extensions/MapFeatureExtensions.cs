@@ -118,38 +118,38 @@ namespace Zalraria.Extensions
         /// ic_virtual_spot_10. The closed check runs before the full check, so a station that is
         /// both closed and full shows the closed icon.
         /// </summary>
-        private static string GetPinImage(MapFeature pin, bool fromScooterSelected = false)
+        private static string GetPinImage(MapFeature mapFeature, bool fromScooterSelected = false)
         {
             string imagePin = "Pins/";
-            if (pin.Type == MapFeatureType.VirtualStation)
+            if (mapFeature.Type == MapFeatureType.VirtualStation)
             {
                 // Virtual stations skip the open and full checks and always use the count icon.
-                imagePin += $"ic_virtual_spot_{ (pin.Properties.OccupiedDocks < 10 ? pin.Properties.OccupiedDocks : 10)}";
+                imagePin += $"ic_virtual_spot_{ (mapFeature.Properties.OccupiedDocks < 10 ? mapFeature.Properties.OccupiedDocks : 10)}";
             }
             else
             {
-                if (pin.Properties.Open.HasValue && !pin.Properties.Open.Value)
+                if (mapFeature.Properties.Open.HasValue && !mapFeature.Properties.Open.Value)
                 {
                     imagePin += $"ic_charging_station_closed";
                 }
-                else if (pin.Properties.Full.HasValue && pin.Properties.Full.Value)
+                else if (mapFeature.Properties.Full.HasValue && mapFeature.Properties.Full.Value)
                 {
-                    imagePin += $"ic_charging_station_full_{ (pin.Properties.OccupiedDocks < 10 ? pin.Properties.OccupiedDocks : 10)}";
+                    imagePin += $"ic_charging_station_full_{ (mapFeature.Properties.OccupiedDocks < 10 ? mapFeature.Properties.OccupiedDocks : 10)}";
                 }
-                else if (pin.Type == MapFeatureType.FreeFloat || pin.Type == MapFeatureType.Parked)
+                else if (mapFeature.Type == MapFeatureType.FreeFloat || mapFeature.Type == MapFeatureType.Parked)
                 {
-                    if (pin.Properties.Telematics == Telematics.GPS)
+                    if (mapFeature.Properties.Telematics == Telematics.GPS)
                         imagePin += fromScooterSelected ? "ic_pin_duplo_orange" : "ic_pin_duplo";
                     else
                         imagePin += fromScooterSelected ? "ic_pin_free_float_orange" : "ic_pin_free_float";
                 }
-                else if (pin.Type == MapFeatureType.ParkingDock)
+                else if (mapFeature.Type == MapFeatureType.ParkingDock)
                 {
                     imagePin += $"ic_parking_dock";
                 }
-                else if (pin.Type == MapFeatureType.ChargingStation)
+                else if (mapFeature.Type == MapFeatureType.ChargingStation)
                 {
-                    imagePin += $"ic_charging_station_{ (pin.Properties.OccupiedDocks < 10 ? pin.Properties.OccupiedDocks : 10)}";
+                    imagePin += $"ic_charging_station_{ (mapFeature.Properties.OccupiedDocks < 10 ? mapFeature.Properties.OccupiedDocks : 10)}";
                 }
                 else
                 {
@@ -158,7 +158,7 @@ namespace Zalraria.Extensions
             }
             // The scale suffix goes before the extension, so a file for every density must exist
             // under Pins/.
-            imagePin += MapHelper.GetPinIconScalePrefix();
+            imagePin += MapHelper.GetPinIconScaleSuffix();
             return $"{imagePin}.png";
         }
 
@@ -234,7 +234,7 @@ namespace Zalraria.Extensions
 
                 imagePin += "ic_back_classic";
 
-            imagePin += MapHelper.GetPinIconScalePrefix();
+            imagePin += MapHelper.GetPinIconScaleSuffix();
             imagePin += ".png";
             return BitmapDescriptorFactory.FromBundle(imagePin);
         }

@@ -26,7 +26,7 @@ namespace Zalraria.Extensions
             var positionPin = coord != null ? new Position(coord.Latitude, coord.Longitude) : new Position();
 
             pin.Position = positionPin;
-            pin.Icon = BitmapDescriptorFactory.FromBundle($"Pins/ic_parking_dock{MapHelper.GetPinIconScalePrefix()}.png");
+            pin.Icon = BitmapDescriptorFactory.FromBundle($"Pins/ic_parking_dock{MapHelper.GetPinIconScaleSuffix()}.png");
             pin.Tag = MapFeatureType.ParkingDock;
             pin.Label = feature.properties.location;
             // Stores the pin back on the feature so the caller can find it later.

@@ -92,7 +92,7 @@ namespace Zalraria.Extensions
 
             // True only for the tap that takes the lock. While it is held, later taps only raise
             // _countTaps.
-            if (IsLockedTap())
+            if (TryLockTap())
             {
                 try
                 {
@@ -113,7 +113,7 @@ namespace Zalraria.Extensions
         /// <summary>
         /// The check and the set are not atomic, so this relies on taps arriving on one thread.
         /// </summary>
-        public bool IsLockedTap()
+        public bool TryLockTap()
         {
             if (!Locked)
                 return Locked = true;

@@ -86,17 +86,17 @@ namespace Zalraria.Helpers
         /// </summary>
         public static bool IsRegionWithinRegion(MapFeature region1, MapFeature region2)
         {
-            bool isRegion1InRegion2 = false;
+            bool isRegion2InRegion1 = false;
 
             foreach (var locationInRegion2 in region2.Geometry.Coordinates)
             {
-                if (isRegion1InRegion2)
+                if (isRegion2InRegion1)
                     break;
 
-                isRegion1InRegion2 = region1.ContainsPoint(locationInRegion2.Latitude, locationInRegion2.Longitude);
+                isRegion2InRegion1 = region1.ContainsPoint(locationInRegion2.Latitude, locationInRegion2.Longitude);
             }
 
-            return isRegion1InRegion2;
+            return isRegion2InRegion1;
         }
 
 		/// <summary>

@@ -177,7 +177,7 @@ namespace Zalraria.Helpers
             throw new NotImplementedException();
         }
 
-        public static string GetPinIconScalePrefix()
+        public static string GetPinIconScaleSuffix()
         {
             var val = GetDisplayDensity();
             if (val == DensityValues.mdpi)
@@ -191,7 +191,7 @@ namespace Zalraria.Helpers
             return "";
         }
 
-        public static string GetPinIconZoomPrefix()
+        public static string GetPinIconZoomSuffix()
         {
             
             var val = GetDisplayDensity();

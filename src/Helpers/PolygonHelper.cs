@@ -31,7 +31,7 @@ namespace Zalraria.Helpers
         /// Returns -1 for a null position, the Id of the first polygon that contains the point, or
         /// 0 when none does. Where polygons overlap, enumeration order decides the result.
         /// </summary>
-        public static int IsLocationWithinPolygon(ILocation UserPosition, IEnumerable<MapFeature> polygons)
+        public static int GetContainingPolygonId(ILocation UserPosition, IEnumerable<MapFeature> polygons)
         {
             if (UserPosition == null)
                 return -1; // -1 In Case of Null Found!

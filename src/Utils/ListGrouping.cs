@@ -11,11 +11,11 @@ namespace Zalraria.Utils
     {
         public static ObservableCollection<Models.GroupedEcocash> GroupList(IList items)
         {
-            ObservableCollection<Models.GroupedEcocash> Drvs = new ObservableCollection<Models.GroupedEcocash>();
+            ObservableCollection<Models.GroupedEcocash> groups = new ObservableCollection<Models.GroupedEcocash>();
             foreach (dynamic item in items)
             {
                 bool isFind = false;
-                foreach (var d in Drvs)
+                foreach (var d in groups)
                 {
                     // Mutates both the group and the input item in place, truncating times to
                     // midnight so same-day values compare equal.
@@ -38,20 +38,20 @@ namespace Zalraria.Utils
                     Models.GroupedEcocash elem = new Models.GroupedEcocash();
                     elem.eventDate = item.StartDate;
                     elem.Add(item);
-                    Drvs.Add(elem);
+                    groups.Add(elem);
                 }
             }
 
-            return Drvs;
+            return groups;
         }
 
         public static ObservableCollection<Models.GroupedEcocash> GroupTrainingEvents(IList items)
         {
-            ObservableCollection<Models.GroupedEcocash> Drvs = new ObservableCollection<Models.GroupedEcocash>();
+            ObservableCollection<Models.GroupedEcocash> groups = new ObservableCollection<Models.GroupedEcocash>();
             foreach (dynamic item in items)
             {
                 bool isFind = false;
-                foreach (var d in Drvs)
+                foreach (var d in groups)
                 {
                     d.eventDate = d.eventDate.Date;
                     // Same as above but keyed on StartTime, which is overwritten with its date.
@@ -69,11 +69,11 @@ namespace Zalraria.Utils
                     Models.GroupedEcocash elem = new Models.GroupedEcocash();
                     elem.eventDate = item.StartTime;
                     elem.Add(item);
-                    Drvs.Add(elem);
+                    groups.Add(elem);
                 }
             }
 
-            return Drvs;
+            return groups;
         }
     }
 }

@@ -178,13 +178,13 @@ namespace Zalraria.ViewModels
                 // the list means changing it here too.
                 if (rsp.Equals("Más info"))
                 {
-                    var rszWebView = new Models.WebViewParams()
+                    var webViewParams = new Models.WebViewParams()
                     {
                         Title = "",
                         Url = "https://help-center.example/article/560-cobro-pendiente",
                         ActionsVisible = false
                     }; 
-                    await NavigationService.NavigateToAsync<ExternalWebViewModel>(rszWebView);
+                    await NavigationService.NavigateToAsync<ExternalWebViewModel>(webViewParams);
                 }
                 else if (rsp.Equals("Aprobar"))
                 {

@@ -111,10 +111,10 @@ namespace Zalraria.ViewModels
 
                 #region Booking Timer
 
-                var dynamicFuelType = _booking.Scooter.Properties.Range;
+                var remainingRangeKm = _booking.Scooter.Properties.Range;
                 // Range is compared against 5, matching the "less than 5 km" wording of the
                 // warning.
-                if (dynamicFuelType < 5)
+                if (remainingRangeKm < 5)
                 {
                     NotificationService.Notify("Zalraria", $"Ojo, a tu scooter le quedan menos de 5 km de batería, revisa que te alcance hasta tu destino.");
                 }

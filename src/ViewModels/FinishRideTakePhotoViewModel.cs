@@ -361,9 +361,9 @@ namespace Zalraria.ViewModels
 
             // The handler is attached only for this call, so the screen closes after a server
             // finish started from here.
-            _rideViewModel.OnAfterFinishRideOnServer += ckc;
+            _rideViewModel.OnAfterFinishRideOnServer += CloseAfterFinishRideOnServer;
             await _rideViewModel.FinishOnServerAndUpdateUI();
-            _rideViewModel.OnAfterFinishRideOnServer -= ckc;
+            _rideViewModel.OnAfterFinishRideOnServer -= CloseAfterFinishRideOnServer;
 
             LoggerService.TraceAndDebug($"FinishRide Parcial: {sw.ElapsedMilliseconds}, IsBusy:{IsBusy}, hora: {DateTime.Now:hh:mm:ss.fff}");
 
@@ -656,7 +656,7 @@ namespace Zalraria.ViewModels
         public event OnCloseViewDelegate OnCloseView;
         #endregion
 
-        private async void ckc()
+        private async void CloseAfterFinishRideOnServer()
         {
             await ExecuteCloseAsync();
         }

@@ -70,7 +70,7 @@ namespace Zalraria.ViewModels
                 AppSettings.FirstName = user?.FirstName;
                 AppSettings.LastName = user?.LastName;
                 AppSettings.Email = user?.Email;
-                AppSettings.BookingLimit = user?.Profile?.Membership != null ? user.Profile.Membership.BookingLimit : 10;
+                AppSettings.BookingLimit = user?.Profile?.Membership != null ? user.Profile.Membership.BookingLimit : AppSettings.DefaultBookingLimit;
                 AppSettings.InviteCode = user?.Profile?.InviteCode ?? string.Empty;
 
                 await NavigationService.NavigateToAsync<MainViewModel>(new object());

@@ -371,9 +371,9 @@ namespace Zalraria.ViewModels
             {
                 // On a cold start after a ride, notifications left from that ride are cleared. The
                 // status is refreshed from the server below.
-                var isPreviousRiding = Enum.TryParse(AppSettings.PreviousStatus, out AvailableStatus previousStatus);
+                var hasPreviousStatus = Enum.TryParse(AppSettings.PreviousStatus, out AvailableStatus previousStatus);
 
-                if (isPreviousRiding && previousStatus == AvailableStatus.Riding)
+                if (hasPreviousStatus && previousStatus == AvailableStatus.Riding)
                 {
                     NotificationService.ClearNotifications();
                 }
@@ -946,9 +946,9 @@ namespace Zalraria.ViewModels
                 {
                     // The range test uses the best scooter in the region, but the pick below uses
                     // distance only. So the scooter returned can be a closer one with less range.
-                    var firstWithCorrectRange = scootersWithinRange.Max(x => x.Properties.Range.Value) >= kilometerExpectedRange;
+                    var hasScooterWithExpectedRange = scootersWithinRange.Max(x => x.Properties.Range.Value) >= kilometerExpectedRange;
 
-                    if (firstWithCorrectRange)
+                    if (hasScooterWithExpectedRange)
                     {
                         return scootersWithinRange.OrderBy(x => x.Properties.Distance.Value).First();
                     }
@@ -1089,10 +1089,10 @@ namespace Zalraria.ViewModels
 
                     mapObjects = await _mapFeaturesService.GetStations(AppSettings.StationsDateLastQuery, AppSettings.PolygonsDateLastQuery);
 
-                    var mo = DateTime.Now;
+                    var queryTime = DateTime.Now;
                     // The query time is recorded even if the response is empty, so the next
                     // refresh only asks for what changed after this point.
-                    AppSettings.StationsDateLastQuery = mo.ToString("yyyy-MM-dd HH:mm:ss");
+                    AppSettings.StationsDateLastQuery = queryTime.ToString("yyyy-MM-dd HH:mm:ss");
                 }
 
                 if (mapObjects != null && mapObjects.Any())
@@ -1112,8 +1112,7 @@ namespace Zalraria.ViewModels
 
                             if (cachedStation == null)
                             {
-                                var newStation = MapFeatures.Append(station).ToList();
-                                MapFeatures = newStation;
+                                MapFeatures = MapFeatures.Append(station).ToList();
                                 continue;
                             }
 
@@ -3195,9 +3194,9 @@ namespace Zalraria.ViewModels
         {
             // The save to the server is not awaited. The local flag is set at once, whatever the
             // result.
-            var doneAsync = _profileService.SaveTourCompleted().ConfigureAwait(false);
+            var saveTourTask = _profileService.SaveTourCompleted().ConfigureAwait(false);
             AppSettings.FirstTourCompleted = true;
-            System.Console.WriteLine(doneAsync);
+            System.Console.WriteLine(saveTourTask);
         }
         #endregion
     }

@@ -179,13 +179,13 @@ namespace Zalraria.ViewModels
         public async Task ExecuteShowRewards(Reward reward)
         {
             string messagePopup = reward.IsUnlocked ? reward.TextUnlocked : reward.TextLocked;
-            string titlePopup = reward.IsUnlocked ? "¡Una medalla más!" : "¡Cada vez más cerca!";
+            string popupButtonText = reward.IsUnlocked ? "¡Una medalla más!" : "¡Cada vez más cerca!";
 
             await _popupService.DisplayMessagePopup(
                 title: $"Medalla {reward.Name}",
                 image: reward.Icon,
                 message: messagePopup,
-                buttonText: titlePopup);
+                buttonText: popupButtonText);
         }
         #endregion
     }

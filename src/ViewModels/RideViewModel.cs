@@ -295,10 +295,10 @@ namespace Zalraria.ViewModels
 
             //Notification on Ride: Battery
             NotificationService.ClearNotifications();
-            var batteryInfo = _mainMapVM.ScooterSelected.Properties.Range;
+            var remainingRangeKm = _mainMapVM.ScooterSelected.Properties.Range;
             // Range is compared in kilometres. With Range 4.9 the warning is shown, with 5 it is
             // not.
-            if (batteryInfo < 5)
+            if (remainingRangeKm < 5)
             {
                 NotificationService.Notify("Zalraria",
                     "Ojo, a tu scooter le quedan menos de 5 km de batería, revisa que te alcance hasta tu destino.",
@@ -575,8 +575,8 @@ namespace Zalraria.ViewModels
 
         public string TextConfirmIgnitionCommand
         {
-            get { return _textResponseIgnitionFailCommand; }
-            set { SetProperty(ref _textResponseIgnitionFailCommand, value); }
+            get { return _textConfirmIgnitionCommand; }
+            set { SetProperty(ref _textConfirmIgnitionCommand, value); }
         }
 
         public string TextNoConfirmIgnitionCommand
@@ -585,7 +585,7 @@ namespace Zalraria.ViewModels
             set { SetProperty(ref _textNoConfirmIgnitionCommand, value); }
         }
         string _textIgnitionFailCommand;
-        string _textResponseIgnitionFailCommand;
+        string _textConfirmIgnitionCommand;
         string _textNoConfirmIgnitionCommand;
 
         /// <summary>
@@ -1370,7 +1370,7 @@ namespace Zalraria.ViewModels
                 //Polygon inside service area
                 _destinationPolygon = _mainMapVM.MapFeatures.FirstOrDefault(x => x.Properties.Id ==
                                                                             PolygonHelper
-                                                                                .IsLocationWithinPolygon(finalLocation,
+                                                                                .GetContainingPolygonId(finalLocation,
                                                                                     new List<MapFeature>
                                                                                         {polygonZE}));
             }
@@ -1379,7 +1379,7 @@ namespace Zalraria.ViewModels
                 var polygons = await _mainMapVM.UpdateFreeFloatPolygonsAsync();
                 _destinationPolygon = _mainMapVM.MapFeatures.FirstOrDefault(x => x.Properties.Id ==
                                                                             PolygonHelper
-                                                                                .IsLocationWithinPolygon(finalLocation,
+                                                                                .GetContainingPolygonId(finalLocation,
                                                                                     polygons));
             }
 
@@ -1506,7 +1506,7 @@ namespace Zalraria.ViewModels
             // free-float polygons can match.
             _destinationPolygon = _mainMapVM.MapFeatures.FirstOrDefault(x => x.Properties.Id ==
                                                                         PolygonHelper
-                                                                            .IsLocationWithinPolygon(finalLocation,
+                                                                            .GetContainingPolygonId(finalLocation,
                                                                                 polygons));
 
             if (_fullStation != null)

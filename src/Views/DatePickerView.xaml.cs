@@ -119,17 +119,17 @@ namespace Zalraria.Views
             // gets a date the regex already accepted.
             if (OnValidateCapturedDate != null)
             {
-                var isDateValid = new ValidateCapturedDateEventArgs
+                var validationArgs = new ValidateCapturedDateEventArgs
                 {
                     Date = new DateTime(ToInt16(Entry_Year.Text),
                                         ToInt16(Entry_Month.Text),
                                         ToInt16(Entry_Day.Text))
                 };
 
-                OnValidateCapturedDate(this, isDateValid);
-                if (!isDateValid.DateIsValid)
+                OnValidateCapturedDate(this, validationArgs);
+                if (!validationArgs.DateIsValid)
                 {
-                    SetLabelError(isDateValid.InvalidDateMessage);
+                    SetLabelError(validationArgs.InvalidDateMessage);
                     return false;
                 }
             }

@@ -77,9 +77,9 @@ namespace Zalraria.Views
 
         async Task IOS_OnViewDisappearing(string arg1)
         {
-            if (this.BindingContext is IHandleViewDisappearing appearedVm)
+            if (this.BindingContext is IHandleViewDisappearing disappearingVm)
             {
-                await appearedVm.OnViewDisappearingAsync(this);
+                await disappearingVm.OnViewDisappearingAsync(this);
             }
         }
 

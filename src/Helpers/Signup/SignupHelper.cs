@@ -182,7 +182,7 @@ namespace Zalraria.Helpers.Signup
             AppSettings.LastName = signupData.PersonalInfo?.LastName;
             AppSettings.Email = signupData.PersonalInfo?.Email;
             // Defaults to a booking limit of 10 when there is no membership.
-            AppSettings.BookingLimit = signupData.ProfileInfo?.Membership != null ? signupData.ProfileInfo.Membership.BookingLimit : 10;
+            AppSettings.BookingLimit = signupData.ProfileInfo?.Membership != null ? signupData.ProfileInfo.Membership.BookingLimit : AppSettings.DefaultBookingLimit;
             AppSettings.InviteCode = signupData.PersonalInfo?.InviteCode != null ? signupData.PersonalInfo?.InviteCode : string.Empty;
 
             // SetUserSettings reads members without null checks, so a missing UserSettings makes

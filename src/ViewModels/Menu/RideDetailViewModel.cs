@@ -41,8 +41,8 @@ namespace Zalraria.ViewModels.Menu
         public override async Task InitializeAsync(object navigationData)
         {
             //Check if user has no pending steps to do in on-boarding, if so, redirect
-            var signupNavigateTo = await RedirectToOnboarding();
-            if (signupNavigateTo)
+            var shouldRedirect = await RedirectToOnboarding();
+            if (shouldRedirect)
                 return;
             
             if (navigationData != null)

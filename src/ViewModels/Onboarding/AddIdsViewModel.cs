@@ -135,8 +135,7 @@ namespace Zalraria.ViewModels.Onboarding
             // The compressed bytes are used twice: once for the upload dictionary and once for the
             // cache file. Retaking a photo replaces the existing entry.
             var photoBytes = await ConvertImageToArray(Photo.GetStream());
-            var buffer = photoBytes;
-            var compressedBytes = _imageCompressor.CompressImage(buffer);
+            var compressedBytes = _imageCompressor.CompressImage(photoBytes);
             
             if(ImageStream.ContainsKey(photoType))
                 ImageStream[photoType] = Convert.ToBase64String(compressedBytes);
@@ -163,10 +162,8 @@ namespace Zalraria.ViewModels.Onboarding
                 if (!ImageStream.ContainsKey("license"))
                 {
                     var fStream = await FileCache.GetFile(_licenseFilename);
-                    var photoStream = fStream;
-                    var bArray = await ConvertImageToArray(photoStream);
-                    var buffer = bArray;
-                    var compressedArray = _imageCompressor.CompressImage(buffer);
+                    var bArray = await ConvertImageToArray(fStream);
+                    var compressedArray = _imageCompressor.CompressImage(bArray);
 
                     ImageStream.Add("license", Convert.ToBase64String(compressedArray));    
                 }   
@@ -187,10 +184,8 @@ namespace Zalraria.ViewModels.Onboarding
                 if (!ImageStream.ContainsKey("selfie"))
                 {
                     var fStream = await FileCache.GetFile(_selfieFilename);
-                    var photoStream = fStream;
-                    var bArray = await ConvertImageToArray(photoStream);
-                    var buffer = bArray;
-                    var compressedArray = _imageCompressor.CompressImage(buffer);
+                    var bArray = await ConvertImageToArray(fStream);
+                    var compressedArray = _imageCompressor.CompressImage(bArray);
 
                     ImageStream.Add("selfie", Convert.ToBase64String(compressedArray));
                 }

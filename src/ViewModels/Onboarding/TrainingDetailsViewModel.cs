@@ -67,9 +67,9 @@ namespace Zalraria.ViewModels.Onboarding
 
                 // The training method is set to "personal" only while the "induccion_virtual" step
                 // is incomplete, so a finished step keeps its recorded method.
-                var currentStep = OnboardingHelper.IsStepCompleted("induccion_virtual");
+                var isVirtualTrainingCompleted = OnboardingHelper.IsStepCompleted("induccion_virtual");
 
-                if (!currentStep)
+                if (!isVirtualTrainingCompleted)
                 {
                     _newUser.TrainingMethod = "personal";
                     OnboardingHelper.GetOrUpdateSignupAccount(_newUser);

@@ -51,20 +51,17 @@ namespace Zalraria.ViewModels.Onboarding
 
         async Task ExecuteLoadTrainingEventsCommandAsync()
         {
-            var canExecuteTask = await CanExecute();
-            if (!canExecuteTask)
+            var canExecute = await CanExecute();
+            if (!canExecute)
                 return;
 
             try
             {
                 IsBusy = true;
 
-                // events is an alias for ListEvents, so ReplaceRange fills the bound list in place
-                // rather than swapping collections.
-                var events = ListEvents;
-
                 var trainingEvents = await ProfileService.GetTrainingEvents();
-                events.ReplaceRange(trainingEvents);
+                // ReplaceRange fills the bound list in place rather than swapping collections.
+                ListEvents.ReplaceRange(trainingEvents);
                 // The no-events notice reflects the raw list before FilterAndGroupByDate runs. If
                 // every event is filtered out, the grouped view can be empty with no notice shown.
                 ShowNoEventsNotice = ListEvents?.Count == 0;

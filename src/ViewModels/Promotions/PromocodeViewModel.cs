@@ -116,12 +116,12 @@ namespace Zalraria.ViewModels.Promotions
                         await LoggerService.SendReport(httpEx);
                         break;
                     case 2:
-                        var isEx = (InternalServerException)error;
+                        var serverEx = (InternalServerException)error;
 
-                        await DialogService.ShowAlertAsync(isEx.Message,
+                        await DialogService.ShowAlertAsync(serverEx.Message,
                             "¡Ups!", "OK");
 
-                        await LoggerService.SendReport(isEx);
+                        await LoggerService.SendReport(serverEx);
                         break;
                     case 3:
                         var ex = (Exception)error;

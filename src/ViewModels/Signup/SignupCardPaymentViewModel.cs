@@ -210,9 +210,9 @@ namespace Zalraria.ViewModels.Signup
                 }
 
                 //Validations
-                var activeContraints = await CanExecuteRide();
+                var canExecute = await CanExecuteRide();
 
-                if (!activeContraints)
+                if (!canExecute)
                 {
                     return;
                 }

@@ -202,9 +202,9 @@ namespace Zalraria.ViewModels.Signup
                 StatusText = "Generando referencia...";
 
                 // Validations
-                var activeContraints = await CanExecuteRide();
+                var canExecute = await CanExecuteRide();
 
-                if (!activeContraints)
+                if (!canExecute)
                 {
                     return;
                 }

@@ -164,9 +164,9 @@ namespace Zalraria.ViewModels.Signup
         {
            // A false result from CanExecuteRide ends the action silently, so any message to the
            // rider has to come from CanExecuteRide itself.
-           var activeContraints = await CanExecuteRide();
+           var canExecute = await CanExecuteRide();
 
-            if (activeContraints)
+            if (canExecute)
             {
                 await DialogService.ShowAlertAsync("Aquí se desplegará el paypal.", "¡Ups!", "OK");
             }
@@ -181,9 +181,9 @@ namespace Zalraria.ViewModels.Signup
             // Validations
             try
             {
-                var activeContraints = await CanExecuteRide();
+                var canExecute = await CanExecuteRide();
 
-                if (!activeContraints)
+                if (!canExecute)
                 {
                     return;
                 }
