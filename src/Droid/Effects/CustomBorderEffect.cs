@@ -30,7 +30,7 @@ namespace Zalraria.Droid.Effects
                     var shape = new RoundRectShape(new float[] { borderRadius, borderRadius, borderRadius, borderRadius, borderRadius, borderRadius, borderRadius, borderRadius }, null, null);
                     ShapeDrawable drawable = new CustomBorderDrawable(shape, customBorderEffect.BorderColor.ToAndroid(), customBorderEffect.BorderWidth);
 
-                    ((Android.Views.View)Control).SetBackground(drawable);
+                    Control.SetBackground(drawable);
                 }
             }
             catch (Exception ex)
@@ -41,7 +41,7 @@ namespace Zalraria.Droid.Effects
 
         protected override void OnDetached()
         {
-            ((Android.Views.View)Control).SetBackground(null);
+            Control.SetBackground(null);
         }
     }
 

@@ -10,17 +10,17 @@ namespace Zalraria.Droid.Effects
     {
         protected override void OnAttached()
         {
-            var effect = (TextView)Control;
+            var textView = (TextView)Control;
             // Sets only the underline bit and keeps other paint flags. Control must be a TextView
             // or the cast throws.
-            effect.PaintFlags |= PaintFlags.UnderlineText;
+            textView.PaintFlags |= PaintFlags.UnderlineText;
         }
 
         protected override void OnDetached()
         {
-            var effect = (TextView)Control;
+            var textView = (TextView)Control;
             // Clears only the underline bit.
-            effect.PaintFlags &= ~PaintFlags.UnderlineText;
+            textView.PaintFlags &= ~PaintFlags.UnderlineText;
         }
     }
 }

@@ -56,7 +56,7 @@ namespace Zalraria.Droid.Listeners
         {
             switch (owner.State)
             {
-                case 1:
+                case CameraView.STATE_WAITING_LOCK:
                     {
                         _loggerService.TraceAndDebug($"<<<<<<<<<(Native) STATE_WAITING_LOCK {DateTime.Now.ToString("HH:mm:ss.fff")}");
 
@@ -67,7 +67,7 @@ namespace Zalraria.Droid.Listeners
                         if (afState == null || afState.IntValue() == (int)ControlAFState.Inactive)
                         {
                             _loggerService.TraceAndDebug($"<<<<<<<<<(Native) afState == null");
-                            owner.State = 4;
+                            owner.State = CameraView.STATE_PICTURE_TAKEN;
                             _loggerService.TraceAndDebug($"<<<<<<<<<(Native) procesar foto {DateTime.Now.ToString("HH:mm:ss.fff")}");
                             owner.TimeDataTakingPhoto.Add("(Native) procesar foto STATE_WAITING_LOCK", DateTime.Now.ToString("HH:mm:ss.fff"));
                             owner.TakePicture();
@@ -86,7 +86,7 @@ namespace Zalraria.Droid.Listeners
                             if (aeState == null || aeState.IntValue() == (int)ControlAEState.Converged)
                             {
                                 _loggerService.TraceAndDebug($"<<<<<<<<<(Native) aeState == Converged");
-                                owner.State = 4;
+                                owner.State = CameraView.STATE_PICTURE_TAKEN;
                                 _loggerService.TraceAndDebug($"<<<<<<<<<(Native) procesar foto {DateTime.Now.ToString("HH:mm:ss.fff")}");
                                 owner.TimeDataTakingPhoto.Add("(Native) procesar foto Lens_Locked", DateTime.Now.ToString("HH:mm:ss.fff"));
                                 owner.TakePicture();
@@ -100,7 +100,7 @@ namespace Zalraria.Droid.Listeners
                         }
                         break;
                     }
-                case 2:
+                case CameraView.STATE_WAITING_PRECAPTURE:
                     {
                         _loggerService.TraceAndDebug($"<<<<<<<<<(Native) STATE_WAITING_PRECAPTURE {DateTime.Now.ToString("HH:mm:ss.fff")}");
                         var aeState = (Java.Lang.Integer)result.Get(CaptureResult.ControlAeState);
@@ -110,12 +110,12 @@ namespace Zalraria.Droid.Listeners
                         // here.
                         if (aeState == null || aeState.IntValue() == (int)ControlAEState.Precapture || aeState.IntValue() == (int)ControlAEState.FlashRequired)
                         {
-                            owner.State = 3;
+                            owner.State = CameraView.STATE_WAITING_NON_PRECAPTURE;
                             _loggerService.TraceAndDebug($"<<<<<<<<<(Native) estableciendo a STATE_WAITING_NON_PRECAPTURE {DateTime.Now.ToString("HH:mm:ss.fff")}");
                         }
                         break;
                     }
-                case 3:
+                case CameraView.STATE_WAITING_NON_PRECAPTURE:
                     {
                         _loggerService.TraceAndDebug($"<<<<<<<<<(Native) STATE_WAITING_NON_PRECAPTURE {DateTime.Now.ToString("HH:mm:ss.fff")}");
                         var aeState = (Java.Lang.Integer)result.Get(CaptureResult.ControlAeState);
@@ -124,7 +124,7 @@ namespace Zalraria.Droid.Listeners
                         // photo is taken.
                         if (aeState == null || aeState.IntValue() != (int)ControlAEState.Precapture)
                         {
-                            owner.State = 4;
+                            owner.State = CameraView.STATE_PICTURE_TAKEN;
                             _loggerService.TraceAndDebug($"<<<<<<<<<(Native) procesar foto {DateTime.Now.ToString("HH:mm:ss.fff")}");
                             owner.TimeDataTakingPhoto.Add("(Native) procesar foto STATE_WAITING_NON_PRECAPTURE", DateTime.Now.ToString("HH:mm:ss.fff"));
                             owner.TakePicture();

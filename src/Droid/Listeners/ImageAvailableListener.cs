@@ -29,7 +29,7 @@ namespace Zalraria.Droid.Listeners
             try
             {
                 // The preview is stopped before the frame is read.
-                CameraView.StopPreview(4);
+                CameraView.StopPreview(CameraView.STATE_PICTURE_TAKEN);
 
                 // AcquireLatestImage skips older queued frames. If it returns null, the next line
                 // throws and the error path runs.

@@ -59,8 +59,8 @@ namespace Zalraria.Droid.Services
             get
             {
                 var context = AndroidApp.Context;
-                var versionCode = context.PackageManager.GetPackageInfo(context.PackageName, 0).VersionName;
-                return versionCode;
+                var versionName = context.PackageManager.GetPackageInfo(context.PackageName, 0).VersionName;
+                return versionName;
             }
         }
 
@@ -82,8 +82,8 @@ namespace Zalraria.Droid.Services
             get
             {
                 // Example: code 20403 gives "403", which is odd, so true. Code 20402 gives false.
-                var lastChar = AppVersionCode.Substring(AppVersionCode.Length - 3);
-                var appRevision = Convert.ToInt32(lastChar);
+                var lastThreeDigits = AppVersionCode.Substring(AppVersionCode.Length - 3);
+                var appRevision = Convert.ToInt32(lastThreeDigits);
                 return appRevision % 2 != 0;
             }
         }

@@ -19,8 +19,6 @@ using Zalraria.Services.Logger;
 using Zalraria.ViewModels.Base;
 using Java.Lang;
 using Exception = System.Exception;
-using LogOSData = Zalraria.Services.Logger.LoggerData;
-using ILogOSService = Zalraria.Services.Logger.ILoggerService;
 using Math = System.Math;
 using Size = Android.Util.Size;
 using Thread = System.Threading.Thread;
@@ -57,7 +55,7 @@ namespace Zalraria.Droid.Renderers.CameraView {
 
 		private readonly Context _context;
 		private IWindowManager _windowManager;
-		private ILogOSService _loggerService;
+		private ILoggerService _loggerService;
 
 		private HandlerThread _backgroundThread;
 		private Handler _backgroundHandler;
@@ -105,20 +103,20 @@ namespace Zalraria.Droid.Renderers.CameraView {
 
 
 		public CameraView(Context context) : base(context) {
-			_loggerService = Locator.Instance.Resolve<ILogOSService>();
+			_loggerService = Locator.Instance.Resolve<ILoggerService>();
 			_loggerService.TraceAndDebug("<<<<<<<<<(Android) Creator CameraView");
 
 			_context = context;
-			var cameraView = LayoutInflater.FromContext(context);
+			var inflater = LayoutInflater.FromContext(context);
 
-			if (cameraView == null) {
+			if (inflater == null) {
 				return;
 			}
 
 			_windowManager = Context.GetSystemService(Context.WindowService).JavaCast<IWindowManager>();
 			_orientationListener = new CameraOrientationListener(context);
 			
-			View view = cameraView.Inflate(Zalraria.Droid.Resource.Layout.CameraLayout, this);
+			View view = inflater.Inflate(Zalraria.Droid.Resource.Layout.CameraLayout, this);
 			_cameraTexture = view.FindViewById<TextureView>(Zalraria.Droid.Resource.Id.CameraTexture);
 			_cameraTexture.SurfaceTextureListener = this;
 
@@ -374,7 +372,7 @@ namespace Zalraria.Droid.Renderers.CameraView {
 				_backgroundHandler = null;
 				_loggerService.TraceAndDebug($"<<<<<<<<<(Android) Terminado StopBackgroundThread CameraView, _backgroundHandler=>{(_backgroundHandler == null ? "null" : _backgroundHandler.ToString())}");
 			} catch (InterruptedException ex) {
-				_loggerService.TraceAndDebug("<<<<<<<<<(Android) Exception StopBackgroundThread", new LogOSData() {
+				_loggerService.TraceAndDebug("<<<<<<<<<(Android) Exception StopBackgroundThread", new LoggerData() {
 					Level = "error",
 					Type = "manual"
 				});
@@ -411,7 +409,7 @@ namespace Zalraria.Droid.Renderers.CameraView {
 				if (task.Exception != null)
 					throw new Exception("Exception _manager.OpenCamera", task.Exception);
 			} catch (Exception ex) {
-				_loggerService.TraceAndDebug("<<<<<<<<<(Android) Exception OpeningCamera", new LogOSData() {
+				_loggerService.TraceAndDebug("<<<<<<<<<(Android) Exception OpeningCamera", new LoggerData() {
 					Level = "error",
 					Type = "manual",
 					CustomData = new List<string> {
@@ -470,7 +468,7 @@ namespace Zalraria.Droid.Renderers.CameraView {
 
 				OpenCamera = false;
 			} catch (Exception ex) {
-				_loggerService.TraceAndDebug("<<<<<<<<<(Android) Excepcion mientras intentaba cerrar la camara", new LogOSData() {
+				_loggerService.TraceAndDebug("<<<<<<<<<(Android) Excepcion mientras intentaba cerrar la camara", new LoggerData() {
 					Level = "error",
 					Type = "manual",
 					CustomData = new List<string> { $"{ex.Message}", $"{ex.StackTrace}" }
@@ -593,7 +591,7 @@ namespace Zalraria.Droid.Renderers.CameraView {
 				IsOpeningCamera = false;
 				OnOpenedCamera?.Invoke();
 			} catch (Exception ex) {
-				_loggerService.TraceAndDebug("<<<<<<<<<(Android) Exception StartPreview", new LogOSData() {
+				_loggerService.TraceAndDebug("<<<<<<<<<(Android) Exception StartPreview", new LoggerData() {
 					Level = "error",
 					Type = "manual",
 					CustomData = new List<string> {
@@ -631,7 +629,7 @@ namespace Zalraria.Droid.Renderers.CameraView {
 			// reset here, so the 10 errors do not have to be consecutive.
 			if (countPreviewErrors > 10) {
 				_loggerService.TraceAndDebug("<<<<<<<<<(Android) Error in Preview");
-				_loggerService.TraceAndDebug("Mas de 10 errores seguidos en el preview", new LogOSData() {
+				_loggerService.TraceAndDebug("Mas de 10 errores seguidos en el preview", new LoggerData() {
 					Level = "error",
 					Type = "manual"
 				});
@@ -652,7 +650,7 @@ namespace Zalraria.Droid.Renderers.CameraView {
 				if (State != STATE_PREVIEW)
 					_previewSession.Capture(_previewBuilder.Build(), _capturePreviewListener, _backgroundHandler);
 			} catch (Exception ex) {
-				_loggerService.TraceAndDebug("<<<<<<<<<(Android) Error al intentar reestablecer el preview", new LogOSData() {
+				_loggerService.TraceAndDebug("<<<<<<<<<(Android) Error al intentar reestablecer el preview", new LoggerData() {
 					Level = "error",
 					Type = "manual",
 					CustomData = new List<string> {
@@ -697,7 +695,7 @@ namespace Zalraria.Droid.Renderers.CameraView {
 				_loggerService.TraceAndDebug("<<<<<<<<<(Android) Capture desde el LockFocus");
 				_previewSession.Capture(_previewBuilder.Build(), _capturePreviewListener, _backgroundHandler);
 			} catch (Exception ex) {
-				_loggerService.TraceAndDebug("<<<<<<<<<(Android) Exception LockFocus", new LogOSData() {
+				_loggerService.TraceAndDebug("<<<<<<<<<(Android) Exception LockFocus", new LoggerData() {
 					Level = "error",
 					Type = "manual",
 					CustomData = new List<string> {
@@ -757,7 +755,7 @@ namespace Zalraria.Droid.Renderers.CameraView {
 						}
 					}, null);
 			} catch (Exception ex) {
-				_loggerService.TraceAndDebug($"<<<<<<<<<(Android) Exception TakePicture  {DateTime.Now.ToString("HH:mm:ss.fff")}", new LogOSData() {
+				_loggerService.TraceAndDebug($"<<<<<<<<<(Android) Exception TakePicture  {DateTime.Now.ToString("HH:mm:ss.fff")}", new LoggerData() {
 					Level = "error",
 					Type = "manual",
 					CustomData = new List<string> {
@@ -806,7 +804,7 @@ namespace Zalraria.Droid.Renderers.CameraView {
 
 					TimeDataTakingPhoto["(Android) Volteando imagen Terminado"] = DateTime.Now.ToString("HH:mm:ss.fff");
 				} catch (Exception ex) {
-					_loggerService.TraceAndDebug($"<<<<<<<<<(Android) Exception Volteando Imagen {DateTime.Now.ToString("HH:mm:ss.fff")}", new LogOSData() {
+					_loggerService.TraceAndDebug($"<<<<<<<<<(Android) Exception Volteando Imagen {DateTime.Now.ToString("HH:mm:ss.fff")}", new LoggerData() {
 						Level = "error",
 						Type = "manual",
 						CustomData = new List<string> {
@@ -842,7 +840,7 @@ namespace Zalraria.Droid.Renderers.CameraView {
 				State = STATE_WAITING_PRECAPTURE;
 				_previewSession.Capture(_previewBuilder.Build(), _capturePreviewListener, _backgroundHandler);
 			} catch (Exception ex) {
-				_loggerService.TraceAndDebug("<<<<<<<<<(Android) Exception RunPrecaptureSequence", new LogOSData() {
+				_loggerService.TraceAndDebug("<<<<<<<<<(Android) Exception RunPrecaptureSequence", new LoggerData() {
 					Level = "error",
 					Type = "manual",
 					CustomData = new List<string> {

@@ -406,12 +406,12 @@ namespace Zalraria.Droid.Renderers.CameraView
                 matrix.PostRotate(degrees);
                 try
                 {
-                    var scaledImage = Bitmap.CreateBitmap(image, 0, 0, image.Width, image.Height, matrix, false);
+                    var rotatedImage = Bitmap.CreateBitmap(image, 0, 0, image.Width, image.Height, matrix, false);
 
                     using (MemoryStream stream = new MemoryStream())
                     {
-                        scaledImage.Compress(Bitmap.CompressFormat.Jpeg, 100, stream);
-                        scaledImage.Recycle();
+                        rotatedImage.Compress(Bitmap.CompressFormat.Jpeg, 100, stream);
+                        rotatedImage.Recycle();
                         imageBytes = stream.ToArray();
                     }
                 }

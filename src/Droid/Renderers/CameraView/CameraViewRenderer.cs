@@ -100,7 +100,7 @@ namespace Zalraria.Droid.Renderers.CameraView
         {
             // State 4 is treated as already open, so OpenCamera returns without starting the
             // camera again.
-            if (_cameraViewAndroid.State == 4)
+            if (_cameraViewAndroid.State == CameraView.STATE_PICTURE_TAKEN)
             {
                 return;
             }
