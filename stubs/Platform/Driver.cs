@@ -1,5 +1,5 @@
-// Stands in for the person's fingers on the phone: runs one typed command (PLAN.md, "The host's
-// typed commands") on the UI loop as Android's views and Xamarin.Forms' renderers would, waits
+// Stands in for the person's fingers on the phone: runs one typed command (README, "Typed
+// commands") on the UI loop as Android's views and Xamarin.Forms' renderers would, waits
 // until the app has settled and returns the screen as text.
 using System;
 using System.Collections.Generic;
