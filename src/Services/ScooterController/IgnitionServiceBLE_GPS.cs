@@ -26,7 +26,6 @@ namespace Zalraria.Services.ScooterController
         #endregion
         #region Enums
         private delegate void DisposeResources();
-        ExceptionHappened _exceptionHappened;
         #endregion
 
         public IgnitionServiceBLE_GPS(ILoggerService loggerService, IgnitionServiceGPS ignitionServiceGPS, IgnitionServiceBLE ignitionServiceBLE)
@@ -95,9 +94,8 @@ namespace Zalraria.Services.ScooterController
             bool bluetoothExecutionResult = false;
             bool gpsExceptionHappened = false;
 
-            // Both task bodies write this field and the result flags, and the loop below reads
-            // them to decide which branch ran and whether it failed.
-            _exceptionHappened = ExceptionHappened.None;
+            // Both task bodies write the result flags, and the loop below reads them to decide
+            // which branch ran and whether it failed.
             HappenedException = null;
 
             CancellationTokenSource cancellationTokenGPS = new CancellationTokenSource();
@@ -125,7 +123,6 @@ namespace Zalraria.Services.ScooterController
                 catch (Exception ex)
                 {
                     bluetoothExecutionResult = false;
-                    _exceptionHappened = ExceptionHappened.BLE;
                     HappenedException = ex;
                 }
                 finally {
@@ -152,7 +149,6 @@ namespace Zalraria.Services.ScooterController
                 {
                     gpsExecutionResult = false;
                     gpsExceptionHappened = true;
-                    _exceptionHappened = ExceptionHappened.GPS;
 
                     // Wait() wraps a failure in an AggregateException, so the inner exception is
                     // kept when present.
