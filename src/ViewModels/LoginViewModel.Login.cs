@@ -1,6 +1,6 @@
 using System;
 using System.Net.Http;
-using System.Text.RegularExpressions;
+using Zalraria.Helpers;
 using System.Threading.Tasks;
 using Zalraria.Models.Signup;
 
@@ -25,17 +25,7 @@ namespace Zalraria.ViewModels
                 return;
             }
 
-            bool validEmail;
-            try
-            {
-                validEmail = Regex.IsMatch(Email, _mailValidationRegex, RegexOptions.IgnoreCase, TimeSpan.FromMilliseconds(250));
-            }
-            catch (RegexMatchTimeoutException)
-            {
-                // A match that runs past 250 ms lets the email through rather than refusing it.
-                validEmail = true;
-            }
-            if (!validEmail)
+            if (!EmailHelper.HasEmailFormat(Email, _mailValidationRegex))
             {
                 await DialogService.ShowAlertAsync("Por favor introduce un correo válido.", "¡Ups!", "OK");
                 return;

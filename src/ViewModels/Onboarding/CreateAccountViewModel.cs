@@ -5,7 +5,6 @@ using Zalraria.ViewModels.Base;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Zalraria.Models;
@@ -164,22 +163,8 @@ namespace Zalraria.ViewModels.Onboarding
                 return;
             }
 
-            // A null email is matched as empty text so Regex.IsMatch never receives null.
-            bool isValidEmail;
-            try
-            {
-                isValidEmail = Regex.IsMatch(
-                    NewUser.Email ?? string.Empty,
-                    _mailValidationRegex,
-                    RegexOptions.IgnoreCase,
-                    TimeSpan.FromMilliseconds(250)
-                    );
-            }
-            catch (RegexMatchTimeoutException)
-            {
-                // A match that runs past 250 ms lets the email through rather than refusing it.
-                isValidEmail = true;
-            }
+            // A null email is matched as empty text so the match never receives null.
+            var isValidEmail = EmailHelper.HasEmailFormat(NewUser.Email ?? string.Empty, _mailValidationRegex);
             var errorMesage = string.Empty;
             var errorMesageBody = string.Empty;
             if (string.IsNullOrEmpty(NewUser.Name))

@@ -7,7 +7,7 @@ namespace Zalraria.ViewModels.Signup
     using Newtonsoft.Json;
     using System;
     using System.Collections.Generic;
-    using System.Text.RegularExpressions;
+    using Zalraria.Helpers;
     using System.Threading.Tasks;
     using System.Windows.Input;
     using Xamarin.Forms;
@@ -172,18 +172,8 @@ namespace Zalraria.ViewModels.Signup
                 return;
             }
 
-            // The format is checked on the device before any request. The match is limited to 250
-            // ms; a match that runs past it lets the email through rather than refusing it.
-            bool validEmail;
-            try
-            {
-                validEmail = Regex.IsMatch(Email, @"^(?("")(""[^""]+?""@)|(([0-9a-z]((\.(?!\.))|[-!#\$%&'\*\+/=\?\^`\{\}\|~\w])*)(?<=[0-9a-z]_*)@))(?(\[)(\[(\d{1,3}\.){3}\d{1,3}\])|(([0-9a-z][-\w]*[0-9a-z]*\.)+[a-z0-9]{2,17}))$", RegexOptions.IgnoreCase, TimeSpan.FromMilliseconds(250));
-            }
-            catch (RegexMatchTimeoutException)
-            {
-                validEmail = true;
-            }
-            if (!validEmail)
+            // The format is checked on the device before any request.
+            if (!EmailHelper.HasEmailFormat(Email, @"^(?("")(""[^""]+?""@)|(([0-9a-z]((\.(?!\.))|[-!#\$%&'\*\+/=\?\^`\{\}\|~\w])*)(?<=[0-9a-z]_*)@))(?(\[)(\[(\d{1,3}\.){3}\d{1,3}\])|(([0-9a-z][-\w]*[0-9a-z]*\.)+[a-z0-9]{2,17}))$"))
             {
                 await DialogService.ShowAlertAsync("El email ingresado tiene un formato inválido.", "Tus datos", "OK");
                 return;
