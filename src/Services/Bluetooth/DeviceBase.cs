@@ -105,10 +105,10 @@ namespace Zalraria.Services.Bluetooth
                     // unknown reply resets the count and disposes without a success flag.
                     if (_retryWritesCount < 3)
                     {
-                        await WriteCharacteristicAsync();
-                        // The count rises only after the resend finishes, so a reply handled
-                        // during that await still sees the old count.
+                        // The count rises before the resend, so a reply handled during that await
+                        // already sees it.
                         _retryWritesCount++;
+                        await WriteCharacteristicAsync();
                     }
                     else
                     {
