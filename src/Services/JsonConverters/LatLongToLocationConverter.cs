@@ -74,10 +74,10 @@ namespace Zalraria.Services.JsonConverters
             else
             {
                 // A non-array token, or an array that produced no points, is deserialized as a
-                // single ILocation.
+                // single LatLongLocation.
                 return new List<ILocation>()
                 {
-                    token.ToObject<ILocation>()
+                    token.ToObject<LatLongLocation>()
                 };
             }
         }
