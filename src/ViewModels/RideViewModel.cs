@@ -902,7 +902,7 @@ namespace Zalraria.ViewModels
 
                 // The user's position is used only if the user is within 500 m plus the fix
                 // accuracy of the scooter. For example, with 30 m accuracy the limit is 530 m.
-                if (distUserScooter < 500 + userLocation.Accuracy)
+                if (distUserScooter < 500 + userLocation?.Accuracy)
                 {
                     await GetDestinations(userLocation);
                 }
@@ -922,7 +922,7 @@ namespace Zalraria.ViewModels
                                     Type = "manual",
                                     CustomData = new List<string>
                                     {
-                                        $"User location: {userLocation.Latitude},{userLocation.Longitude} / Accuracy: {userLocation.Accuracy}",
+                                        $"User location: {userLocation?.Latitude},{userLocation?.Longitude} / Accuracy: {userLocation?.Accuracy}",
                                         $"Scooter location: {_mainMapVM.ScooterSelected.Geometry.Coordinates[0].Latitude},{_mainMapVM.ScooterSelected.Geometry.Coordinates[0].Longitude}",
                                         $"Distance user-scooter: {distUserScooter}",
                                         $"Ride ID: {_ride.Id}",
@@ -1215,7 +1215,7 @@ namespace Zalraria.ViewModels
 
             // Distances larger than 500 m plus the fix accuracy are only reported as a GPS
             // problem. The finish has already succeeded and is not undone.
-            if (distUserScooter > (500 + userLocation.Accuracy))
+            if (distUserScooter > (500 + userLocation?.Accuracy))
             {
 
                 Task.Run(async () =>
@@ -1303,9 +1303,11 @@ namespace Zalraria.ViewModels
                         return;
                     }
 
-                    // This path calls the server but does not run
-                    // UpdateViewAndSettingsAfterFinishRide or raise OnAfterFinishRideOnServer.
-                    await FinishRideOnServer(finalLocation);
+                    if (await FinishRideOnServer(finalLocation))
+                    {
+                        OnAfterFinishRideOnServer?.Invoke();
+                        await UpdateViewAndSettingsAfterFinishRide();
+                    }
                 }
             }
             catch (HttpRequestException httpEx)
